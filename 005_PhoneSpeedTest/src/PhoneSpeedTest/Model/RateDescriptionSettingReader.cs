@@ -1,0 +1,74 @@
+using System;
+using System.Net;
+using System.Windows;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+namespace Custom.RateDescription
+{
+    public class RateDescriptionSettingReader
+    {
+        RateDescriptionViewModel RateDescriptionList;
+        public RateDescriptionSettingReader()
+        {
+            RateDescriptionList = new RateDescriptionViewModel();
+        }
+        public void Read()
+        {
+            var request = (HttpWebRequest)WebRequest.Create(RateDescriptionDefault.DefaultFreeAppURI);
+            request.Headers["Pragma"] = "no-cache";
+            request.Headers["Cache-Control"] = "no-cache";
+            request.BeginGetResponse(new AsyncCallback(ReadCallback), request);
+        }
+
+        private void ReadCallback(IAsyncResult asynchronousResult)
+        {
+            try
+            {
+                var request = (HttpWebRequest)asynchronousResult.AsyncState;
+                var response = (HttpWebResponse)request.EndGetResponse(asynchronousResult);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    RateDescriptionList.RateDescription.Clear();
+                    using (var reader = new StreamReader(response.GetResponseStream()))
+                    {
+                        var xdoc = new XDocument();
+                        xdoc = XDocument.Load(reader);
+                        var query = from b in xdoc.Element("Descriptions").Descendants("Description") select b;
+                        foreach (var item in query)
+                        {
+                            string tempTitle = item.Attribute("Title").Value;
+                            string tempContent = item.Attribute("Content").Value;
+                            string tempUICultureType = item.Attribute("UICultureType").Value;
+                            var tmp1 = new RateDescriptionModel();
+                            tmp1.Title = tempTitle;
+                            tmp1.Content = tempContent;
+                            tmp1.UICultureType = tempUICultureType;
+                            RateDescriptionList.RateDescription.Add(tmp1);
+                        }
+                        Deployment.Current.Dispatcher.BeginInvoke(() =>
+                        {
+                            OnReadCompleted();
+                        });
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                var ss = ex.Message;
+                OnReadFailed();
+            }
+        }
+        public event EventHandler ReadCompleted;
+        void OnReadCompleted()
+        {
+            if (ReadCompleted != null) ReadCompleted(RateDescriptionList, EventArgs.Empty);
+        }
+        public event EventHandler ReadFailed;
+
+        private void OnReadFailed()
+        {
+            if (ReadFailed != null) ReadFailed(this, EventArgs.Empty);
+        }
+    }
+}

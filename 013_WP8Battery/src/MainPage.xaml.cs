@@ -1,0 +1,14 @@
+using Microsoft.Phone.Controls;
+using System;
+using Windows.System;
+
+namespace WP8_Battery
+{
+    public partial class MainPage : PhoneApplicationPage
+    {
+        private async void OpenLocationSettings()
+        {
+            await Launcher.LaunchUriAsync(new Uri("ms-settings-location:"));
+        }
+    }
+}

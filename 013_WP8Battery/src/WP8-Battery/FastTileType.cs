@@ -1,0 +1,12 @@
+namespace WP8_Battery
+{
+    public enum FastTileType
+    {
+        AirPlane,
+        Wifi,
+        BlueTooth,
+        StopMusic,
+        Cellular,
+        Location
+    }
+}

@@ -1,0 +1,8 @@
+namespace WP8_Battery.Model
+{
+    internal enum PaymentAccountType
+    {
+        Alipay,
+        PayPal
+    }
+}

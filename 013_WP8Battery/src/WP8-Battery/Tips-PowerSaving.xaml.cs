@@ -1,0 +1,31 @@
+using System.Windows;
+using HelperLibrary;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Net.NetworkInformation;
+using Windows.Phone.System.Analytics;
+using Microsoft.Phone.Shell;
+using System.Windows.Threading;
+using Windows.Phone.System.Power;
+using BatterySetting;
+using System.Windows.Media.Animation;
+
+namespace WP8_Battery
+{
+    public partial class Tips_PowerSaving : PhoneApplicationPage
+    {
+        public Tips_PowerSaving()
+        {
+            InitializeComponent();
+        }
+
+        void SetLocalization()
+        {
+            if (UICultureHelper.GetUICulture() == UICultureType.HansCN)
+            {
+                TextBlock_AppTitle.Text = "电池+";
+                TextBlock_MainTitle.Text = "省电秘诀";
+                TextBlock_Note.Text = "小技巧：你可以点击标题来展开更多的内容";
+            }
+        }
+    }
+}
