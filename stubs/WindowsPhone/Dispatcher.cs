@@ -1,0 +1,136 @@
+// Stand-in of the phone's UI thread (System.Windows.Threading.Dispatcher): BeginInvoke queues work
+// that runs on the one thread that pumps it (the Emulator, or a test). Timed work runs on a clock that
+// the host can move forward (Advance), so waits do not take real time.
+using System.Collections.Generic;
+using System.Threading;
+
+namespace System.Windows.Threading
+{
+    public class DispatcherOperation
+    {
+    }
+
+    public class Dispatcher
+    {
+        private readonly object gate = new object();
+        private readonly List<Tuple<DateTime, long, Action>> queue = new List<Tuple<DateTime, long, Action>>();
+        private long sequence;
+        private TimeSpan skew;
+        private Thread uiThread;
+
+        /// <summary>The time of the phone's clock, which Advance moves forward.</summary>
+        public DateTime Now
+        {
+            get { lock (gate) return DateTime.Now + skew; }
+        }
+
+        public DispatcherOperation BeginInvoke(Action action)
+        {
+            Post(action, TimeSpan.Zero);
+            return new DispatcherOperation();
+        }
+
+        public DispatcherOperation BeginInvoke(Delegate method, params object[] args)
+        {
+            Post(() => method.DynamicInvoke(args), TimeSpan.Zero);
+            return new DispatcherOperation();
+        }
+
+        public bool CheckAccess()
+        {
+            return uiThread == null || uiThread == Thread.CurrentThread;
+        }
+
+        internal void Post(Action action, TimeSpan delay)
+        {
+            lock (gate)
+            {
+                queue.Add(Tuple.Create(DateTime.Now + skew + delay, sequence++, action));
+                Monitor.PulseAll(gate);
+            }
+        }
+
+        private Action TakeDue()
+        {
+            lock (gate)
+            {
+                Tuple<DateTime, long, Action> next = null;
+                DateTime now = DateTime.Now + skew;
+                foreach (var item in queue)
+                    if (item.Item1 <= now && (next == null || item.Item1 < next.Item1 || (item.Item1 == next.Item1 && item.Item2 < next.Item2)))
+                        next = item;
+                if (next == null) return null;
+                queue.Remove(next);
+                return next.Item3;
+            }
+        }
+
+        /// <summary>Host: runs everything that is due now on the calling thread, which becomes the UI thread.</summary>
+        public int RunPending()
+        {
+            uiThread = Thread.CurrentThread;
+            int count = 0;
+            Action action;
+            while ((action = TakeDue()) != null)
+            {
+                action();
+                count++;
+            }
+            return count;
+        }
+
+        /// <summary>Host: runs queued work until nothing new has arrived for <paramref name="quiet"/> (work from other threads, such as web answers, included).</summary>
+        public void RunUntilIdle(TimeSpan quiet)
+        {
+            DateTime idleSince = DateTime.Now;
+            while (DateTime.Now - idleSince < quiet)
+            {
+                if (RunPending() > 0)
+                {
+                    idleSince = DateTime.Now;
+                    continue;
+                }
+                lock (gate) Monitor.Wait(gate, 20);
+            }
+        }
+
+        /// <summary>Host: runs queued work until the condition holds or the real time-out passes.</summary>
+        public bool RunUntil(Func<bool> condition, TimeSpan timeout)
+        {
+            DateTime end = DateTime.Now + timeout;
+            while (!condition())
+            {
+                if (DateTime.Now > end) return false;
+                if (RunPending() == 0)
+                    lock (gate) Monitor.Wait(gate, 20);
+            }
+            return true;
+        }
+
+        /// <summary>Host: moves the phone's clock forward, running timed work in its order as its time comes.</summary>
+        public void Advance(TimeSpan span)
+        {
+            DateTime target = Now + span;
+            while (true)
+            {
+                RunPending();
+                DateTime next;
+                lock (gate)
+                {
+                    next = DateTime.MaxValue;
+                    foreach (var item in queue)
+                        if (item.Item1 < next) next = item.Item1;
+                    if (next > target) break;
+                    DateTime now = DateTime.Now + skew;
+                    if (next > now) skew += next - now;
+                }
+            }
+            lock (gate)
+            {
+                DateTime now = DateTime.Now + skew;
+                if (target > now) skew += target - now;
+            }
+            RunPending();
+        }
+    }
+}
