@@ -27,6 +27,7 @@ namespace WP8_Battery
         public LevelPage()
         {
             InitializeComponent();
+            SetLocalization();
 
             this.accelSensor = new Accelerometer();
             this.accelSensor.ReadingChanged += new EventHandler<AccelerometerReadingEventArgs>(AccelerometerReadingChanged);
@@ -42,7 +43,7 @@ namespace WP8_Battery
 
         private void SetLocalization()
         {
-            if (UICultureHelper.GetUICulture() == UICultureType.zh_CHT)
+            if (UICultureHelper.GetUICulture() == UICultureType.TraditionalChinese)
             {
                 TextBlock_Flashlightisrunning.Text = "水平仪运行中…";
                 TextBlock_PressBACKtoleave.Text = "按下「硬件返回键」离开";

@@ -10,6 +10,27 @@ namespace System.Windows.Threading
     {
     }
 
+    /// <summary>Continuations of the app's awaits come back to the UI thread, as on the phone.</summary>
+    public class DispatcherSynchronizationContext : SynchronizationContext
+    {
+        private readonly Dispatcher dispatcher;
+
+        public DispatcherSynchronizationContext(Dispatcher dispatcher)
+        {
+            this.dispatcher = dispatcher;
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            dispatcher.BeginInvoke(() => d(state));
+        }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            d(state);
+        }
+    }
+
     public class Dispatcher
     {
         private readonly object gate = new object();
@@ -41,6 +62,12 @@ namespace System.Windows.Threading
             return uiThread == null || uiThread == Thread.CurrentThread;
         }
 
+        /// <summary>Host: drops the work of an app that has ended.</summary>
+        internal void Clear()
+        {
+            lock (gate) queue.Clear();
+        }
+
         internal void Post(Action action, TimeSpan delay)
         {
             lock (gate)
@@ -69,12 +96,25 @@ namespace System.Windows.Threading
         public int RunPending()
         {
             uiThread = Thread.CurrentThread;
+            if (!(SynchronizationContext.Current is DispatcherSynchronizationContext))
+                SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(this));
             int count = 0;
             Action action;
             while ((action = TakeDue()) != null)
             {
-                action();
                 count++;
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    // As on the phone: the app may handle it in UnhandledException, else it ends the app.
+                    if (global::System.Windows.Application.Current != null && global::System.Windows.Application.Current.RaiseUnhandledException(e)) continue;
+                    PhoneHost.Phone.Report("crash", e.GetType().Name + ": " + e.Message);
+                    PhoneHost.Phone.Terminate();
+                    throw;
+                }
             }
             return count;
         }

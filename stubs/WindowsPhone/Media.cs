@@ -1,6 +1,8 @@
-// Stand-in of System.Windows.Media colours and of the phone's bitmaps (System.Windows.Media.Imaging):
-// a bitmap knows the size of the picture it was given; nothing is drawn, and a saved JPEG is blank.
+// Stand-in of System.Windows.Media (colours, brushes, transforms, fonts) and of the phone's bitmaps
+// (System.Windows.Media.Imaging): a bitmap knows the size of the picture it was given; nothing is drawn,
+// and a saved JPEG is a blank picture of the asked size.
 using System.IO;
+using System.Reflection;
 using SkiaSharp;
 
 namespace System.Windows.Media
@@ -40,15 +42,161 @@ namespace System.Windows.Media
         {
             return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B);
         }
+
+        /// <summary>Reads "#AARRGGBB", "#RRGGBB" or a colour name of <see cref="Colors"/>.</summary>
+        internal static Color Parse(string text)
+        {
+            text = text.Trim();
+            if (text.StartsWith("#"))
+            {
+                string hex = text.Substring(1);
+                if (hex.Length == 6) hex = "FF" + hex;
+                uint argb = Convert.ToUInt32(hex, 16);
+                return FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
+            }
+            PropertyInfo named = typeof(Colors).GetProperty(text, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+            if (named == null) throw new FormatException("Unknown colour " + text);
+            return (Color)named.GetValue(null);
+        }
+    }
+
+    public sealed class Colors
+    {
+        public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
+        public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
+        public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
+        public static Color Red { get { return Color.FromArgb(255, 255, 0, 0); } }
+        public static Color Green { get { return Color.FromArgb(255, 0, 128, 0); } }
+        public static Color Blue { get { return Color.FromArgb(255, 0, 0, 255); } }
+        public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
+        public static Color DarkGray { get { return Color.FromArgb(255, 169, 169, 169); } }
+        public static Color LightGray { get { return Color.FromArgb(255, 211, 211, 211); } }
+        public static Color Orange { get { return Color.FromArgb(255, 255, 165, 0); } }
+        public static Color Yellow { get { return Color.FromArgb(255, 255, 255, 0); } }
+        public static Color Purple { get { return Color.FromArgb(255, 128, 0, 128); } }
+        public static Color Brown { get { return Color.FromArgb(255, 165, 42, 42); } }
+        public static Color Cyan { get { return Color.FromArgb(255, 0, 255, 255); } }
+        public static Color Magenta { get { return Color.FromArgb(255, 255, 0, 255); } }
+    }
+
+    public class Brush : DependencyObject
+    {
+        public double Opacity { get; set; }
+
+        public Brush()
+        {
+            Opacity = 1;
+        }
+    }
+
+    public class SolidColorBrush : Brush
+    {
+        public Color Color { get; set; }
+
+        public SolidColorBrush()
+        {
+        }
+
+        public SolidColorBrush(Color color)
+        {
+            Color = color;
+        }
+
+        public override string ToString()
+        {
+            return Color.ToString();
+        }
+    }
+
+    public class ImageBrush : Brush
+    {
+        public ImageSource ImageSource { get; set; }
+        public Stretch Stretch { get; set; }
+    }
+
+    public enum Stretch { None, Fill, Uniform, UniformToFill }
+
+    public class FontFamily
+    {
+        public string Source { get; private set; }
+
+        public FontFamily(string familyName)
+        {
+            Source = familyName;
+        }
+    }
+
+    public class Geometry : DependencyObject
+    {
+        /// <summary>The path markup it was given; the stand-in draws nothing.</summary>
+        internal string Data { get; set; }
+    }
+
+    public class RectangleGeometry : Geometry
+    {
+        public Rect Rect { get; set; }
+    }
+
+    public class Transform : DependencyObject
+    {
+    }
+
+    public class CompositeTransform : Transform
+    {
+        public double TranslateX { get; set; }
+        public double TranslateY { get; set; }
+        public double Rotation { get; set; }
+        public double ScaleX { get; set; }
+        public double ScaleY { get; set; }
+        public double SkewX { get; set; }
+        public double SkewY { get; set; }
+        public double CenterX { get; set; }
+        public double CenterY { get; set; }
+
+        public CompositeTransform()
+        {
+            ScaleX = 1;
+            ScaleY = 1;
+        }
+    }
+
+    public class RotateTransform : Transform
+    {
+        public double Angle { get; set; }
+        public double CenterX { get; set; }
+        public double CenterY { get; set; }
+    }
+
+    public class TranslateTransform : Transform
+    {
+        public double X { get; set; }
+        public double Y { get; set; }
+    }
+
+    public class ScaleTransform : Transform
+    {
+        public double ScaleX { get; set; }
+        public double ScaleY { get; set; }
     }
 
     public class ImageSource : DependencyObject
     {
     }
+
+    public static class VisualTreeHelper
+    {
+        public static DependencyObject GetParent(DependencyObject reference)
+        {
+            var element = reference as FrameworkElement;
+            return element == null ? null : element.Parent;
+        }
+    }
 }
 
 namespace System.Windows.Media.Imaging
 {
+    public enum BitmapCreateOptions { None, DelayCreation, IgnoreImageCache, BackgroundCreation }
+
     public class BitmapSource : ImageSource
     {
         public int PixelWidth { get; protected set; }
@@ -70,6 +218,26 @@ namespace System.Windows.Media.Imaging
 
     public class BitmapImage : BitmapSource
     {
+        public BitmapImage()
+        {
+        }
+
+        public BitmapImage(Uri uriSource)
+        {
+            UriSource = uriSource;
+        }
+
+        /// <summary>Where the picture comes from; the stand-in keeps it and loads nothing from it.</summary>
+        public Uri UriSource { get; set; }
+        public BitmapCreateOptions CreateOptions { get; set; }
+
+        public event EventHandler<RoutedEventArgs> ImageOpened;
+        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
+
+        public override string ToString()
+        {
+            return UriSource == null ? "bitmap " + PixelWidth + "x" + PixelHeight : UriSource.OriginalString;
+        }
     }
 
     public class WriteableBitmap : BitmapSource
@@ -84,6 +252,20 @@ namespace System.Windows.Media.Imaging
         {
             PixelWidth = pixelWidth;
             PixelHeight = pixelHeight;
+        }
+
+        public WriteableBitmap(UIElement element, Transform transform)
+        {
+            PixelWidth = (int)element.RenderSize.Width;
+            PixelHeight = (int)element.RenderSize.Height;
+        }
+
+        public void Render(UIElement element, Transform transform)
+        {
+        }
+
+        public void Invalidate()
+        {
         }
     }
 
@@ -100,5 +282,13 @@ namespace System.Windows.Media.Imaging
                     data.SaveTo(targetStream);
             }
         }
+    }
+}
+
+namespace System.Windows
+{
+    public class ExceptionRoutedEventArgs : RoutedEventArgs
+    {
+        public Exception ErrorException { get; internal set; }
     }
 }

@@ -16,11 +16,12 @@ namespace WP8_Battery
         public Tips_Recharge()
         {
             InitializeComponent();
+            SetLocalization();
         }
 
         void SetLocalization()
         {
-            if (UICultureHelper.GetUICulture() == UICultureType.HansCN)
+            if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
             {
                 TextBlock_AppTitle.Text = "电池+";
                 TextBlock_MainTitle.Text = "充电技巧";

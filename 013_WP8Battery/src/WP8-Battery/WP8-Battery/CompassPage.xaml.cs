@@ -24,6 +24,7 @@ namespace WP8_Battery
             try
             {
                 InitializeComponent();
+                SetLocalization();
                                 
                 this.compass.CurrentValueChanged += new EventHandler<SensorReadingEventArgs<CompassReading>>(this.compass_CurrentValueChanged);
                 this.compass.Calibrate += new EventHandler<CalibrationEventArgs>(this.compass_Calibrate);
@@ -68,7 +69,7 @@ namespace WP8_Battery
 
         private void SetLocalization()
         {
-            if (HelperLibrary.UICultureHelper.GetUICulture() == HelperLibrary.UICultureType.zh_CN)
+            if (HelperLibrary.UICultureHelper.GetUICulture() == HelperLibrary.UICultureType.SimplifiedChinese)
             {
                 TextBlock_Flashlightisrunning.Text = "指南针运行中…";
                 TextBlock_PressBACKtoleave.Text = "按下「硬件返回键」离开";
@@ -80,7 +81,7 @@ namespace WP8_Battery
 
         private void SetImages()
         {
-            if (HelperLibrary.UICultureHelper.GetUICulture() == HelperLibrary.UICultureType.zh_CN)
+            if (HelperLibrary.UICultureHelper.GetUICulture() == HelperLibrary.UICultureType.SimplifiedChinese)
             {
                 CompassFace.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("Images/compass/compass_zh-cn.png", UriKind.Relative));
             }
@@ -163,7 +164,7 @@ namespace WP8_Battery
                             if (HeadingAccuracy <= 10)
                             {
                                 CalibrationTextBlock.Foreground = new SolidColorBrush(Colors.Green);
-                                if (HelperLibrary.UICultureHelper.GetUICulture() == HelperLibrary.UICultureType.zh_CN)
+                                if (HelperLibrary.UICultureHelper.GetUICulture() == HelperLibrary.UICultureType.SimplifiedChinese)
                                     CalibrationTextBlock.Text = "校准完成";
                                 else
                                     CalibrationTextBlock.Text = "Complete!";

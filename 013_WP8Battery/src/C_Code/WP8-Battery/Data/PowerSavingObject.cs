@@ -8,7 +8,7 @@ namespace WP8_Battery.Data
     {
         public PowerSavingObject()
         {
-            if (UICultureHelper.GetUICulture() == UICultureType.CN)
+            if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
             {
                 var MaintenanceManual = new ConversationObject("绝佳的省电秘诀","遵照省电秘诀来提升电池续航力...");
                 MaintenanceManual.Add(new BodyObject("电池+的省电秘诀，可以帮助您增加Windows手机电量寿命。适当的养护之下，例如调整设置和维持良好的使用习惯，您可以有效提升电池续航力。接下来，请向上或向下滑动，获得更多的细节。"));
@@ -46,7 +46,7 @@ namespace WP8_Battery.Data
                 this.Add(brightness);
                 this.Add(lockTime);
             }
-            else if(UICultureHelper.GetUICulture() == UICultureType.TW)
+            else if(UICultureHelper.GetUICulture() == UICultureType.TraditionalChinese)
             {
                 var MaintenanceManual = new ConversationObject("絕佳的省電秘訣", "遵照省電秘訣來提升電池續航力...");
                 MaintenanceManual.Add(new BodyObject("電池+的省電秘訣，可以幫助您增加Windows手機電量壽命。適當的養護之下，例如調整設置和維持良好的使用習慣，您可以有效提升電池續航力。接下來，請向上或向下滑動，獲得更多的細節。"));

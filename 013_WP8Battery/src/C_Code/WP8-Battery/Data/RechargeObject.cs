@@ -9,7 +9,7 @@ namespace WP8_Battery.Data
     {
         public RechargeObject()
         {
-            if (UICultureHelper.GetUICulture() == UICultureType.CN)
+            if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
             {
                 var chargingTips = new ConversationObject("充电技巧", "请使用原厂的充电设备...");
                 chargingTips.Add(new BodyObject("为了能够更有效率地为您的Windows 手机进行充电，秘诀就是尽可能使用原厂的充电设备。如果您打算使用USB进行充电，请确保您的计算机是开机。\n请特别留意，如果您的计算机是处于关机或休眠的状态，有可能使手机电量消耗殆尽。"));
@@ -31,7 +31,7 @@ namespace WP8_Battery.Data
                 this.Add(Temperature);
                 this.Add(ChargeCycle);
             }
-            else if(UICultureHelper.GetUICulture() == UICultureType.TW)
+            else if(UICultureHelper.GetUICulture() == UICultureType.TraditionalChinese)
             {
                 var chargingTips = new ConversationObject("充電技巧", "請使用原廠的充電設備...");
                 chargingTips.Add(new BodyObject("為了能夠更有效率地為您的Windows 手機進行充電，秘訣就是盡可能使用原廠的充電設備。如果您打算使用USB進行充電，請確保您的電腦是開機。\n請特別留意，如果您的電腦是處於關機或休眠的狀態，有可能使手機電量消耗殆盡。"));

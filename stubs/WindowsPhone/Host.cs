@@ -1,0 +1,305 @@
+// The host's side of the phone stand-in: what the Emulator and the tests use to start the app, touch it,
+// set the device's values and hear what the app makes the phone do (message boxes, toasts, tasks, tiles,
+// navigation), all on the one UI thread that they pump.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Threading;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+
+namespace PhoneHost
+{
+    public static class Phone
+    {
+        private static readonly List<string> log = new List<string>();
+
+        /// <summary>Answers for the next OK/Cancel message boxes, in order (none: OK).</summary>
+        public static readonly Queue<MessageBoxResult> Answers = new Queue<MessageBoxResult>();
+
+        /// <summary>Each thing the app makes the phone do, as "[kind] text".</summary>
+        public static event Action<string> Reported;
+
+        public static PhoneApplicationFrame Frame { get; internal set; }
+
+        public static bool IsRunning { get; private set; }
+
+        public static Dispatcher Dispatcher
+        {
+            get { return Deployment.Current.Dispatcher; }
+        }
+
+        public static List<string> Log
+        {
+            get { lock (log) return new List<string>(log); }
+        }
+
+        public static PhoneApplicationPage Page
+        {
+            get { return Frame == null ? null : Frame.Content as PhoneApplicationPage; }
+        }
+
+        internal static void Report(string kind, string text)
+        {
+            string line = "[" + kind + "] " + text;
+            lock (log) log.Add(line);
+            Action<string> handler = Reported;
+            if (handler != null) handler(line);
+        }
+
+        /// <summary>The phone's language, for the UI thread and every thread started after.</summary>
+        public static void SetCulture(string name)
+        {
+            var culture = new CultureInfo(name);
+            CultureInfo.DefaultThreadCurrentCulture = culture;
+            CultureInfo.DefaultThreadCurrentUICulture = culture;
+            Thread.CurrentThread.CurrentCulture = culture;
+            Thread.CurrentThread.CurrentUICulture = culture;
+        }
+
+        /// <summary>The battery's charge; charging (power source External), else the time the charge lasts.</summary>
+        public static void SetBattery(int percent, bool charging, TimeSpan left)
+        {
+            var battery = Windows.Phone.Devices.Power.Battery.GetDefault();
+            var source = charging ? Microsoft.Phone.Info.PowerSource.External : Microsoft.Phone.Info.PowerSource.Battery;
+            bool sourceChanged = source != Microsoft.Phone.Info.DeviceStatus.powerSource;
+            battery.percent = percent;
+            battery.dischargeTime = left;
+            Microsoft.Phone.Info.DeviceStatus.powerSource = source;
+            if (sourceChanged) Microsoft.Phone.Info.DeviceStatus.RaisePowerSourceChanged();
+            battery.RaiseChanged();
+            Pump();
+        }
+
+        /// <summary>The network the phone is on: "wifi", "cellular" or "none".</summary>
+        public static void SetNetwork(string network)
+        {
+            Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.network = network;
+            Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.RaiseChanged();
+            Pump();
+        }
+
+        public static void SetBluetooth(bool on)
+        {
+            Windows.Networking.Proximity.PeerFinder.bluetoothOn = on;
+        }
+
+        public static void SetDeviceId(string id)
+        {
+            Microsoft.Phone.Info.DeviceExtendedProperties.deviceId = id;
+        }
+
+        /// <summary>A reading of the accelerometer, in g.</summary>
+        public static void Accelerometer(double x, double y, double z)
+        {
+            Microsoft.Devices.Sensors.Accelerometer.Report(x, y, z);
+            Pump();
+        }
+
+        /// <summary>A reading of the compass: heading and accuracy, in degrees.</summary>
+        public static void Compass(double heading, double accuracy)
+        {
+            Microsoft.Devices.Sensors.Compass.Report(heading, accuracy);
+            Pump();
+        }
+
+        /// <summary>A product the store lists, with its formatted price.</summary>
+        public static void ListProduct(string productId, string price)
+        {
+            Windows.ApplicationModel.Store.CurrentApp.Products[productId] = price;
+        }
+
+        /// <summary>For tests only: makes a product's licence active, as a paid purchase would. No Emulator command calls it.</summary>
+        public static void ActivateLicenseForTest(string productId)
+        {
+            Windows.ApplicationModel.Store.CurrentApp.Active.Add(productId);
+        }
+
+        /// <summary>Starts the app as the phone does: creates App, raises Launching, then opens the page.</summary>
+        public static Application Launch(Assembly appAssembly, string uri)
+        {
+            Type appType = appAssembly.GetTypes().First(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract);
+            if (launched.Contains(appAssembly)) StartProcessAnew(appAssembly);
+            launched.Add(appAssembly);
+            Answers.Clear();
+            var app = (Application)Activator.CreateInstance(appType);
+            IsRunning = true;
+            Report("app", "launching");
+            PhoneApplicationService.Current.RaiseLaunching();
+            Frame.Navigate(new Uri(uri ?? "/MainPage.xaml", UriKind.Relative));
+            Pump();
+            return app;
+        }
+
+        private static readonly HashSet<Assembly> launched = new HashSet<Assembly>();
+
+        /// <summary>
+        /// Each start of the app is a new process on the phone: nothing of the app that ran before is left
+        /// (queued work, started sensors, event handlers, the settings read from storage).
+        /// </summary>
+        private static void StartProcessAnew(Assembly appAssembly)
+        {
+            IsRunning = false;
+            Dispatcher.Clear();
+            lock (Microsoft.Devices.Sensors.SensorBase.Started) Microsoft.Devices.Sensors.SensorBase.Started.Clear();
+            Windows.Phone.Devices.Power.Battery.GetDefault().ClearHandlers();
+            Microsoft.Phone.Info.DeviceStatus.ClearHandlers();
+            Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation.ClearHandlers();
+            System.IO.IsolatedStorage.IsolatedStorageSettings.Reset();
+            foreach (Type type in appAssembly.GetTypes())
+            {
+                if (type.ContainsGenericParameters) continue;
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!field.IsInitOnly && typeof(Delegate).IsAssignableFrom(field.FieldType)) field.SetValue(null, null);
+            }
+        }
+
+        /// <summary>The user opens a pinned tile while the app runs: it is switched away from, comes back, and opens the tile's page.</summary>
+        public static void OpenTile(string uri)
+        {
+            PhoneApplicationService.Current.RaiseDeactivated();
+            Report("app", "activated from a tile");
+            PhoneApplicationService.Current.RaiseActivated();
+            Frame.Navigate(new Uri(uri, UriKind.Relative));
+            Pump();
+        }
+
+        public static void Back()
+        {
+            Frame.BackKey();
+            Pump();
+        }
+
+        /// <summary>The user leaves the app by the back key or ends it: Closing, then the app is gone.</summary>
+        public static void Close()
+        {
+            if (!IsRunning) return;
+            PhoneApplicationService.Current.RaiseClosing();
+            Terminate();
+        }
+
+        internal static void Terminate()
+        {
+            if (!IsRunning) return;
+            IsRunning = false;
+            Report("app", "closed");
+        }
+
+        /// <summary>Runs the UI thread until the app has nothing more to do for a moment (web answers included).</summary>
+        public static void Pump()
+        {
+            Dispatcher.RunUntilIdle(TimeSpan.FromMilliseconds(300));
+        }
+
+        /// <summary>Lets time pass on the phone's clock (timers and animations run), then settles.</summary>
+        public static void Wait(TimeSpan span)
+        {
+            Dispatcher.Advance(span);
+            Pump();
+        }
+
+        /// <summary>A named element of the current page (its own names first, then those of the controls in it).</summary>
+        public static FrameworkElement Find(string name)
+        {
+            PhoneApplicationPage page = Page;
+            if (page == null) return null;
+            var named = page.FindName(name) as FrameworkElement;
+            return named ?? Descendants(page).FirstOrDefault(e => e.Name == name);
+        }
+
+        private static FrameworkElement Require(string name)
+        {
+            FrameworkElement element = Find(name);
+            if (element == null) throw new ArgumentException("No element named " + name + " on this page");
+            return element;
+        }
+
+        public static void Tap(string name)
+        {
+            Require(name).RaiseTap();
+            Pump();
+        }
+
+        public static void Swipe(string name, double dx, double dy)
+        {
+            Require(name).RaiseSwipe(dx, dy);
+            Pump();
+        }
+
+        public static void Type(string name, string text)
+        {
+            var box = Require(name) as TextBox;
+            if (box == null) throw new ArgumentException(name + " is no text box");
+            box.Text = text;
+            Pump();
+        }
+
+        internal static IEnumerable<FrameworkElement> Descendants(FrameworkElement root)
+        {
+            foreach (UIElement child in root.TreeChildren())
+            {
+                var element = child as FrameworkElement;
+                if (element == null) continue;
+                yield return element;
+                foreach (FrameworkElement below in Descendants(element)) yield return below;
+            }
+        }
+
+        /// <summary>The current page as text: each named element with its type, visibility and what it shows.</summary>
+        public static List<string> Show()
+        {
+            var lines = new List<string>();
+            PhoneApplicationPage page = Page;
+            if (page == null) return lines;
+            lines.Add("page " + Frame.CurrentSource.OriginalString + " (" + page.GetType().Name + ")");
+            Describe(page, 1, lines, true);
+            return lines;
+        }
+
+        private static void Describe(FrameworkElement element, int depth, List<string> lines, bool shown)
+        {
+            foreach (UIElement child in element.TreeChildren())
+            {
+                var fe = child as FrameworkElement;
+                if (fe == null) continue;
+                bool visible = shown && fe.Visibility == Visibility.Visible && fe.Opacity > 0;
+                string what = What(fe);
+                bool listed = !string.IsNullOrEmpty(fe.Name) || (what.Length > 0 && (fe is TextBlock || fe is ContentControl));
+                if (listed)
+                {
+                    lines.Add(new string(' ', depth * 2) + (string.IsNullOrEmpty(fe.Name) ? "-" : fe.Name) + " : " + fe.GetType().Name +
+                        (visible ? "" : " (hidden)") + (what.Length > 0 ? " " + what.Replace("\n", "\\n") : ""));
+                }
+                Describe(fe, listed ? depth + 1 : depth, lines, visible);
+            }
+        }
+
+        private static string What(FrameworkElement element)
+        {
+            var parts = new List<string>();
+            var text = element as TextBlock;
+            if (text != null && !string.IsNullOrEmpty(text.Text)) parts.Add("\"" + text.Text + "\"");
+            var box = element as TextBox;
+            if (box != null) parts.Add("text=\"" + box.Text + "\"");
+            var content = element as ContentControl;
+            if (content != null && content.Content is string) parts.Add("\"" + content.Content + "\"");
+            PropertyInfo isChecked = element.GetType().GetProperty("IsChecked");
+            if (isChecked != null) parts.Add(Equals(isChecked.GetValue(element), true) ? "[checked]" : "[unchecked]");
+            var control = element as Control;
+            if (control != null && !control.IsEnabled) parts.Add("(disabled)");
+            var image = element as Image;
+            if (image != null && image.Source != null) parts.Add("source=" + image.Source);
+            var transform = element.RenderTransform as CompositeTransform;
+            if (transform != null && (transform.TranslateX != 0 || transform.TranslateY != 0 || transform.Rotation != 0))
+                parts.Add(string.Format(CultureInfo.InvariantCulture, "transform(x={0:0.#}, y={1:0.#}, rotation={2:0.#})", transform.TranslateX, transform.TranslateY, transform.Rotation));
+            if (element.Opacity > 0 && element.Opacity < 1) parts.Add(string.Format(CultureInfo.InvariantCulture, "opacity={0:0.##}", element.Opacity));
+            return string.Join(" ", parts);
+        }
+    }
+}

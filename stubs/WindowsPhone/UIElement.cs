@@ -1,0 +1,474 @@
+// Stand-in of Silverlight's element base classes (System.Windows UIElement, FrameworkElement and their
+// value types): elements keep their properties, parent, names, resources and events; nothing is drawn,
+// and layout gives each element its set size (480 x 800 for the phone's screen).
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace System.Windows
+{
+    public enum Visibility { Visible, Collapsed }
+
+    public enum HorizontalAlignment { Left, Center, Right, Stretch }
+
+    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
+
+    public enum TextWrapping { NoWrap, Wrap }
+
+    public enum TextAlignment { Center, Left, Right, Justify }
+
+    public enum FontStyle { Normal, Italic }
+
+    public struct Thickness
+    {
+        public double Left { get; set; }
+        public double Top { get; set; }
+        public double Right { get; set; }
+        public double Bottom { get; set; }
+
+        public Thickness(double uniformLength) : this(uniformLength, uniformLength, uniformLength, uniformLength) { }
+
+        public Thickness(double left, double top, double right, double bottom) : this()
+        {
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+    }
+
+    public struct CornerRadius
+    {
+        public double TopLeft { get; set; }
+
+        public CornerRadius(double uniformRadius) : this()
+        {
+            TopLeft = uniformRadius;
+        }
+    }
+
+    public struct Point
+    {
+        public double X { get; set; }
+        public double Y { get; set; }
+
+        public Point(double x, double y) : this()
+        {
+            X = x;
+            Y = y;
+        }
+    }
+
+    public struct Size
+    {
+        public double Width { get; set; }
+        public double Height { get; set; }
+
+        public Size(double width, double height) : this()
+        {
+            Width = width;
+            Height = height;
+        }
+    }
+
+    public struct Rect
+    {
+        public double X { get; set; }
+        public double Y { get; set; }
+        public double Width { get; set; }
+        public double Height { get; set; }
+
+        public Rect(double x, double y, double width, double height) : this()
+        {
+            X = x;
+            Y = y;
+            Width = width;
+            Height = height;
+        }
+
+        public Rect(Point location, Size size) : this(location.X, location.Y, size.Width, size.Height) { }
+    }
+
+    public enum GridUnitType { Auto, Pixel, Star }
+
+    public struct GridLength
+    {
+        public double Value { get; private set; }
+        public GridUnitType GridUnitType { get; private set; }
+
+        public GridLength(double pixels) : this(pixels, GridUnitType.Pixel) { }
+
+        public GridLength(double value, GridUnitType type) : this()
+        {
+            Value = value;
+            GridUnitType = type;
+        }
+
+        public static GridLength Auto
+        {
+            get { return new GridLength(1, GridUnitType.Auto); }
+        }
+    }
+
+    public class RoutedEventArgs : EventArgs
+    {
+        public object OriginalSource { get; internal set; }
+    }
+
+    public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
+
+    public class PropertyPath
+    {
+        public string Path { get; private set; }
+
+        public PropertyPath(string path, params object[] pathParameters)
+        {
+            Path = path;
+        }
+    }
+
+    public class Setter
+    {
+        public string Property { get; set; }
+        public object Value { get; set; }
+    }
+
+    [Markup.ContentProperty("Setters")]
+    public class Style
+    {
+        public Type TargetType { get; set; }
+        public Style BasedOn { get; set; }
+        public List<Setter> Setters { get; private set; }
+
+        public Style()
+        {
+            Setters = new List<Setter>();
+        }
+
+        public Style(Type targetType) : this()
+        {
+            TargetType = targetType;
+        }
+    }
+
+    public class FrameworkTemplate : DependencyObject
+    {
+        /// <summary>The template's XAML, built anew by each LoadContent.</summary>
+        internal Xml.Linq.XElement Content { get; set; }
+        internal Dictionary<string, string> Namespaces { get; set; }
+        internal object Owner { get; set; }
+
+        internal DependencyObject Build()
+        {
+            return Content == null ? null : (DependencyObject)Markup.XamlLoader.LoadTemplate(this);
+        }
+    }
+
+    public class DataTemplate : FrameworkTemplate
+    {
+        public DependencyObject LoadContent()
+        {
+            return Build();
+        }
+    }
+
+    public class UIElement : DependencyObject
+    {
+        private Visibility visibility;
+        private double opacity = 1;
+
+        public Visibility Visibility
+        {
+            get { return visibility; }
+            set { visibility = value; }
+        }
+
+        public double Opacity
+        {
+            get { return opacity; }
+            set { opacity = value; }
+        }
+
+        public Transform RenderTransform { get; set; }
+        public Point RenderTransformOrigin { get; set; }
+        public bool IsHitTestVisible { get; set; }
+        public Size RenderSize { get; internal set; }
+        public Size DesiredSize { get; internal set; }
+        public Geometry Clip { get; set; }
+        public CacheMode CacheMode { get; set; }
+
+        public event EventHandler<GestureEventArgs> Tap;
+        public event EventHandler<GestureEventArgs> DoubleTap;
+        public event EventHandler<GestureEventArgs> Hold;
+        public event EventHandler<ManipulationStartedEventArgs> ManipulationStarted;
+        public event EventHandler<ManipulationDeltaEventArgs> ManipulationDelta;
+        public event EventHandler<ManipulationCompletedEventArgs> ManipulationCompleted;
+        public event MouseButtonEventHandler MouseLeftButtonDown;
+        public event MouseButtonEventHandler MouseLeftButtonUp;
+
+        public UIElement()
+        {
+            IsHitTestVisible = true;
+        }
+
+        public virtual void Measure(Size availableSize)
+        {
+            var fe = this as FrameworkElement;
+            double w = fe != null && !double.IsNaN(fe.Width) ? fe.Width : availableSize.Width;
+            double h = fe != null && !double.IsNaN(fe.Height) ? fe.Height : availableSize.Height;
+            DesiredSize = new Size(double.IsInfinity(w) ? 0 : w, double.IsInfinity(h) ? 0 : h);
+        }
+
+        public virtual void Arrange(Rect finalRect)
+        {
+            RenderSize = new Size(finalRect.Width, finalRect.Height);
+        }
+
+        public void UpdateLayout()
+        {
+        }
+
+        /// <summary>Host: a touch on this element. Tap runs up through the parents until one handles it.</summary>
+        public void RaiseTap()
+        {
+            var args = new GestureEventArgs { OriginalSource = this };
+            for (DependencyObject element = this; element != null; element = VisualTreeHelper.GetParent(element))
+            {
+                var ui = element as UIElement;
+                if (ui == null) continue;
+                if (ui.Tap != null) ui.Tap(ui, args);
+                if (args.Handled) break;
+            }
+            OnTapped();
+        }
+
+        /// <summary>What a tap does beside the Tap event (a button's Click, a check box's toggle).</summary>
+        internal virtual void OnTapped()
+        {
+        }
+
+        /// <summary>Host: a swipe over this element, raising the three manipulation events.</summary>
+        public void RaiseSwipe(double dx, double dy)
+        {
+            var translation = new Point(dx, dy);
+            if (ManipulationStarted != null)
+                ManipulationStarted(this, new ManipulationStartedEventArgs { OriginalSource = this });
+            if (ManipulationDelta != null)
+                ManipulationDelta(this, new ManipulationDeltaEventArgs
+                {
+                    OriginalSource = this,
+                    DeltaManipulation = new ManipulationDelta { Translation = translation, Scale = new Point(1, 1) },
+                    CumulativeManipulation = new ManipulationDelta { Translation = translation, Scale = new Point(1, 1) }
+                });
+            if (ManipulationCompleted != null)
+                ManipulationCompleted(this, new ManipulationCompletedEventArgs
+                {
+                    OriginalSource = this,
+                    TotalManipulation = new ManipulationDelta { Translation = translation, Scale = new Point(1, 1) },
+                    FinalVelocities = new ManipulationVelocities { LinearVelocity = new Point(dx * 10, dy * 10) },
+                    IsInertial = true
+                });
+        }
+    }
+
+    public class FrameworkElement : UIElement
+    {
+        private object dataContext;
+        private bool dataContextSet;
+        private ResourceDictionary resources;
+        private Style style;
+
+        /// <summary>Names registered by the XAML this element was loaded from.</summary>
+        internal Dictionary<string, object> NameScope;
+
+        /// <summary>{Binding} values of this element: the property and its binding.</summary>
+        internal List<KeyValuePair<Reflection.PropertyInfo, Binding>> Bindings;
+
+        internal bool IsLoaded;
+
+        public string Name { get; set; }
+        public double Width { get; set; }
+        public double Height { get; set; }
+        public double MinWidth { get; set; }
+        public double MinHeight { get; set; }
+        public double MaxWidth { get; set; }
+        public double MaxHeight { get; set; }
+        public Thickness Margin { get; set; }
+        public HorizontalAlignment HorizontalAlignment { get; set; }
+        public VerticalAlignment VerticalAlignment { get; set; }
+        public object Tag { get; set; }
+        public FlowDirection FlowDirection { get; set; }
+        public DependencyObject Parent { get; internal set; }
+
+        public event RoutedEventHandler Loaded;
+        public event RoutedEventHandler Unloaded;
+        public event SizeChangedEventHandler SizeChanged;
+
+        public FrameworkElement()
+        {
+            Width = double.NaN;
+            Height = double.NaN;
+            MaxWidth = double.PositiveInfinity;
+            MaxHeight = double.PositiveInfinity;
+        }
+
+        public double ActualWidth
+        {
+            get { return !double.IsNaN(Width) ? Width : RenderSize.Width; }
+        }
+
+        public double ActualHeight
+        {
+            get { return !double.IsNaN(Height) ? Height : RenderSize.Height; }
+        }
+
+        public object DataContext
+        {
+            get
+            {
+                if (dataContextSet) return dataContext;
+                var parent = Parent as FrameworkElement;
+                return parent == null ? null : parent.DataContext;
+            }
+            set
+            {
+                dataContext = value;
+                dataContextSet = true;
+                Markup.XamlLoader.UpdateBindings(this);
+            }
+        }
+
+        public ResourceDictionary Resources
+        {
+            get
+            {
+                if (resources == null) resources = new ResourceDictionary { Owner = this };
+                return resources;
+            }
+            set
+            {
+                resources = value;
+                resources.Owner = this;
+            }
+        }
+
+        internal bool HasResources
+        {
+            get { return resources != null; }
+        }
+
+        public Style Style
+        {
+            get { return style; }
+            set
+            {
+                style = value;
+                Markup.XamlLoader.ApplyStyle(this, value);
+            }
+        }
+
+        public object FindName(string name)
+        {
+            for (DependencyObject element = this; element != null; element = VisualTreeHelper.GetParent(element))
+            {
+                var fe = element as FrameworkElement;
+                object found;
+                if (fe != null && fe.NameScope != null && fe.NameScope.TryGetValue(name, out found))
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>The element's children in the tree (panel children, content, items).</summary>
+        internal virtual IEnumerable<UIElement> TreeChildren()
+        {
+            yield break;
+        }
+
+        internal void Adopt(object child)
+        {
+            var element = child as FrameworkElement;
+            if (element == null) return;
+            element.Parent = this;
+            if (IsLoaded && !element.IsLoaded) element.RaiseLoaded();
+        }
+
+        internal void Disown(object child)
+        {
+            var element = child as FrameworkElement;
+            if (element == null || element.Parent != this) return;
+            element.Parent = null;
+            if (element.IsLoaded) element.RaiseUnloaded();
+        }
+
+        internal void RaiseLoaded()
+        {
+            IsLoaded = true;
+            Markup.XamlLoader.UpdateBindings(this);
+            OnLoaded();
+            if (Loaded != null) Loaded(this, new RoutedEventArgs { OriginalSource = this });
+            foreach (UIElement child in new List<UIElement>(TreeChildren()))
+            {
+                var fe = child as FrameworkElement;
+                if (fe != null && !fe.IsLoaded) fe.RaiseLoaded();
+            }
+        }
+
+        internal virtual void OnLoaded()
+        {
+        }
+
+        internal void RaiseUnloaded()
+        {
+            IsLoaded = false;
+            foreach (UIElement child in new List<UIElement>(TreeChildren()))
+            {
+                var fe = child as FrameworkElement;
+                if (fe != null && fe.IsLoaded) fe.RaiseUnloaded();
+            }
+            if (Unloaded != null) Unloaded(this, new RoutedEventArgs { OriginalSource = this });
+        }
+
+        public override void Arrange(Rect finalRect)
+        {
+            base.Arrange(finalRect);
+            if (SizeChanged != null) SizeChanged(this, new SizeChangedEventArgs { NewSize = RenderSize });
+        }
+    }
+
+    public enum FlowDirection { LeftToRight, RightToLeft }
+
+    public class SizeChangedEventArgs : RoutedEventArgs
+    {
+        public Size NewSize { get; internal set; }
+    }
+
+    public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
+
+    public class ResourceDictionary : Dictionary<object, object>
+    {
+        internal FrameworkElement Owner { get; set; }
+
+        /// <summary>A key not held here is looked up in the parents' resources, the application's, then the phone theme's.</summary>
+        public new object this[object key]
+        {
+            get
+            {
+                object value;
+                if (TryGetValue(key, out value)) return value;
+                return Markup.XamlLoader.FindResource(Owner == null ? null : VisualTreeHelper.GetParent(Owner), key as string, this);
+            }
+            set { base[key] = value; }
+        }
+    }
+
+    public class CacheMode
+    {
+    }
+
+    public class BitmapCache : CacheMode
+    {
+    }
+}

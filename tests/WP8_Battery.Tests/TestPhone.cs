@@ -1,0 +1,48 @@
+using System;
+using System.IO.IsolatedStorage;
+using System.Windows;
+using PhoneHost;
+
+namespace WP8_Battery.Tests
+{
+    /// <summary>A new phone for one test: empty storage, English, the default device values, its own internet.</summary>
+    public sealed class TestPhone : IDisposable
+    {
+        public TestWeb Web { get; private set; }
+
+        public TestPhone()
+        {
+            Web = new TestWeb();
+            WipeStorage();
+            Phone.SetCulture("en-US");
+            Phone.SetNetwork("wifi");
+            Phone.SetBattery(80, false, TimeSpan.FromHours(10));
+        }
+
+        public Application Launch(string uri = null)
+        {
+            return Phone.Launch(typeof(App).Assembly, uri);
+        }
+
+        /// <summary>The app is closed by the user and started again, as a new process.</summary>
+        public Application Restart(string uri = null)
+        {
+            Phone.Close();
+            return Launch(uri);
+        }
+
+        private static void WipeStorage()
+        {
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                store.Remove();
+        }
+
+        public void Dispose()
+        {
+            Phone.Close();
+            Phone.SetCulture("en-US");
+            Web.Dispose();
+            WipeStorage();
+        }
+    }
+}
