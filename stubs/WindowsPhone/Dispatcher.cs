@@ -173,4 +173,49 @@ namespace System.Windows.Threading
             RunPending();
         }
     }
+
+    /// <summary>Ticks on the UI thread each Interval of the phone's clock while enabled.</summary>
+    public class DispatcherTimer
+    {
+        private int run;
+
+        public TimeSpan Interval { get; set; }
+        public event EventHandler Tick;
+
+        public bool IsEnabled
+        {
+            get { return run > 0 && running; }
+            set
+            {
+                if (value) Start();
+                else Stop();
+            }
+        }
+
+        private bool running;
+
+        public void Start()
+        {
+            if (running) return;
+            running = true;
+            int thisRun = ++run;
+            Schedule(thisRun);
+        }
+
+        public void Stop()
+        {
+            running = false;
+            run++;
+        }
+
+        private void Schedule(int thisRun)
+        {
+            Deployment.Current.Dispatcher.Post(() =>
+            {
+                if (!running || run != thisRun) return;
+                Schedule(thisRun);
+                if (Tick != null) Tick(this, EventArgs.Empty);
+            }, Interval > TimeSpan.Zero ? Interval : TimeSpan.FromMilliseconds(1));
+        }
+    }
 }

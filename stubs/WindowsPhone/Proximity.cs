@@ -26,7 +26,7 @@ namespace Windows.Networking.Proximity
         {
             return Task.Run<IReadOnlyList<PeerInformation>>(() =>
             {
-                if (!bluetoothOn) throw new System.Runtime.InteropServices.COMException("Bluetooth is off", unchecked((int)0x8007048F));
+                if (!bluetoothOn) throw new global::System.Runtime.InteropServices.COMException("Bluetooth is off", unchecked((int)0x8007048F));
                 return new List<PeerInformation>();
             });
         }
