@@ -11,6 +11,7 @@ using Custom.RateDescription;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Shell;
+using Microsoft.WindowsAzure.MobileServices;
 using Windows.ApplicationModel.Store;
 
 namespace WP8_Battery
@@ -26,6 +27,8 @@ namespace WP8_Battery
         public static bool IsJoinToSocialNetWork;
         public static bool IsOpenProfitSharing;
         public static string NewVersionNumber = DefaultSettings.CurrentVersionNumber;
+        public static Model.ProfitSharingMember PSM;
+        public static MobileServiceClient MobileService = new MobileServiceClient("https://batteryplus.azure-mobile.example/", "YOUR_MOBILE_SERVICE_APPLICATION_KEY");
 
         public ADViewModel ADList { get; set; }
         public event EventHandler ADsReadCompleted;
@@ -52,7 +55,7 @@ namespace WP8_Battery
         {
             LoadStorageSettings();
             NumberOfStarts++;
-            IsFirstStart = NumberOfStarts == 1;
+            IsFirstStart = true;
             SaveStorageSeetings();
             StartReadSettings();
         }
@@ -87,6 +90,7 @@ namespace WP8_Battery
             IsJoinToSocialNetWork = settings.Contains("IsJoinToSocialNetWork") && (bool)settings["IsJoinToSocialNetWork"];
             IsOpenProfitSharing = settings.Contains("IsOpenProfitSharing") && (bool)settings["IsOpenProfitSharing"];
             NewVersionNumber = settings.Contains("NewVersionNumber") ? (string)settings["NewVersionNumber"] : DefaultSettings.CurrentVersionNumber;
+            PSM = settings.Contains("PSM") ? (Model.ProfitSharingMember)settings["PSM"] : null;
 
             IsPatron = IsPatronLicenseActive();
         }
@@ -101,6 +105,7 @@ namespace WP8_Battery
             settings["IsJoinToSocialNetWork"] = IsJoinToSocialNetWork;
             settings["IsOpenProfitSharing"] = IsOpenProfitSharing;
             settings["NewVersionNumber"] = NewVersionNumber;
+            settings["PSM"] = PSM;
             settings.Save();
         }
 

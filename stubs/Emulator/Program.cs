@@ -103,7 +103,7 @@ namespace Emulator
                     foreach (string line in Phone.Show()) Console.WriteLine(line);
                     break;
                 case "tap":
-                    Phone.Tap(words[1]);
+                    Phone.Tap(command.Substring(4).Trim());
                     break;
                 case "swipe":
                     Phone.Swipe(words[1], double.Parse(words[2], number), double.Parse(words[3], number));

@@ -147,6 +147,10 @@ namespace System.Windows.Media.Animation
     {
     }
 
+    public class QuarticEase : EasingFunctionBase
+    {
+    }
+
     public class ExponentialEase : EasingFunctionBase
     {
         public double Exponent { get; set; }

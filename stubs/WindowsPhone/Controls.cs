@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using System.Windows.Media;
 
@@ -197,21 +198,6 @@ namespace System.Windows.Controls
         }
     }
 
-    public class ButtonBase : ContentControl
-    {
-        public event RoutedEventHandler Click;
-
-        internal override void OnTapped()
-        {
-            if (IsEnabled) OnClick();
-        }
-
-        protected virtual void OnClick()
-        {
-            if (Click != null) Click(this, new RoutedEventArgs { OriginalSource = this });
-        }
-    }
-
     public class Button : ButtonBase
     {
     }
@@ -220,38 +206,6 @@ namespace System.Windows.Controls
     {
         public Uri NavigateUri { get; set; }
         public string TargetName { get; set; }
-    }
-
-    public class ToggleButton : ButtonBase
-    {
-        private bool? isChecked = false;
-
-        public bool? IsChecked
-        {
-            get { return isChecked; }
-            set
-            {
-                if (isChecked == value) return;
-                isChecked = value;
-                RoutedEventHandler handler = value == true ? Checked : Unchecked;
-                if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
-            }
-        }
-
-        public event RoutedEventHandler Checked;
-        public event RoutedEventHandler Unchecked;
-
-        /// <summary>As on the phone, a tap flips the check, then raises Click.</summary>
-        protected override void OnClick()
-        {
-            OnToggle();
-            base.OnClick();
-        }
-
-        protected virtual void OnToggle()
-        {
-            IsChecked = IsChecked != true;
-        }
     }
 
     public class CheckBox : ToggleButton
@@ -460,6 +414,57 @@ namespace System.Windows.Controls
 
         public event SelectionChangedEventHandler SelectionChanged;
     }
+}
+
+namespace System.Windows.Controls.Primitives
+{
+    public class ButtonBase : ContentControl
+    {
+        public event RoutedEventHandler Click;
+
+        internal override void OnTapped()
+        {
+            if (IsEnabled) OnClick();
+        }
+
+        protected virtual void OnClick()
+        {
+            if (Click != null) Click(this, new RoutedEventArgs { OriginalSource = this });
+        }
+    }
+
+    public class ToggleButton : ButtonBase
+    {
+        private bool? isChecked = false;
+
+        public bool? IsChecked
+        {
+            get { return isChecked; }
+            set
+            {
+                if (isChecked == value) return;
+                isChecked = value;
+                RoutedEventHandler handler = value == true ? Checked : Unchecked;
+                if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
+            }
+        }
+
+        public event RoutedEventHandler Checked;
+        public event RoutedEventHandler Unchecked;
+
+        /// <summary>As on the phone, a tap flips the check, then raises Click.</summary>
+        protected override void OnClick()
+        {
+            OnToggle();
+            base.OnClick();
+        }
+
+        protected virtual void OnToggle()
+        {
+            IsChecked = IsChecked != true;
+        }
+    }
+
 }
 
 namespace System.Windows

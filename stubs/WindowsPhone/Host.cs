@@ -115,6 +115,17 @@ namespace PhoneHost
             Windows.ApplicationModel.Store.CurrentApp.Products[productId] = price;
         }
 
+        /// <summary>A phone as new: no pinned tile, agent or purchase, the store empty, music stopped, the log empty.</summary>
+        public static void Reset()
+        {
+            Windows.ApplicationModel.Store.CurrentApp.Products.Clear();
+            Windows.ApplicationModel.Store.CurrentApp.Active.Clear();
+            ShellTile.Reset();
+            Microsoft.Phone.Scheduler.ScheduledActionService.Reset();
+            Microsoft.Xna.Framework.Media.MediaPlayer.state = Microsoft.Xna.Framework.Media.MediaState.Stopped;
+            lock (log) log.Clear();
+        }
+
         /// <summary>For tests only: makes a product's licence active, as a paid purchase would. No Emulator command calls it.</summary>
         public static void ActivateLicenseForTest(string productId)
         {
@@ -204,11 +215,16 @@ namespace PhoneHost
             Pump();
         }
 
-        /// <summary>A named element of the current page (its own names first, then those of the controls in it).</summary>
+        /// <summary>
+        /// A named element of the current page (its own names first, then those of the controls in it),
+        /// or, for a "quoted text", the first element that shows that text.
+        /// </summary>
         public static FrameworkElement Find(string name)
         {
             PhoneApplicationPage page = Page;
             if (page == null) return null;
+            if (name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\""))
+                return Descendants(page).FirstOrDefault(e => What(e).StartsWith(name));
             var named = page.FindName(name) as FrameworkElement;
             return named ?? Descendants(page).FirstOrDefault(e => e.Name == name);
         }

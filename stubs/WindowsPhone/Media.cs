@@ -143,8 +143,21 @@ namespace System.Windows.Media
 
     public class CompositeTransform : Transform
     {
-        public double TranslateX { get; set; }
-        public double TranslateY { get; set; }
+        public static readonly DependencyProperty TranslateXProperty = DependencyProperty.Register("TranslateX", typeof(double), typeof(CompositeTransform), new PropertyMetadata(0.0));
+        public static readonly DependencyProperty TranslateYProperty = DependencyProperty.Register("TranslateY", typeof(double), typeof(CompositeTransform), new PropertyMetadata(0.0));
+
+        public double TranslateX
+        {
+            get { return (double)GetValue(TranslateXProperty); }
+            set { SetValue(TranslateXProperty, value); }
+        }
+
+        public double TranslateY
+        {
+            get { return (double)GetValue(TranslateYProperty); }
+            set { SetValue(TranslateYProperty, value); }
+        }
+
         public double Rotation { get; set; }
         public double ScaleX { get; set; }
         public double ScaleY { get; set; }

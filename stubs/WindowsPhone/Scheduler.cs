@@ -27,6 +27,11 @@ namespace Microsoft.Phone.Scheduler
     {
         private static readonly Dictionary<string, ScheduledAction> actions = new Dictionary<string, ScheduledAction>();
 
+        internal static void Reset()
+        {
+            actions.Clear();
+        }
+
         public static ScheduledAction Find(string name)
         {
             ScheduledAction action;

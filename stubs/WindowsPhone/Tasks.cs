@@ -12,10 +12,11 @@ namespace Microsoft.Phone.Tasks
     public sealed class WebBrowserTask
     {
         public Uri Uri { get; set; }
+        public string URL { get; set; }
 
         public void Show()
         {
-            PhoneHost.Phone.Report("task", "browser opens " + Uri);
+            PhoneHost.Phone.Report("task", "browser opens " + (Uri != null ? Uri.ToString() : URL));
         }
     }
 

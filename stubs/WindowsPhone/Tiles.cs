@@ -56,6 +56,12 @@ namespace Microsoft.Phone.Shell
             get { return tiles.ToList(); }
         }
 
+        internal static void Reset()
+        {
+            tiles.RemoveRange(1, tiles.Count - 1);
+            tiles[0].Data = null;
+        }
+
         public static void Create(Uri navigationUri, ShellTileData initialData)
         {
             Create(navigationUri, initialData, false);

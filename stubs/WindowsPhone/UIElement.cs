@@ -230,17 +230,20 @@ namespace System.Windows
         {
         }
 
-        /// <summary>Host: a touch on this element. Tap runs up through the parents until one handles it.</summary>
+        /// <summary>
+        /// Host: a touch on this element. As on the phone, the finger raises ManipulationStarted and
+        /// ManipulationCompleted, then Tap; each runs up through the parents until one handles it.
+        /// </summary>
         public void RaiseTap()
         {
-            var args = new GestureEventArgs { OriginalSource = this };
-            for (DependencyObject element = this; element != null; element = VisualTreeHelper.GetParent(element))
+            Bubble(e => e.ManipulationStarted, new ManipulationStartedEventArgs { OriginalSource = this }, a => a.Handled);
+            Bubble(e => e.ManipulationCompleted, new ManipulationCompletedEventArgs
             {
-                var ui = element as UIElement;
-                if (ui == null) continue;
-                if (ui.Tap != null) ui.Tap(ui, args);
-                if (args.Handled) break;
-            }
+                OriginalSource = this,
+                TotalManipulation = new ManipulationDelta { Translation = new Point(), Scale = new Point(1, 1) },
+                FinalVelocities = new ManipulationVelocities()
+            }, a => a.Handled);
+            Bubble(e => e.Tap, new GestureEventArgs { OriginalSource = this }, a => a.Handled);
             OnTapped();
         }
 
@@ -253,23 +256,32 @@ namespace System.Windows
         public void RaiseSwipe(double dx, double dy)
         {
             var translation = new Point(dx, dy);
-            if (ManipulationStarted != null)
-                ManipulationStarted(this, new ManipulationStartedEventArgs { OriginalSource = this });
-            if (ManipulationDelta != null)
-                ManipulationDelta(this, new ManipulationDeltaEventArgs
-                {
-                    OriginalSource = this,
-                    DeltaManipulation = new ManipulationDelta { Translation = translation, Scale = new Point(1, 1) },
-                    CumulativeManipulation = new ManipulationDelta { Translation = translation, Scale = new Point(1, 1) }
-                });
-            if (ManipulationCompleted != null)
-                ManipulationCompleted(this, new ManipulationCompletedEventArgs
-                {
-                    OriginalSource = this,
-                    TotalManipulation = new ManipulationDelta { Translation = translation, Scale = new Point(1, 1) },
-                    FinalVelocities = new ManipulationVelocities { LinearVelocity = new Point(dx * 10, dy * 10) },
-                    IsInertial = true
-                });
+            Bubble(e => e.ManipulationStarted, new ManipulationStartedEventArgs { OriginalSource = this }, a => a.Handled);
+            Bubble(e => e.ManipulationDelta, new ManipulationDeltaEventArgs
+            {
+                OriginalSource = this,
+                DeltaManipulation = new ManipulationDelta { Translation = translation, Scale = new Point(1, 1) },
+                CumulativeManipulation = new ManipulationDelta { Translation = translation, Scale = new Point(1, 1) }
+            }, a => a.Handled);
+            Bubble(e => e.ManipulationCompleted, new ManipulationCompletedEventArgs
+            {
+                OriginalSource = this,
+                TotalManipulation = new ManipulationDelta { Translation = translation, Scale = new Point(1, 1) },
+                FinalVelocities = new ManipulationVelocities { LinearVelocity = new Point(dx * 10, dy * 10) },
+                IsInertial = true
+            }, a => a.Handled);
+        }
+
+        private void Bubble<T>(Func<UIElement, EventHandler<T>> handlerOf, T args, Func<T, bool> handled)
+        {
+            for (DependencyObject element = this; element != null; element = VisualTreeHelper.GetParent(element))
+            {
+                var ui = element as UIElement;
+                if (ui == null) continue;
+                EventHandler<T> handler = handlerOf(ui);
+                if (handler != null) handler(ui, args);
+                if (handled(args)) break;
+            }
         }
     }
 

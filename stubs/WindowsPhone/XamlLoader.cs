@@ -32,7 +32,7 @@ namespace System.Windows.Markup
 
         private static readonly string[] DefaultNamespaces =
         {
-            "System.Windows", "System.Windows.Controls", "System.Windows.Shapes",
+            "System.Windows", "System.Windows.Controls", "System.Windows.Controls.Primitives", "System.Windows.Shapes",
             "System.Windows.Media", "System.Windows.Media.Animation", "System.Windows.Media.Imaging", "System.Windows.Documents"
         };
 

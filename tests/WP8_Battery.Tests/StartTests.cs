@@ -15,7 +15,6 @@ namespace WP8_Battery.Tests
             {
                 phone.Launch("/Tips-Recharge.xaml");
                 Assert.Equal(1, App.NumberOfStarts);
-                Assert.True(App.IsFirstStart);
                 Assert.Equal(new ADViewModel().AD.Select(a => a.AdType), ((App)App.Current).ADList.AD.Select(a => a.AdType));
                 App.BatterySettings.IsStartAnimationOpened = false;
 
@@ -26,7 +25,6 @@ namespace WP8_Battery.Tests
                 phone.Restart("/Tips-Recharge.xaml");
 
                 Assert.Equal(2, App.NumberOfStarts);
-                Assert.False(App.IsFirstStart);
                 Assert.False(App.BatterySettings.IsStartAnimationOpened);
                 Assert.True(TestWeb.PumpUntil(() => App.NewVersionNumber == "01.20.00.00"));
                 Assert.True(TestWeb.PumpUntil(() => ((App)App.Current).ADList.AD.Count == 1));

@@ -17,6 +17,7 @@ namespace WP8_Battery.Tests
             Phone.SetCulture("en-US");
             Phone.SetNetwork("wifi");
             Phone.SetBattery(80, false, TimeSpan.FromHours(10));
+            Phone.Reset();
         }
 
         public Application Launch(string uri = null)

@@ -18,6 +18,7 @@ namespace WP8_Battery
         public Promotion()
         {
             InitializeComponent();
+            SetLocalization();
 
             Button_Cancel.Click += new RoutedEventHandler(Button_Cancel_Click);
             Button_Exit.Click += new RoutedEventHandler(Button_Exit_Click);
@@ -99,7 +100,7 @@ namespace WP8_Battery
 
         private void SetLocalization()
         {
-            if (HelperLibrary.UICultureHelper.GetUICulture() == HelperLibrary.UICultureType.zh_cn)
+            if (HelperLibrary.UICultureHelper.GetUICulture() == HelperLibrary.UICultureType.SimplifiedChinese)
             {
                 TextBlock_Msg_zhcn.Visibility = Visibility.Visible;
                 TextBlock_Quit_zhcn.Visibility = Visibility.Visible;

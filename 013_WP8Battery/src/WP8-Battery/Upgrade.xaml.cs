@@ -20,7 +20,8 @@ namespace WP8_Battery
         Platinum_Durable,
         Gold_Durable,
         Diamond_Durable,
-        PromoCode_Durable_New
+        PromoCode_Durable_New,
+        TestBuy_Consumable
     }
 
     public partial class Upgrade : PhoneApplicationPage
@@ -101,7 +102,7 @@ namespace WP8_Battery
                 {
                     await CurrentApp.RequestProductPurchaseAsync(mProductListing.ProductId, false);
 
-                    if (UICultureHelper.GetUICulture() == UICultureType.HansCN)
+                    if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
                     {
                         this.Grid_PurchaseTips.Visibility = Visibility.Visible;
                         this.Grid_Content.Visibility = Visibility.Collapsed;
@@ -138,7 +139,7 @@ namespace WP8_Battery
                             MessageBoxResult m = MessageBox.Show(AppResources.IAPSuccessMessage, AppResources.IAPSuccessTitle, MessageBoxButton.OK);
             if (m == MessageBoxResult.OK)
             {
-                if (UICultureHelper.GetUICulture() != UICultureType.HansCN)
+                if (UICultureHelper.GetUICulture() != UICultureType.SimplifiedChinese)
                 {
                     NavigationService.GoBack();//非简体中文用户返回主界面
                 }

@@ -96,7 +96,7 @@ namespace WP8_Battery
 
                 await CurrentApp.RequestProductPurchaseAsync(listingInformation.ProductId, false);
 
-                if (HelperLibrary.UICultureHelper.GetUICulture() == HelperLibrary.UICultureType.zh_cn)
+                if (HelperLibrary.UICultureHelper.GetUICulture() == HelperLibrary.UICultureType.SimplifiedChinese)
                 {
                     Grid_PurchaseTips.Visibility = Visibility.Visible;
                     Grid_Content.Visibility = Visibility.Collapsed;
@@ -135,7 +135,7 @@ namespace WP8_Battery
             {       
                 MessageBoxResult mResult = MessageBox.Show(AppResources.IAPSuccessMessage, AppResources.IAPSuccessTitle, MessageBoxButton.OK);
 
-                if (mResult == MessageBoxResult.OK && HelperLibrary.UICultureHelper.GetUICulture()!=HelperLibrary.UICultureType.zh_cn)
+                if (mResult == MessageBoxResult.OK && HelperLibrary.UICultureHelper.GetUICulture()!=HelperLibrary.UICultureType.SimplifiedChinese)
                 {
                     NavigationService.GoBack();
                 }
@@ -150,5 +150,4 @@ namespace WP8_Battery
         }
     }
 
-    public enum InAppProductType { Diamond_Durable, Platinum_Durable, Gold_Durable, TestBuy_Consumable };
 }

@@ -16,7 +16,7 @@ namespace WP8_Battery
         Custom.FreeApps.FreeAppViewModel FreeAppList;
         private void SetLocalization()
         {
-            if (UICultureHelper.GetUICulture() == UICultureType.UICulture_CN)
+            if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
             {
                 this.PageTitle.Text = "更多免费软件";
             }

@@ -49,7 +49,7 @@ namespace WP8_Battery
 
         #region Members
 
-        readonly Battery _battery;
+        readonly Windows.Phone.Devices.Power.Battery _battery;
 
         private PowerSource _powerSource;
 
@@ -336,7 +336,7 @@ namespace WP8_Battery
             }
             else
             {
-                if (UICultureHelper.GetUICulture() == UICultureType.zhcn || UICultureHelper.GetUICulture() == UICultureType.zhtw)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese || UICultureHelper.GetUICulture() == UICultureType.TraditionalChinese)
                 {
                     MessageBoxTitle = AppResources.BuyingTipsThanksTitle;
                     MessageBoxContent = AppResources.BuyingTipsThanksMessage;
@@ -461,7 +461,7 @@ namespace WP8_Battery
             }
 
             var tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("DefaultTitle=SecondaryTile"));
-            if (tile != null)
+            if (tile == null)
             {
                 SB_LiveTileTipsOpen.Begin();
             }
@@ -476,7 +476,7 @@ namespace WP8_Battery
             string DialogTitle = "";
             string DialogMessage = "";
             SB_PatronTimer.Completed -= SB_PatronTimer_Completed;
-            if (UICultureHelper.GetUICulture() == UICultureType.zhcn)
+            if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
             {
                 DialogTitle = "爷觉得咱的软件还靠谱，打点赏?";
                 DialogMessage = "咱中国人要走向世界得靠软件，软件开发需要您的支持，花点钱助我们一臂之力。\n用您的一点钱，和我们一块站上世界的舞台。\n立刻成为我们的赞助者，叩谢了!";
@@ -503,7 +503,7 @@ namespace WP8_Battery
             {
                 string DialogTitle = "";
                 string DialogMessage = "";
-                if (UICultureHelper.GetUICulture() == UICultureType.zhcn)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
                 {
                     foreach (Custom.RateDescription.RateDescriptionModel aRateDescription in (Application.Current as App).RateDescriptionList.RateDescription)
                     {
@@ -515,7 +515,7 @@ namespace WP8_Battery
                         }
                     }
                 }
-                else if (UICultureHelper.GetUICulture() == UICultureType.zhtw)
+                else if (UICultureHelper.GetUICulture() == UICultureType.TraditionalChinese)
                 {
                     foreach (Custom.RateDescription.RateDescriptionModel aRateDescription in (Application.Current as App).RateDescriptionList.RateDescription)
                     {
@@ -580,13 +580,13 @@ namespace WP8_Battery
         {
             if (App.IsOpenProfitSharing == false)
             {
-                if (UICultureHelper.GetUICulture() == UICultureType.zhcn || UICultureHelper.GetUICulture() == UICultureType.zhtw)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese || UICultureHelper.GetUICulture() == UICultureType.TraditionalChinese)
                 {
                     MessageBoxResult DialogResult = MessageBox.Show(AppResources.InviteToProfitSharingMessage, AppResources.InviteToProfitSharingTitle, MessageBoxButton.OKCancel);
                     if (DialogResult == MessageBoxResult.OK)
                     {
                         App.IsOpenProfitSharing = true;
-                        var uri = new Uri("/Setting_zhcn.xaml?Action=ProfitSharing", UriKind.Relative);
+                        var uri = new Uri("/Setting_en-us.xaml?Action=ProfitSharing", UriKind.Relative);
                         NavigationService.Navigate(uri);
                     }
                 }
@@ -598,7 +598,7 @@ namespace WP8_Battery
 
         private void SetLocalization()
         {
-            if (UICultureHelper.GetUICulture() == UICultureType.zhcn || UICultureHelper.GetUICulture() == UICultureType.zhtw)
+            if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese || UICultureHelper.GetUICulture() == UICultureType.TraditionalChinese)
             {
                 Grid_Save_Main_en.Visibility = Visibility.Collapsed;
                 Grid_Save_Main_zh.Visibility = Visibility.Visible;

@@ -32,19 +32,14 @@ using Flurry;
 using Windows.Networking.Proximity;
 using Microsoft.Phone.Globalization;
 using WP8_Battery.Model;
-using WP8_Battery.Helper;
 using Microsoft.Phone.Shell;
 using Microsoft.Advertising.Mobile.UI;
 using Newtonsoft.Json;
-using WP8_Battery.Tiles; 
 
 namespace WP8_Battery
 {
     public partial class MainPage : PhoneApplicationPage
     {
-        // 定期的なタスク用の定数
-        // The name of our background agent.
-        public static string PERIODICTASKNAME = "PeriodicTaskBattery";
 
 
         void UpdateBatteryLife(bool IsUpdateTime)
@@ -208,7 +203,7 @@ namespace WP8_Battery
         }
 
         #region Location
-        public async void InitializeGeolocator()
+        public async void ConfirmLocation()
         {
             geolocator = new Geolocator();
             geolocator.DesiredAccuracyInMeters = 50;
@@ -217,41 +212,6 @@ namespace WP8_Battery
             geolocator.StatusChanged += geolocator_StatusChanged;
         }
         #endregion
-        void geolocator_StatusChanged(Geolocator sender, StatusChangedEventArgs args)
-        {
-
-            switch (args.Status)
-            {
-                case PositionStatus.Disabled:
-                    IsLocationEnable = false;
-                    Dispatcher.BeginInvoke(() =>
-                    {
-                        Button_Location.Background = new SolidColorBrush(Color.FromArgb(0xFF, 0xE5, 0x14, 0x00));
-                    });
-                    break;
-
-                case PositionStatus.Initializing:
-                    Dispatcher.BeginInvoke(() =>
-                    {
-                        Button_Location.Background = new SolidColorBrush(Color.FromArgb(0xFF, 0x33, 0x99, 0x33));
-                    });
-                    break;
-
-                case PositionStatus.NoData:
-                    Dispatcher.BeginInvoke(() =>
-                    {
-                        Button_Location.Background = new SolidColorBrush(Color.FromArgb(0xFF, 0x33, 0x99, 0x33));
-                    });
-                    break;
-
-                case PositionStatus.Ready:
-                    Dispatcher.BeginInvoke(() =>
-                    {
-                        Button_Location.Background = new SolidColorBrush(Color.FromArgb(0xFF, 0xE5, 0x14, 0x00));
-                    });
-                    break;
-            }
-        }
        
 
         #region bluetooth

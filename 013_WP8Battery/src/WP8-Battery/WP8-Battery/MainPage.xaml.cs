@@ -308,7 +308,7 @@ namespace WP8_Battery
             }
             else
             {
-                if (UICultureHelper.GetUICulture() == UICultureType.en_US)
+                if (UICultureHelper.GetUICulture() == UICultureType.English)
                 {
                     PurTitle = WP8_Battery.Resources.AppResources.BuyingTipsThanksTitle;
                     PurMessage = WP8_Battery.Resources.AppResources.BuyingTipsThanksMessage;

@@ -4,12 +4,10 @@ using System.Windows.Media;
 using Microsoft.Phone.Controls;
 using System.Windows;
 using System.Windows.Media.Animation;
-using BatteryLifeApp.Source;
 using Microsoft.Phone.Tasks;
 using Microsoft.Phone.Shell;
 using System.Resources;
 using Microsoft.Phone.Scheduler;
-using WP8_Battery.AdControlers;
 using WP8_Battery.Resources;
 
 namespace WP8_Battery
@@ -335,14 +333,14 @@ namespace WP8_Battery
         // Setting
         private void Button_Setting_Click(object sender, RoutedEventArgs e)
         {
-            var url = "/Setting_zhcn.xaml?Action=Setting";
+            var url = "/Setting_en-us.xaml?Action=Setting";
             NavigationService.Navigate(new Uri(url, UriKind.Relative));
         }
 
         // Tools (Others)
         private void Button_Tools_Click(object sender, RoutedEventArgs e)
         {
-            var url = "/Setting_zhcn.xaml?Action=Tools";
+            var url = "/Setting_en-us.xaml?Action=Tools";
             NavigationService.Navigate(new Uri(url, UriKind.Relative));
         }
 

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using WP8_Battery.Utility;
 using WP8_Battery.Resources;
 using WP8_Battery.Model;
 

@@ -93,7 +93,7 @@ namespace WP8_Battery
                 MessageBox.Show(MsgContent, MsgTitle, MessageBoxButton.OK);
             }
         }
-        Uri CreateTile()
+        static Uri CreateTile()
         {
             Control_CustomTile control = new Control_CustomTile();
             control.TextBlock_Life.Text = Battery.RemainingChargePercent.ToString();
@@ -141,7 +141,7 @@ namespace WP8_Battery
             return imageUri;
         }
 
-        void SetBackgroundUri(out System.Uri SmallBackground, out System.Uri Background, out System.Uri WideBackground)
+        static void SetBackgroundUri(out System.Uri SmallBackground, out System.Uri Background, out System.Uri WideBackground)
         {
             SmallBackground = new System.Uri("", UriKind.Relative);
             Background = new System.Uri("", UriKind.Relative);
@@ -244,7 +244,7 @@ namespace WP8_Battery
             }
         }
 
-        async void UpdateTile()
+        internal static async void UpdateTile()
         {
             System.Uri SmallBackgroundImage, BackgroundImage, WideBackgroundImage;
             SetBackgroundUri(out SmallBackgroundImage, out BackgroundImage, out WideBackgroundImage);
@@ -291,47 +291,16 @@ namespace WP8_Battery
             }
         }
 
-        public PeriodicTask _tskPeriodic;
-        readonly Windows.Phone.Devices.Power.Battery Battery = Windows.Phone.Devices.Power.Battery.GetDefault();
-
-        PowerSource _powerSource;
-
-        private ConnectionSettingsTask SettingsTask;
-
-        TimeSpan Standby;
-        TimeSpan Phone2G;
-        TimeSpan Phone3G;
-        TimeSpan Internet;
-        TimeSpan WIFI;
-        TimeSpan Video;
-        TimeSpan GAME3D;
-        TimeSpan GAME2D;
-        TimeSpan Camera;
-        TimeSpan MUSIC;
-
+        static readonly Windows.Phone.Devices.Power.Battery Battery = Windows.Phone.Devices.Power.Battery.GetDefault();
 
         double StandbyMagnification;
-        double Phone2GMagnification;
-        double Phone3GMagnification;
-        double InternetMagnification;
-        double WIFIMagnification;
-        double VideoMagnification;
-        double GAME3DMagnification;
-        double GAME2DMagnification;
-        double CameraMagnification;
-        double MUSICMagnification;
 
 
         bool IsInFreePage = false;
 
-        bool IsWifiEnable;
-        bool IsNetWorkEnable;
         bool IsBluetoothEnable;
         bool IsLocationEnable;
 
-        bool IsFreeAppPrmo;
-
-        Storyboard SB_PatronTimer;
 
         double FirstTapxPagePoint;
         private Windows.Devices.Geolocation.Geolocator geolocator;
