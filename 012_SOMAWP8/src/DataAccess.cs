@@ -78,6 +78,7 @@ namespace SOMAWP8
 				httpRequest.UseDefaultCredentials = true;
 				httpRequest.Method = "Get";
 				httpRequest.UserAgent = Globals.userAgent;
+				httpRequest.AllowReadStreamBuffering = true;
 
 				RequestState rs = new RequestState();
 				rs.httpRequest = httpRequest;

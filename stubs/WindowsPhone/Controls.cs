@@ -149,6 +149,50 @@ namespace System.Windows.Controls
         {
             return true;
         }
+
+        private FrameworkElement templateRoot;
+
+        protected object DefaultStyleKey { get; set; }
+        public ControlTemplate Template { get; set; }
+
+        /// <summary>Builds the template (by default the Template of the generic.xaml style for DefaultStyleKey), then OnApplyTemplate.</summary>
+        public bool ApplyTemplate()
+        {
+            if (templateRoot != null) return false;
+            if (Template == null && DefaultStyleKey != null) Markup.XamlLoader.ApplyStyle(this, Markup.XamlLoader.DefaultStyle(this, DefaultStyleKey));
+            templateRoot = Template == null ? null : Template.Build() as FrameworkElement;
+            if (templateRoot == null) return false;
+            Adopt(templateRoot);
+            OnApplyTemplate();
+            return true;
+        }
+
+        public virtual void OnApplyTemplate()
+        {
+        }
+
+        protected DependencyObject GetTemplateChild(string childName)
+        {
+            object child = null;
+            if (templateRoot != null) templateRoot.NameScope.TryGetValue(childName, out child);
+            return child as DependencyObject;
+        }
+
+        /// <summary>As on the phone, the template is applied before the control is loaded.</summary>
+        internal override void OnLoaded()
+        {
+            ApplyTemplate();
+        }
+
+        internal override IEnumerable<UIElement> TreeChildren()
+        {
+            if (templateRoot != null) yield return templateRoot;
+        }
+    }
+
+    public class ControlTemplate : FrameworkTemplate
+    {
+        public Type TargetType { get; set; }
     }
 
     [ContentProperty("Content")]
@@ -329,6 +373,7 @@ namespace System.Windows.Controls
         public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
     }
 
+    [ContentProperty("Child")]
     public class Border : FrameworkElement
     {
         private UIElement child;

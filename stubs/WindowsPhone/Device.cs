@@ -81,7 +81,7 @@ namespace Microsoft.Phone.Info
     {
         internal static string deviceId = "battery-plus-phone";
 
-        /// <summary>Only DeviceUniqueId: the bytes of the host's device id.</summary>
+        /// <summary>DeviceUniqueId (the bytes of the host's device id) and the DeviceStatus values by their names.</summary>
         public static object GetValue(string propertyName)
         {
             object value;
@@ -91,7 +91,8 @@ namespace Microsoft.Phone.Info
 
         public static bool TryGetValue(string propertyName, out object propertyValue)
         {
-            propertyValue = propertyName == "DeviceUniqueId" ? Encoding.UTF8.GetBytes(deviceId) : null;
+            System.Reflection.PropertyInfo status = typeof(DeviceStatus).GetProperty(propertyName);
+            propertyValue = propertyName == "DeviceUniqueId" ? Encoding.UTF8.GetBytes(deviceId) : status == null ? null : status.GetValue(null);
             return propertyValue != null;
         }
     }

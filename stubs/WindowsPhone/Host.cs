@@ -270,7 +270,7 @@ namespace PhoneHost
                 if (fe == null) continue;
                 bool visible = shown && fe.Visibility == Visibility.Visible && fe.Opacity > 0;
                 string what = What(fe);
-                bool listed = !string.IsNullOrEmpty(fe.Name) || (what.Length > 0 && (fe is TextBlock || fe is ContentControl));
+                bool listed = !string.IsNullOrEmpty(fe.Name) || (what.Length > 0 && (fe is TextBlock || fe is ContentControl || fe is Image || fe is WebBrowser));
                 if (listed)
                 {
                     lines.Add(new string(' ', depth * 2) + (string.IsNullOrEmpty(fe.Name) ? "-" : fe.Name) + " : " + fe.GetType().Name +
@@ -295,6 +295,8 @@ namespace PhoneHost
             if (control != null && !control.IsEnabled) parts.Add("(disabled)");
             var image = element as Image;
             if (image != null && image.Source != null) parts.Add("source=" + image.Source);
+            var browser = element as WebBrowser;
+            if (browser != null && browser.Page != null) parts.Add("page=" + browser.Page);
             var transform = element.RenderTransform as CompositeTransform;
             if (transform != null && (transform.TranslateX != 0 || transform.TranslateY != 0 || transform.Rotation != 0))
                 parts.Add(string.Format(CultureInfo.InvariantCulture, "transform(x={0:0.#}, y={1:0.#}, rotation={2:0.#})", transform.TranslateX, transform.TranslateY, transform.Rotation));

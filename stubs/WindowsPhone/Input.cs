@@ -59,6 +59,35 @@ namespace System.Windows.Input
 
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
 
+    public class MouseEventArgs : RoutedEventArgs
+    {
+    }
+
+    public delegate void MouseEventHandler(object sender, MouseEventArgs e);
+
+    public enum TouchAction { Down, Move, Up }
+
+    public class TouchPoint
+    {
+        public TouchAction Action { get; internal set; }
+    }
+
+    public class TouchFrameEventArgs : EventArgs
+    {
+        public TouchPoint GetPrimaryTouchPoint(UIElement relativeTo)
+        {
+            return new TouchPoint();
+        }
+    }
+
+    public delegate void TouchFrameEventHandler(object sender, TouchFrameEventArgs e);
+
+    /// <summary>The screen's raw touches; the host reports only taps and swipes, so no frame is reported.</summary>
+    public static class Touch
+    {
+        public static event TouchFrameEventHandler FrameReported;
+    }
+
     public enum Key { None, Enter }
 
     public class KeyEventArgs : RoutedEventArgs

@@ -1,7 +1,9 @@
 // Stand-in of System.Windows.Media (colours, brushes, transforms, fonts) and of the phone's bitmaps
 // (System.Windows.Media.Imaging): a bitmap knows the size of the picture it was given; nothing is drawn,
 // and a saved JPEG is a blank picture of the asked size.
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Reflection;
 using SkiaSharp;
 
@@ -183,12 +185,27 @@ namespace System.Windows.Media
     {
     }
 
+    public class GeneralTransform : DependencyObject
+    {
+        public Rect TransformBounds(Rect rect)
+        {
+            return rect;
+        }
+    }
+
     public static class VisualTreeHelper
     {
         public static DependencyObject GetParent(DependencyObject reference)
         {
             var element = reference as FrameworkElement;
             return element == null ? null : element.Parent;
+        }
+
+        /// <summary>Nothing is drawn, so no element is found at any point.</summary>
+        public static IEnumerable<UIElement> FindElementsInHostCoordinates(Rect intersectingRect, UIElement subtree)
+        {
+            if (subtree == null) throw new ArgumentNullException("subtree");
+            return new List<UIElement>();
         }
     }
 }
@@ -225,9 +242,43 @@ namespace System.Windows.Media.Imaging
         public BitmapImage(Uri uriSource)
         {
             UriSource = uriSource;
+            if (uriSource.IsAbsoluteUri && uriSource.Scheme.StartsWith("http")) Download(uriSource);
         }
 
-        /// <summary>Where the picture comes from; the stand-in keeps it and loads nothing from it.</summary>
+        /// <summary>A picture on the internet is fetched: ImageOpened once its size is read, else ImageFailed.</summary>
+        private void Download(Uri uri)
+        {
+            WebRequest request = WebRequest.Create(uri);
+            request.BeginGetResponse(result =>
+            {
+                var data = new MemoryStream();
+                Exception error = null;
+                try
+                {
+                    using (WebResponse response = request.EndGetResponse(result)) response.GetResponseStream().CopyTo(data);
+                    data.Position = 0;
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                Dispatcher.BeginInvoke(() =>
+                {
+                    try
+                    {
+                        if (error == null) SetSource(data);
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+                    if (error == null && ImageOpened != null) ImageOpened(this, new RoutedEventArgs());
+                    if (error != null && ImageFailed != null) ImageFailed(this, new ExceptionRoutedEventArgs { ErrorException = error });
+                });
+            }, null);
+        }
+
+        /// <summary>Where the picture comes from; a picture on the internet is fetched from it.</summary>
         public Uri UriSource { get; set; }
         public BitmapCreateOptions CreateOptions { get; set; }
 

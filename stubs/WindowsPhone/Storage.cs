@@ -63,6 +63,14 @@ namespace System.IO.IsolatedStorage
             return ContainsKey(key);
         }
 
+        public bool TryGetValue<T>(string key, out T value)
+        {
+            object found;
+            bool has = base.TryGetValue(key, out found) && found is T;
+            value = has ? (T)found : default(T);
+            return has;
+        }
+
         public void Save()
         {
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())

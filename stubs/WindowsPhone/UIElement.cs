@@ -127,6 +127,10 @@ namespace System.Windows
         {
             Path = path;
         }
+
+        public PropertyPath(DependencyProperty parameter) : this(parameter.Name)
+        {
+        }
     }
 
     public class Setter
@@ -207,6 +211,8 @@ namespace System.Windows
         public event EventHandler<ManipulationCompletedEventArgs> ManipulationCompleted;
         public event MouseButtonEventHandler MouseLeftButtonDown;
         public event MouseButtonEventHandler MouseLeftButtonUp;
+        public event MouseEventHandler MouseMove;
+        public event MouseEventHandler MouseLeave;
 
         public UIElement()
         {
@@ -228,6 +234,12 @@ namespace System.Windows
 
         public void UpdateLayout()
         {
+        }
+
+        /// <summary>Nothing is laid out on a screen: the transform leaves bounds as they are.</summary>
+        public GeneralTransform TransformToVisual(UIElement visual)
+        {
+            return new GeneralTransform();
         }
 
         /// <summary>Host: a touch on this element. Tap runs up through the parents until one handles it.</summary>
@@ -275,6 +287,9 @@ namespace System.Windows
 
     public class FrameworkElement : UIElement
     {
+        /// <summary>Names Height for animations; Height itself is a plain property.</summary>
+        public static readonly DependencyProperty HeightProperty = DependencyProperty.Register("Height", typeof(double), typeof(FrameworkElement), null);
+
         private object dataContext;
         private bool dataContextSet;
         private ResourceDictionary resources;
@@ -367,6 +382,13 @@ namespace System.Windows
                 style = value;
                 Markup.XamlLoader.ApplyStyle(this, value);
             }
+        }
+
+        /// <summary>Sets the property once, to the binding's value now.</summary>
+        public void SetBinding(DependencyProperty dp, Binding binding)
+        {
+            object source = binding.Source ?? DataContext;
+            SetValue(dp, source == null ? null : source.GetType().GetProperty(binding.Path.Path).GetValue(source));
         }
 
         public object FindName(string name)
@@ -470,5 +492,14 @@ namespace System.Windows
 
     public class BitmapCache : CacheMode
     {
+    }
+}
+
+namespace System.ComponentModel
+{
+    public static class DesignerProperties
+    {
+        /// <summary>The app never runs in a designer here.</summary>
+        public static bool IsInDesignTool { get { return false; } }
     }
 }

@@ -94,6 +94,16 @@ namespace System.Windows.Markup
             Fill(component, xaml.Root, context);
         }
 
+        /// <summary>A templated control's default style: the Style for its key in the generic.xaml embedded beside it.</summary>
+        internal static Style DefaultStyle(Control control, object key)
+        {
+            XDocument xaml = FindXaml(new Uri("generic.xaml", UriKind.Relative), control.GetType().Assembly);
+            var styles = xaml == null ? null : Build(xaml.Root, new Context { Component = control }) as ResourceDictionary;
+            object style = null;
+            if (styles != null) styles.TryGetValue(key, out style);
+            return style as Style;
+        }
+
         internal static object LoadTemplate(FrameworkTemplate template)
         {
             var context = new Context { Component = template.Owner };
@@ -540,6 +550,15 @@ namespace System.Windows.Data
 
     public class Binding
     {
+        public Binding()
+        {
+        }
+
+        public Binding(string path)
+        {
+            Path = new PropertyPath(path);
+        }
+
         public PropertyPath Path { get; set; }
         public object Source { get; set; }
         public BindingMode Mode { get; set; }

@@ -5,7 +5,7 @@ using System.Text;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Xml.Linq;
-using WPCommonTest.Phone.Info;
+using Microsoft.Phone.Info;
 using System.Windows.Media.Imaging;
 using System.Threading;
 using System.Globalization;

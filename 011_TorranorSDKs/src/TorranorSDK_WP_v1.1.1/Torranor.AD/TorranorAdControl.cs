@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Navigation;
-using System.Windows.Resources;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 
@@ -717,7 +716,7 @@ namespace Torranor.Ad
                             timer.Start();
                         }
                     }
-                    else
+                    else if (!adFailed)
                     {
                         HandleAdFailed();
                     }

@@ -656,7 +656,7 @@ namespace SOMAWP8
                 }
                 else
                 {
-                  if (Resources["PhoneBackgroundColor"].ToString() == "#FFFFFFFF")
+                  if (Application.Current.Resources["PhoneBackgroundColor"].ToString() == "#FFFFFFFF")
                   {
                     bColorL = "#FFFFFFFF";
                   }

@@ -41,7 +41,7 @@ namespace WP8_Battery
 
         private void SetLocalization()
         {
-            if (UICultureHelper.GetUICulture() == UICultureType.CN)
+            if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
             {
                 TextBlock_Tips.Text = "想实时显示电池信息? 电池+支持三种类型动态砖，将它钉上首页吧!";
             }
@@ -49,6 +49,7 @@ namespace WP8_Battery
         public ADController()
         {
             InitializeComponent();
+            SetLocalization();
             order = 0;
             dispatcherTimer = new DispatcherTimer();
             dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
@@ -131,7 +132,7 @@ namespace WP8_Battery
                     default:                       
                         break;
 
-                    case ADType.Microsoft:
+                    case ADType.PubCenter:
                         if (_currentAdControl is AdControl)
                             break;
 
@@ -149,7 +150,7 @@ namespace WP8_Battery
                         if (_currentAdControl is SomaAdViewer)
                             break;
 
-                        _currentAdControl = CreateSmaatoControll(ADList.AD[order].AppID, ADList.AD[order].SecondaryID);
+                        _currentAdControl = CreateSmaatoControll(ADList.AD[order].SecondaryID, ADList.AD[order].AppID);
 
                         if (_currentAdControl != null)
                         {
@@ -167,7 +168,7 @@ namespace WP8_Battery
                         break;
 
 
-                    case ADType.Inmobi:
+                    case ADType.InMobi:
                         if (_currentAdControl is IMAdView)
                             break;
 
@@ -184,7 +185,15 @@ namespace WP8_Battery
                         }
                         break;
 
-                    case ADType.Torranor:
+                    case ADType.MobFox:
+                        if (_currentAdControl is MobFox.Ads.AdControl)
+                            break;
+                        _currentAdControl = CreateMobFoxControl(ADList.AD[order].AppID);
+                        ContentPanel.Children.Clear();
+                        ContentPanel.Children.Add(_currentAdControl);
+                        break;
+
+                    case ADType.TorraNor:
                         bool bTemp = CreateTorranorControl(ContentPanel,ADList.AD[order].AppID);                          
                         if (!bTemp)
                         {
@@ -196,7 +205,7 @@ namespace WP8_Battery
                         }
                         break;
 
-                    case ADType.HouseAd:
+                    case ADType.HouseAD:
                         if (_currentAdControl is System.Windows.Controls.Image)
                             break;
                         _currentAdControl = CreateHouseADControl(ADList.AD[order].AppID, ADList.AD[order].SecondaryID);

@@ -22,7 +22,7 @@ namespace TelvoVan.Models
             foreach (QueryStringArgument argument in _arguments)
             {
                 queryStringBuilder.Append(separator);
-                queryStringBuilder.Append(string.Format("{0}={1}", HttpUtility.UrlEncode(argument.Name), HttpUtility.UrlEncode(argument.Value)));
+                queryStringBuilder.Append(string.Format("{0}={1}", WebUtility.UrlEncode(argument.Name), WebUtility.UrlEncode(argument.Value)));
                 separator = "&";
             }
 

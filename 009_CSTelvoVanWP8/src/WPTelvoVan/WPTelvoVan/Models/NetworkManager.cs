@@ -572,6 +572,7 @@ namespace TelvoVan.Models
             try
             {
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(ad.ImageURL);
+                request.AllowReadStreamBuffering = true;
                 request.BeginGetResponse(LoadAdImageCallback, request);
             }
             catch

@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Imaging;
+using PhoneHost;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace WP8_Battery.Tests
+{
+    /// <summary>The ad banner as the pages hold it, walking the served list of networks; the ads are files the test serves.</summary>
+    public class AdBannerTests
+    {
+        private const string Png = "iVBORw0KGgoAAAANSUhEUgAAAeAAAABQCAIAAABOCzEDAAAA9UlEQVR42u3UMQ0AAAgEsfeBeqyhBBEsDE2q4IZL9QDwUCQAMGgADBrAoAEwaACDBsCgATBoAIMGwKABDBoAgwbAoAEMGgCDBjBoAAwawKABMGgADBrAoAEwaACDBsCgATBoAIMGwKABDBoAgwYwaAAMGgCDBjBoAAwawKABMGgADBrAoAEwaACDBsCgAQxaBQCDBsCgAQwaAIMGMGgADBoAgwYwaAAMGsCgATBoAAwawKABMGgAgwbAoAEMGgCDBsCgAQwaAIMGMGgADBoAgwYwaAAMGsCgATBoAIMGwKABMGgAgwbAoAEMGgCDBsCgAQwagIsFQteiL4gqO00AAAAASUVORK5CYII=";
+
+        private readonly ITestOutputHelper output;
+
+        public AdBannerTests(ITestOutputHelper output)
+        {
+            this.output = output;
+        }
+
+        /// <summary>Starts the app with the served ad list read, and puts a banner on the page, as MainPage and Settings do.</summary>
+        private static ADController ShowBanner(TestPhone phone, params string[] adSettings)
+        {
+            phone.Web.Serve("http://ads.example/MoblieServices/MobileADSetting/BatteryPlus/WPAdSettings.xml", "<AdSettings>" + string.Concat(adSettings) + "</AdSettings>");
+            phone.Launch("/Tips-Recharge.xaml");
+            Assert.True(TestWeb.PumpUntil(() => ((App)App.Current).ADList.AD.Count == adSettings.Length));
+            var banner = new ADController();
+            ((Grid)Phone.Find("LayoutRoot")).Children.Add(banner);
+            return banner;
+        }
+
+        private static string Ad(string type, string appId, string secondaryId = "")
+        {
+            return "<AdSetting AdType=\"" + type + "\" AppID=\"" + appId + "\" SecondaryID=\"" + secondaryId + "\" Status=\"1\" />";
+        }
+
+        /// <summary>Serves bytes as a server sends them (a JSON answer has no byte-order mark).</summary>
+        private static void Serve(TestPhone phone, string address, byte[] content)
+        {
+            var uri = new Uri(address);
+            string file = Path.Combine(phone.Web.Folder, uri.Host, uri.AbsolutePath.TrimStart('/'));
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllBytes(file, content);
+        }
+
+        private void Print()
+        {
+            foreach (string line in Phone.Show()) output.WriteLine(line);
+        }
+
+        [Fact]
+        public void TelvoVanShowsTheServedTextAdAndTheCloseMarkHidesTheBanner()
+        {
+            using (var phone = new TestPhone())
+            {
+                Serve(phone, "http://s.adexchange.example/Serve2/GetAd", Encoding.UTF8.GetBytes(
+                    "{\"TextAdId\":7,\"Line1\":\"Battery Saver Pro\",\"Line2\":\"apps.example\",\"Line3\":\"Longer days\",\"Line4\":\"FREE\",\"Url\":\"http://apps.example/saver\",\"AdType\":\"Text\",\"ShowLogo\":true}"));
+                ADController banner = ShowBanner(phone, Ad("TelvoVan", "tv-1"));
+                Assert.True(TestWeb.PumpUntil(() => ((TextBlock)Phone.Find("Line1")).Text == "Battery Saver Pro"));
+                Print();
+                Assert.Equal(Visibility.Collapsed, Phone.Find("Grid_DefaultAd").Visibility);
+                Assert.Equal("Longer days", ((TextBlock)Phone.Find("Line3")).Text);
+
+                bool closed = false;
+                Events.ADsCloseed += (s, e) => closed = true;
+                Phone.Tap("Path_Close");
+                Assert.True(closed);
+                Assert.Equal(Visibility.Collapsed, banner.Visibility);
+            }
+        }
+
+        [Fact]
+        public void SomaShowsTheServedImageAdForItsPublisherAndAdspace()
+        {
+            using (var phone = new TestPhone())
+            {
+                phone.Web.Serve("http://adserver.example/oapi/reqAd.jsp",
+                    "<response><status>success</status><ads><ad id=\"5\" type=\"IMG\"><link>http://adserver.example/ads/banner.png</link><action target=\"http://apps.example/soma\" /></ad></ads></response>");
+                Serve(phone, "http://adserver.example/ads/banner.png", Convert.FromBase64String(Png));
+                ShowBanner(phone, Ad("Smaato", "111", "222"));
+                Assert.True(TestWeb.PumpUntil(() => Phone.Find("imageAdImage").Visibility == Visibility.Visible));
+                Print();
+                Assert.Equal(480, ((BitmapSource)((Image)Phone.Find("imageAdImage")).Source).PixelWidth);
+                Assert.Contains(phone.Web.Server.Requests, r => r.Address.Query.Contains("?adspace=222&pub=111&"));
+            }
+        }
+
+        [Fact]
+        public void TorranorRegistersTheClientAndShowsTheServedBanner()
+        {
+            using (var phone = new TestPhone())
+            {
+                phone.Web.Serve("http://register.adserver.example/simpleM2M/actions/createClient",
+                    "<handShake status=\"OK\">\n<cid>cid-1</cid>\n<cuid>cuid-1</cuid>\n</handShake>");
+                phone.Web.Serve("http://wv.adserver.example/simpleM2M/clientRequestWVBannerOnly",
+                    "<a href=\"http://apps.example/torranor\"><img id=\"iaAd\" src=\"http://apps.example/t.png\" width=\"480\" height=\"80\"/></a>" +
+                    "<script>function GetIaSession() { return 's-1'; } function GetIaAdWidth() { return '480'; } function GetIaAdHeight() { return '80'; }" +
+                    " function GetIaCid() { return 'cid-1'; } function GetIaError() { return 'OK'; }</script>");
+                ShowBanner(phone, Ad("TorraNor", "tor-1"));
+                Assert.True(TestWeb.PumpUntil(() => Phone.Find("Grid_DefaultAd").Visibility == Visibility.Collapsed));
+                Print();
+                Assert.Contains(phone.Web.Server.Posts, r => r.Address.AbsolutePath.EndsWith("/createClient") && Encoding.UTF8.GetString(r.Body).StartsWith("cn=tor-1&"));
+                Assert.Contains(Phone.Show(), line => line.Contains("apps.example/torranor"));
+                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                    Assert.True(TestWeb.PumpUntil(() => store.FileExists("cid.txt") && store.FileExists("cuid.txt")));
+            }
+        }
+
+        [Fact]
+        public void TheWalkPassesUnservedNetworksAndThoseWithoutAnAdAndEndsOnTheHouseAd()
+        {
+            using (var phone = new TestPhone())
+            {
+                Serve(phone, "http://ads.example/house.png", Convert.FromBase64String(Png));
+                ADController banner = ShowBanner(phone, Ad("TorraNor", "tor-1"), Ad("TelvoVan", "tv-1"), Ad("PubCenter", "pc-1", "unit-1"), Ad("InMobi", "im-1"),
+                    Ad("MobFox", "mf-1"), Ad("AdMob", "am-1"), Ad("HouseAD", "http://apps.example/house", "http://ads.example/house.png"));
+                var content = (Panel)banner.FindName("ContentPanel");
+                Assert.True(TestWeb.PumpUntil(() => content.Children.Count == 1 && content.Children[0] is Image));
+                var house = (BitmapSource)((Image)content.Children[0]).Source;
+                Assert.True(TestWeb.PumpUntil(() => house.PixelWidth == 480));
+                Print();
+                Assert.Equal(Visibility.Collapsed, Phone.Find("Grid_DefaultAd").Visibility);
+                Assert.Contains(phone.Web.Server.Requests, r => r.Address.AbsolutePath == "/Serve2/GetAd" && r.Status == 404);
+            }
+        }
+    }
+}
