@@ -1,6 +1,5 @@
 // Stand-ins of phone namespaces that the app imports and calls nothing from: each holds the phone's
-// class of that namespace, empty; and XNA's FrameworkDispatcher and Silverlight's DesignerProperties.
-namespace System.Device.Location { public class GeoCoordinateWatcher { } }
+// class of that namespace, empty; and XNA's FrameworkDispatcher.
 namespace System.Windows.Ink { public class Stroke { } }
 namespace System.Windows.Resources { public class StreamResourceInfo { } }
 namespace System.Windows.Graphics { public class GraphicsDevice { } }
@@ -20,14 +19,5 @@ namespace Microsoft.Xna.Framework
     public static class FrameworkDispatcher
     {
         public static void Update() { }
-    }
-}
-
-namespace System.ComponentModel
-{
-    public static class DesignerProperties
-    {
-        /// <summary>The app never runs in a designer here.</summary>
-        public static bool IsInDesignTool { get { return false; } }
     }
 }

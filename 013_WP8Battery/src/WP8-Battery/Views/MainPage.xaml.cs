@@ -26,7 +26,7 @@ using SOMAWP8;
 
 using Microsoft.Phone.Info;
 using HelperLibrary;
-using Flurry;
+using Analytics;
 
 
 using Windows.Networking.Proximity;
