@@ -24,11 +24,11 @@ namespace WP8_Battery.Tests
             this.output = output;
         }
 
-        /// <summary>Starts the app with the served ad list read, and puts a banner on the page, as MainPage and Settings do.</summary>
+        /// <summary>Starts the app with the served ad list read, and puts a banner on MainPage as its XAML does.</summary>
         private static ADController ShowBanner(TestPhone phone, params string[] adSettings)
         {
             phone.Web.Serve("http://ads.example/MoblieServices/MobileADSetting/BatteryPlus/WPAdSettings.xml", "<AdSettings>" + string.Concat(adSettings) + "</AdSettings>");
-            phone.Launch("/Tips-Recharge.xaml");
+            phone.Launch();
             Assert.True(TestWeb.PumpUntil(() => ((App)App.Current).ADList.AD.Count == adSettings.Length));
             var banner = new ADController();
             ((Grid)Phone.Find("LayoutRoot")).Children.Add(banner);
@@ -72,6 +72,7 @@ namespace WP8_Battery.Tests
                 Phone.Tap("Path_Close");
                 Assert.True(closed);
                 Assert.Equal(Visibility.Collapsed, banner.Visibility);
+                Assert.Equal(800, ((System.Windows.Media.CompositeTransform)Phone.Find("Grid_TapArea_Patron").RenderTransform).TranslateY);
             }
         }
 

@@ -104,6 +104,7 @@ namespace WP8_Battery
         {
             ADList = ((App)App.Current).ADList;
             Grid_DefaultAd.Visibility = Visibility.Visible;
+            Dispose();
             order = 0;
             StartAD();
         }
@@ -466,8 +467,8 @@ namespace WP8_Battery
 
         private void telvoVanAd_AdLoadingError(object sender, TelvoVan.AdLoadingErrorEventArgs e)
         {
-            ((TelvoVan.AdControl)_currentAdControl).AdLoaded -= new EventHandler<TelvoVan.AdLoadedEventArgs>(telvoVanAd_AdLoaded);
-            ((TelvoVan.AdControl)_currentAdControl).AdLoadingError -= new EventHandler<TelvoVan.AdLoadingErrorEventArgs>(telvoVanAd_AdLoadingError);
+            ((TelvoVan.AdControl)sender).AdLoaded -= new EventHandler<TelvoVan.AdLoadedEventArgs>(telvoVanAd_AdLoaded);
+            ((TelvoVan.AdControl)sender).AdLoadingError -= new EventHandler<TelvoVan.AdLoadingErrorEventArgs>(telvoVanAd_AdLoadingError);
             _currentAdControl = null;
             LoadNewADs();
         }
