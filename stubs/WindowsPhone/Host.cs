@@ -303,6 +303,10 @@ namespace PhoneHost
             if (text != null && !string.IsNullOrEmpty(text.Text)) parts.Add("\"" + text.Text + "\"");
             var box = element as TextBox;
             if (box != null) parts.Add("text=\"" + box.Text + "\"");
+            PropertyInfo header = element.GetType().GetProperty("Header");
+            if (header != null && header.GetValue(element) is string) parts.Add("\"" + header.GetValue(element) + "\"");
+            var pivot = element as Pivot;
+            if (pivot != null) parts.Add("item " + pivot.SelectedIndex + (pivot.IsLocked ? " [locked]" : ""));
             var content = element as ContentControl;
             if (content != null && content.Content is string) parts.Add("\"" + content.Content + "\"");
             PropertyInfo isChecked = element.GetType().GetProperty("IsChecked");

@@ -1,6 +1,8 @@
 using System;
 using System.IO.IsolatedStorage;
+using System.IO;
 using System.Windows;
+using Microsoft.WindowsAzure.MobileServices;
 using PhoneHost;
 
 namespace WP8_Battery.Tests
@@ -10,9 +12,14 @@ namespace WP8_Battery.Tests
     {
         public TestWeb Web { get; private set; }
 
+        /// <summary>The mobile service's tables, as JSON files.</summary>
+        public string Cloud { get; private set; }
+
         public TestPhone()
         {
             Web = new TestWeb();
+            Cloud = Path.Combine(Web.Folder, "cloud");
+            MobileServiceClient.DataFolder = Cloud;
             WipeStorage();
             Phone.SetCulture("en-US");
             Phone.SetNetwork("wifi");

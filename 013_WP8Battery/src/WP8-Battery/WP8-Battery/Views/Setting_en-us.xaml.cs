@@ -448,7 +448,7 @@ namespace WP8_Battery
             if (tileToFind == null)
             {
                 var flipTile = new FlipTileData();
-                if (UICultureHelper.GetUICulture() == UICultureType.zh_cn)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
                 {
                     flipTile.Title = "手电筒(电池+)";
                 }
@@ -465,7 +465,7 @@ namespace WP8_Battery
                 tileToFind.Delete();
                 string tag = "";
                 string content = "";
-                if (UICultureHelper.GetUICulture() == UICultureType.zh_cn)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
                 {
                     tag = "成功移除手电筒快捷磁贴";
                     content = "手电筒快捷磁贴已经被移除，您可以再按一次将磁贴钉回桌面。";
@@ -487,7 +487,7 @@ namespace WP8_Battery
             if (tileToFind == null)
             {
                 var flipTile = new FlipTileData();
-                if (UICultureHelper.GetUICulture() == UICultureType.zh_cn)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
                 {
                     flipTile.Title = "水平仪(电池+)";
                 }
@@ -504,7 +504,7 @@ namespace WP8_Battery
                 tileToFind.Delete();
                 string tag = "";
                 string content = "";
-                if (UICultureHelper.GetUICulture() == UICultureType.zh_cn)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
                 {
                     tag = "成功移除水平仪快捷磁贴";
                     content = "水平仪快捷磁贴已经被移除，您可以再按一次将磁贴钉回桌面。";
@@ -526,7 +526,7 @@ namespace WP8_Battery
             if (tileToFind == null)
             {
                 var flipTile = new FlipTileData();
-                if (UICultureHelper.GetUICulture() == UICultureType.zh_cn)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
                 {
                     flipTile.Title = "指南针(电池+)";
                 }
@@ -543,7 +543,7 @@ namespace WP8_Battery
                 tileToFind.Delete();
                 string tag = "";
                 string content = "";
-                if (UICultureHelper.GetUICulture() == UICultureType.zh_cn)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
                 {
                     tag = "成功移除指南针快捷磁贴";
                     content = "指南针快捷磁贴已经被移除，您可以再按一次将磁贴钉回桌面。";
@@ -565,7 +565,7 @@ namespace WP8_Battery
             if (tileToFind == null)
             {
                 var flipTile = new FlipTileData();
-                if (UICultureHelper.GetUICulture() == UICultureType.zh_cn)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
                 {
                     flipTile.Title = "一键锁屏(电池+)";
                 }
@@ -582,7 +582,7 @@ namespace WP8_Battery
                 tileToFind.Delete();
                 string tag = "";
                 string content = "";
-                if (UICultureHelper.GetUICulture() == UICultureType.zh_cn)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
                 {
                     tag = "成功移除一键锁屏快捷磁贴";
                     content = "一键锁屏快捷磁贴已经被移除，您可以再按一次将磁贴钉回桌面。";
@@ -604,7 +604,7 @@ namespace WP8_Battery
             if (tileToFind == null)
             {
                 var flipTile = new FlipTileData();
-                if (UICultureHelper.GetUICulture() == UICultureType.zh_cn)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
                 {
                     flipTile.Title = "快速刷新电量(电池+)";
                 }
@@ -621,7 +621,7 @@ namespace WP8_Battery
                 tileToFind.Delete();
                 string tag = "";
                 string content = "";
-                if (UICultureHelper.GetUICulture() == UICultureType.zh_cn)
+                if (UICultureHelper.GetUICulture() == UICultureType.SimplifiedChinese)
                 {
                     tag = "成功移除快速刷新电量快捷磁贴";
                     content = "快速刷新电量快捷磁贴已经被移除，您可以再按一次将磁贴钉回桌面。";
