@@ -109,7 +109,7 @@ namespace Emulator
                     Phone.Swipe(words[1], double.Parse(words[2], number), double.Parse(words[3], number));
                     break;
                 case "type":
-                    Phone.Type(words[1], command.Substring(command.IndexOf(words[1], 4) + words[1].Length).Trim());
+                    Phone.Type(words[1], words.Length > 2 ? command.Substring(command.IndexOf(words[1], 4) + words[1].Length).Trim() : "");
                     break;
                 case "back":
                     Phone.Back();

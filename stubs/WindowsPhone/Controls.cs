@@ -310,6 +310,10 @@ namespace System.Windows.Controls
         public Input.InputScope InputScope { get; set; }
 
         public event TextChangedEventHandler TextChanged;
+
+        public void Select(int start, int length)
+        {
+        }
     }
 
     public class TextChangedEventArgs : RoutedEventArgs

@@ -252,7 +252,9 @@ namespace PhoneHost
         {
             var box = Require(name) as TextBox;
             if (box == null) throw new ArgumentException(name + " is no text box");
+            box.RaiseFocusChange(true);
             box.Text = text;
+            box.RaiseFocusChange(false);
             Pump();
         }
 

@@ -209,6 +209,9 @@ namespace System.Windows
         public event EventHandler<ManipulationStartedEventArgs> ManipulationStarted;
         public event EventHandler<ManipulationDeltaEventArgs> ManipulationDelta;
         public event EventHandler<ManipulationCompletedEventArgs> ManipulationCompleted;
+        public event RoutedEventHandler GotFocus;
+        public event RoutedEventHandler LostFocus;
+        public event KeyEventHandler KeyDown;
         public event MouseButtonEventHandler MouseLeftButtonDown;
         public event MouseButtonEventHandler MouseLeftButtonUp;
         public event MouseEventHandler MouseMove;
@@ -257,6 +260,13 @@ namespace System.Windows
             }, a => a.Handled);
             Bubble(e => e.Tap, new GestureEventArgs { OriginalSource = this }, a => a.Handled);
             OnTapped();
+        }
+
+        /// <summary>Host: the user puts the caret in this element, types, and leaves it.</summary>
+        public void RaiseFocusChange(bool got)
+        {
+            RoutedEventHandler handler = got ? GotFocus : LostFocus;
+            if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
         }
 
         /// <summary>What a tap does beside the Tap event (a button's Click, a check box's toggle).</summary>

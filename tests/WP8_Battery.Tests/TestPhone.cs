@@ -39,6 +39,14 @@ namespace WP8_Battery.Tests
             return Launch(uri);
         }
 
+        /// <summary>Another phone, with its own storage and device id, on the same internet and mobile service.</summary>
+        public void SwitchTo(string deviceId)
+        {
+            Phone.Close();
+            WipeStorage();
+            Phone.SetDeviceId(deviceId);
+        }
+
         private static void WipeStorage()
         {
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
@@ -49,6 +57,7 @@ namespace WP8_Battery.Tests
         {
             Phone.Close();
             Phone.SetCulture("en-US");
+            Phone.SetDeviceId("battery-plus-phone");
             Web.Dispose();
             WipeStorage();
         }

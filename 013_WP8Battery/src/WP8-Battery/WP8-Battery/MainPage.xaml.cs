@@ -131,6 +131,10 @@ namespace WP8_Battery
                         SB_ADRotation.Begin();
                     }
                 }
+                if (App.BatterySettings.IsInviteOpenProfitSharing)
+                {
+                    InviteToProfitSharing();
+                }
                 App.IsFirstStart = false;
             }
 

@@ -241,6 +241,8 @@ namespace WP8_Battery
             {
                 if (action == "Tools")
                     this.myPivot.SelectedIndex = 1;
+                else if (action == "ProfitSharing")
+                    NavigationService.Navigate(new Uri("/ProfitSharing.xaml", UriKind.Relative));
             }
             #endregion
         }

@@ -1,0 +1,76 @@
+using System.Linq;
+using System.Windows.Controls;
+using PhoneHost;
+using Xunit;
+
+namespace WP8_Battery.Tests
+{
+    public class ProfitSharingTests
+    {
+        private static string Text(string name)
+        {
+            return ((TextBlock)Phone.Find(name)).Text;
+        }
+
+        /// <summary>A Chinese phone accepts the invitation at its first start and creates a member.</summary>
+        private static string JoinOn(TestPhone phone, string deviceId)
+        {
+            phone.SwitchTo(deviceId);
+            Phone.SetCulture("zh-Hans-CN");
+            phone.Launch();
+            Assert.IsType<ProfitSharing>(Phone.Page);
+            Phone.Tap("Button_CreateMember");
+            Assert.True(TestWeb.PumpUntil(() => Text("TextBlock_ProfitSharingCode").Length == 12));
+            return Text("TextBlock_ProfitSharingCode");
+        }
+
+        [Fact]
+        public void AMemberRegistersACustomersCodeOnceAndSavesAPaymentAccount()
+        {
+            using (var phone = new TestPhone())
+            {
+                string codeA = JoinOn(phone, "A");
+                JoinOn(phone, "B");
+                Phone.Type("TextBox_ProfitSharingCodeInput", codeA);
+                Phone.Tap("Button_SubmitProfitSharingCode");
+                Assert.True(TestWeb.PumpUntil(() => Text("TextBlock_Earnings") == "2"));
+
+                Phone.Type("TextBox_ProfitSharingCodeInput", codeA);
+                Phone.Tap("Button_SubmitProfitSharingCode");
+                Assert.Contains(Phone.Log, line => line.Contains("You have already registered"));
+                Phone.Type("TextBox_ProfitSharingCodeInput", "");
+                Assert.Equal("Enter a friend's profit sharing code", ((TextBox)Phone.Find("TextBox_ProfitSharingCodeInput")).Text);
+                Phone.Tap("Button_SubmitProfitSharingCode");
+                Assert.Contains(Phone.Log, line => line.Contains("This profit sharing code is not valid"));
+                Assert.Equal("2", Text("TextBlock_Earnings"));
+
+                Phone.Type("TextBox_PaymentAccount", "pay@mail.example");
+                Phone.Tap("RadioButton_PaymentAccountTypePaypal");
+                Phone.Tap("Button_SavePayment");
+                phone.Restart();
+                Assert.Equal("pay@mail.example", App.PSM.PaymentAccount);
+                Assert.Equal("PayPal", App.PSM.PaymentAccountType);
+            }
+        }
+
+        [Fact]
+        public void AnotherPhoneRecoversAMemberByItsOldDeviceIdAndCode()
+        {
+            using (var phone = new TestPhone())
+            {
+                string codeA = JoinOn(phone, "A");
+                phone.SwitchTo("B");
+                Phone.SetCulture("zh-Hans-CN");
+                phone.Launch();
+                Phone.Type("TextBox_UDID", "QQ==");
+                Phone.Type("TextBox_ProfitSharing", "wrongcode123");
+                Phone.Tap("Button_FindMember");
+                Assert.Null(App.PSM);
+                Phone.Type("TextBox_ProfitSharing", codeA);
+                Phone.Tap("Button_FindMember");
+                Assert.True(TestWeb.PumpUntil(() => Text("TextBlock_ProfitSharingCode") == codeA));
+                Assert.Equal("Qg==", App.PSM.UDID);
+            }
+        }
+    }
+}
