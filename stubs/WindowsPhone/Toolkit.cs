@@ -26,34 +26,9 @@ namespace Microsoft.Phone.Controls
     }
 
     /// <summary>As on the phone, a tap flips IsChecked, then raises Click.</summary>
-    public class ToggleSwitch : ContentControl
+    public class ToggleSwitch : System.Windows.Controls.Primitives.ToggleButton
     {
-        private bool? isChecked = false;
-
         public object Header { get; set; }
-
-        public bool? IsChecked
-        {
-            get { return isChecked; }
-            set
-            {
-                if (isChecked == value) return;
-                isChecked = value;
-                RoutedEventHandler handler = value == true ? Checked : Unchecked;
-                if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
-            }
-        }
-
-        public event RoutedEventHandler Checked;
-        public event RoutedEventHandler Unchecked;
-        public event System.EventHandler<RoutedEventArgs> Click;
-
-        internal override void OnTapped()
-        {
-            if (!IsEnabled) return;
-            IsChecked = IsChecked != true;
-            if (Click != null) Click(this, new RoutedEventArgs { OriginalSource = this });
-        }
     }
 
     public class PivotItem : ContentControl
