@@ -171,9 +171,9 @@ namespace Analytics
             OperatingSystem oSVersion = Environment.OSVersion;
             PropertyEntry osVersionEntry = ExtendedPropertyHelper.ToSetting("Os Version", oSVersion.Version);
             PropertyEntry deviceMake;
-            ExtendedPropertyHelper.TryGetDeviceProperty("Device Make", out deviceMake);
+            ExtendedPropertyHelper.TryGetDeviceProperty("DeviceManufacturer", out deviceMake);
             PropertyEntry deviceModel;
-            ExtendedPropertyHelper.TryGetDeviceProperty("Device Model", out deviceModel);
+            ExtendedPropertyHelper.TryGetDeviceProperty("DeviceName", out deviceModel);
             PropertyEntry deviceEntry = ExtendedPropertyHelper.ToSetting("Device", deviceMake.Value + "." + deviceModel.Value);
             list.Add(osVersionEntry);
             list.Add(deviceEntry);

@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO.IsolatedStorage;
+using System.Threading;
 using System.Windows;
 using System.Windows.Navigation;
+using Analytics;
 using BatteryConfig;
 using BatteryUtility;
 using Custom.AD;
@@ -55,6 +57,9 @@ namespace WP8_Battery
             IsFirstStart = NumberOfStarts == 1;
             SaveStorageSeetings();
             StartReadSettings();
+            AppSettings.ApiKey = "YOUR_ANALYTICS_API_KEY";
+            SessionManager.Instance.BeginSession();
+            new Thread(UsageReporter.Instance.DelayedSend).Start();
         }
 
         private void Application_Activated(object sender, ActivatedEventArgs e)
@@ -64,16 +69,21 @@ namespace WP8_Battery
                 LoadStorageSettings();
                 StartReadSettings();
             }
+            AppSettings.ApiKey = "YOUR_ANALYTICS_API_KEY";
+            SessionManager.Instance.BeginSession();
+            new Thread(UsageReporter.Instance.DelayedSend).Start();
         }
 
         private void Application_Deactivated(object sender, DeactivatedEventArgs e)
         {
             SaveStorageSeetings();
+            SessionManager.Instance.PauseSession();
         }
 
         private void Application_Closing(object sender, ClosingEventArgs e)
         {
             SaveStorageSeetings();
+            SessionManager.Instance.EndSession();
         }
 
         #region Storage settings

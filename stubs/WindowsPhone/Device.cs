@@ -81,7 +81,7 @@ namespace Microsoft.Phone.Info
     {
         internal static string deviceId = "battery-plus-phone";
 
-        /// <summary>Only DeviceUniqueId: the bytes of the host's device id.</summary>
+        /// <summary>DeviceUniqueId (the bytes of the host's device id), DeviceManufacturer and DeviceName.</summary>
         public static object GetValue(string propertyName)
         {
             object value;
@@ -91,8 +91,19 @@ namespace Microsoft.Phone.Info
 
         public static bool TryGetValue(string propertyName, out object propertyValue)
         {
-            propertyValue = propertyName == "DeviceUniqueId" ? Encoding.UTF8.GetBytes(deviceId) : null;
+            propertyValue = propertyName == "DeviceUniqueId" ? Encoding.UTF8.GetBytes(deviceId)
+                : propertyName == "DeviceManufacturer" ? DeviceStatus.DeviceManufacturer : propertyName == "DeviceName" ? (object)DeviceStatus.DeviceName : null;
             return propertyValue != null;
+        }
+    }
+
+    /// <summary>The user's extended properties (ANID): the stand-in phone has none.</summary>
+    public static class UserExtendedProperties
+    {
+        public static bool TryGetValue(string propertyName, out object propertyValue)
+        {
+            propertyValue = null;
+            return false;
         }
     }
 }

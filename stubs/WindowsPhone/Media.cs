@@ -1,6 +1,6 @@
 // Stand-in of System.Windows.Media (colours, brushes, transforms, fonts) and of the phone's bitmaps
 // (System.Windows.Media.Imaging): a bitmap knows the size of the picture it was given; nothing is drawn,
-// and a saved JPEG is a blank picture of the asked size.
+// and a saved JPEG is a blank picture of the asked size. System.Windows.Ink (ink strokes) is named only.
 using System.IO;
 using System.Reflection;
 using SkiaSharp;
@@ -290,5 +290,13 @@ namespace System.Windows
     public class ExceptionRoutedEventArgs : RoutedEventArgs
     {
         public Exception ErrorException { get; internal set; }
+    }
+}
+
+namespace System.Windows.Ink
+{
+    /// <summary>An ink stroke; the app calls none of its members.</summary>
+    public sealed class Stroke
+    {
     }
 }

@@ -20,10 +20,14 @@ namespace System.IO.IsolatedStorage
             }
         }
 
-        /// <summary>Host: a new start of the app reads the settings anew from storage.</summary>
+        /// <summary>Host: a new start of the app reads the settings anew from storage, into the same object,
+        /// since the app's static fields that hold it are not made anew.</summary>
         internal static void Reset()
         {
-            current = null;
+            if (current == null) return;
+            IsolatedStorageSettings saved = Load();
+            current.Clear();
+            foreach (var entry in saved) current[entry.Key] = entry.Value;
         }
 
         private static IsolatedStorageSettings Load()

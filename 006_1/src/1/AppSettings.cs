@@ -67,7 +67,7 @@ namespace Analytics
 		/// <summary>
 		/// Gets or sets maximum number of sessions that can be stored locally before deleting the oldest sessions stored.
 		/// </summary>
-		public static int MaxSessionsStored
+		public static int MaxStoredSessions
 		{
 			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2143), 10); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2143), value); }
@@ -82,10 +82,12 @@ namespace Analytics
 			set { SettingsCache.SetValue(StringLookup.GetString(2192), value); }
 		}
 
+		public static System.DateTime FirstSessionStartTime { get { return InitialTimeStamp; } set { InitialTimeStamp = value; } }
+
 		/// <summary>
 		/// Gets or sets the file name of the current session store.
 		/// </summary>
-		public static string CurrentSessionStoreName
+		public static string CurrentSessionId
 		{
 			get { return SettingsCache.GetValue<string>(StringLookup.GetString(2239), string.Empty); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2239), value); }
@@ -94,7 +96,7 @@ namespace Analytics
 		/// <summary>
 		/// Gets or sets the number of seconds within which a new session is considered a continuation of the previous one.
 		/// </summary>
-		public static int SessionContinueSeconds
+		public static int ContinueSessionSeconds
 		{
 			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2300), 10); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2300), value); }
@@ -112,7 +114,7 @@ namespace Analytics
 		/// <summary>
 		/// Gets or sets the delay in seconds after launch before sessions are reported.
 		/// </summary>
-		public static int ReportDelay
+		public static int SendDelaySeconds
 		{
 			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2416), 0); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2416), value); }

@@ -23,6 +23,7 @@ namespace Analytics
 			/// A level of logging for warnings.
 			/// </summary>
 			Warning,
+			Error,
 
 			/// <summary>
 			/// A level of logging for verbose messages.

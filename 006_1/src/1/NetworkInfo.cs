@@ -12,7 +12,7 @@ namespace Analytics
 		/// Default implementation for determining the connectivity capabilities of the system.
 		/// </summary>
 		/// <returns></returns>
-		public static ResultCode GetConnectionType()
+		public static ResultCode GetNetworkStatus()
 		{
 			Logger.Log(StringLookup.GetString(2574));
 

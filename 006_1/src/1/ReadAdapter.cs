@@ -181,7 +181,7 @@ namespace Analytics
 		/// </summary>
 		/// <typeparam name="T">The serializable type.</typeparam>
 		/// <returns>The list of deserialized objects that were read from the stream.</returns>
-		public List<T> ReadObjectList<T>() where T : IEventHandler
+		public List<T> ReadList<T>() where T : IEventHandler
 		{
 			List<T> list = new List<T>();
 
@@ -196,6 +196,8 @@ namespace Analytics
 			return list;
 		}
 
+		public List<T> ReadTableOf<T>() where T : IEventHandler { return ReadList<T>(); }
+
 		/// <summary>
 		/// Reads a List of events (type provided as a generic) from the stream provided by the constructor.
 		/// 
@@ -204,7 +206,7 @@ namespace Analytics
 		/// <typeparam name="T">The event type.</typeparam>
 		/// <param name="sessionStartTime">The start time of the session the events belong to.</param>
 		/// <returns>The list of objects read from the input stream.</returns>
-		public List<T> ReadEventList<T>(System.DateTime sessionStartTime) where T : EventLog
+		public List<T> ReadEventLogs<T>(System.DateTime sessionStartTime) where T : EventLog
 		{
 			List<T> list = new List<T>();
 

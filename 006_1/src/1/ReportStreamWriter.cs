@@ -151,13 +151,15 @@ namespace Analytics
 		/// </summary>
 		/// <typeparam name="T">The serializable type.</typeparam>
 		/// <param name="items">The objects to write to the stream.</param>
-		public void WriteObjectList<T>(List<T> items) where T : IEventHandler
+		public void WriteList<T>(List<T> items) where T : IEventHandler
 		{
 			Write((ushort)items.Count);
 
 			foreach (T item in items)
 				item.HandleResponse(this);
 		}
+
+		public void WriteTableOf<T>(List<T> items) where T : IEventHandler { WriteList<T>(items); }
 
 		/// <summary>
 		/// If the system is little endian, byte ordering is reversed, as values in the stream

@@ -41,6 +41,7 @@ namespace Analytics
         public static void EndSession(SessionRecord session) // save
         {
             session.EndTime = System.DateTime.Now;
+            IsolatedStorageHelper.EnsureDirectory(StringLookup.Get(3680));
             IsolatedStorageHelper.Save(StringLookup.Get(3680), session.SessionId, session);
             TrimSessions();
         }

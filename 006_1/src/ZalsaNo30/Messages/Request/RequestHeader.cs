@@ -152,7 +152,7 @@ namespace Analytics
 
             // Attempt to retrieve the device unique ID
             PropertyEntry uniqueIdProperty;
-            if (ExtendedPropertyHelper.TryGetDeviceProperty("DeviceId", out uniqueIdProperty)
+            if (ExtendedPropertyHelper.TryGetDeviceProperty("DeviceUniqueId", out uniqueIdProperty)
                 && uniqueIdProperty != null
                 && !string.IsNullOrEmpty(uniqueIdProperty.Value))
             {
