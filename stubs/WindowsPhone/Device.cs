@@ -96,6 +96,16 @@ namespace Microsoft.Phone.Info
             return propertyValue != null;
         }
     }
+
+    /// <summary>The user's extended properties (ANID): the stand-in phone has none.</summary>
+    public static class UserExtendedProperties
+    {
+        public static bool TryGetValue(string propertyName, out object propertyValue)
+        {
+            propertyValue = null;
+            return false;
+        }
+    }
 }
 
 namespace Microsoft.Phone.Net.NetworkInformation

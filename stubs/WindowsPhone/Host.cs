@@ -142,8 +142,9 @@ namespace PhoneHost
             var app = (Application)Activator.CreateInstance(appType);
             IsRunning = true;
             Report("app", "launching");
-            PhoneApplicationService.Current.RaiseLaunching();
+            // The first page is opened as soon as Launching returns, before any answer from the network.
             Frame.Navigate(new Uri(uri ?? "/MainPage.xaml", UriKind.Relative));
+            PhoneApplicationService.Current.RaiseLaunching();
             Pump();
             return app;
         }
