@@ -30,6 +30,7 @@ namespace WP8_Battery.Tests
             phone.Web.Serve("http://ads.example/MoblieServices/MobileADSetting/BatteryPlus/WPAdSettings.xml", "<AdSettings>" + string.Concat(adSettings) + "</AdSettings>");
             phone.Launch();
             Assert.True(TestWeb.PumpUntil(() => ((App)App.Current).ADList.AD.Count == adSettings.Length));
+            Phone.Wait(TimeSpan.FromSeconds(1)); // at the first start MainPage's own banner is gone once the page has faded in
             var banner = new ADController();
             ((Grid)Phone.Find("LayoutRoot")).Children.Add(banner);
             return banner;
@@ -64,7 +65,7 @@ namespace WP8_Battery.Tests
                 ADController banner = ShowBanner(phone, Ad("TelvoVan", "tv-1"));
                 Assert.True(TestWeb.PumpUntil(() => ((TextBlock)Phone.Find("Line1")).Text == "Battery Saver Pro"));
                 Print();
-                Assert.Equal(Visibility.Collapsed, Phone.Find("Grid_DefaultAd").Visibility);
+                Assert.Equal(Visibility.Collapsed, ((FrameworkElement)banner.FindName("Grid_DefaultAd")).Visibility);
                 Assert.Equal("Longer days", ((TextBlock)Phone.Find("Line3")).Text);
 
                 bool closed = false;
@@ -103,8 +104,8 @@ namespace WP8_Battery.Tests
                     "<a href=\"http://apps.example/torranor\"><img id=\"iaAd\" src=\"http://apps.example/t.png\" width=\"480\" height=\"80\"/></a>" +
                     "<script>function GetIaSession() { return 's-1'; } function GetIaAdWidth() { return '480'; } function GetIaAdHeight() { return '80'; }" +
                     " function GetIaCid() { return 'cid-1'; } function GetIaError() { return 'OK'; }</script>");
-                ShowBanner(phone, Ad("TorraNor", "tor-1"));
-                Assert.True(TestWeb.PumpUntil(() => Phone.Find("Grid_DefaultAd").Visibility == Visibility.Collapsed));
+                ADController banner = ShowBanner(phone, Ad("TorraNor", "tor-1"));
+                Assert.True(TestWeb.PumpUntil(() => ((FrameworkElement)banner.FindName("Grid_DefaultAd")).Visibility == Visibility.Collapsed));
                 Print();
                 Assert.Contains(phone.Web.Server.Posts, r => r.Address.AbsolutePath.EndsWith("/createClient") && Encoding.UTF8.GetString(r.Body).StartsWith("cn=tor-1&"));
                 Assert.Contains(Phone.Show(), line => line.Contains("apps.example/torranor"));
@@ -126,7 +127,7 @@ namespace WP8_Battery.Tests
                 var house = (BitmapSource)((Image)content.Children[0]).Source;
                 Assert.True(TestWeb.PumpUntil(() => house.PixelWidth == 480));
                 Print();
-                Assert.Equal(Visibility.Collapsed, Phone.Find("Grid_DefaultAd").Visibility);
+                Assert.Equal(Visibility.Collapsed, ((FrameworkElement)banner.FindName("Grid_DefaultAd")).Visibility);
                 Assert.Contains(phone.Web.Server.Requests, r => r.Address.AbsolutePath == "/Serve2/GetAd" && r.Status == 404);
             }
         }
