@@ -121,17 +121,6 @@ namespace System.Windows.Media.Animation
         }
     }
 
-    public class ColorAnimation : Timeline
-    {
-        public Color? From { get; set; }
-        public Color? To { get; set; }
-
-        internal override object FinalValue(object current)
-        {
-            return To ?? From;
-        }
-    }
-
     public interface IEasingFunction
     {
     }
@@ -143,40 +132,13 @@ namespace System.Windows.Media.Animation
 
     public enum EasingMode { EaseOut, EaseIn, EaseInOut }
 
-    public class CubicEase : EasingFunctionBase
-    {
-    }
-
     public class QuarticEase : EasingFunctionBase
     {
-    }
-
-    public class ExponentialEase : EasingFunctionBase
-    {
-        public double Exponent { get; set; }
     }
 
     public class KeyFrame : DependencyObject
     {
         public KeyTime KeyTime { get; set; }
-    }
-
-    public class DoubleKeyFrame : KeyFrame
-    {
-        public double Value { get; set; }
-    }
-
-    public class EasingDoubleKeyFrame : DoubleKeyFrame
-    {
-        public IEasingFunction EasingFunction { get; set; }
-    }
-
-    public class LinearDoubleKeyFrame : DoubleKeyFrame
-    {
-    }
-
-    public class DiscreteDoubleKeyFrame : DoubleKeyFrame
-    {
     }
 
     public class ObjectKeyFrame : KeyFrame
@@ -186,27 +148,6 @@ namespace System.Windows.Media.Animation
 
     public class DiscreteObjectKeyFrame : ObjectKeyFrame
     {
-    }
-
-    [ContentProperty("KeyFrames")]
-    public class DoubleAnimationUsingKeyFrames : Timeline
-    {
-        public List<DoubleKeyFrame> KeyFrames { get; private set; }
-
-        public DoubleAnimationUsingKeyFrames()
-        {
-            KeyFrames = new List<DoubleKeyFrame>();
-        }
-
-        internal override TimeSpan NaturalLength()
-        {
-            return KeyFrames.Count == 0 ? TimeSpan.Zero : KeyFrames.Max(k => k.KeyTime.TimeSpan);
-        }
-
-        internal override object FinalValue(object current)
-        {
-            return KeyFrames.Count == 0 ? (object)null : KeyFrames.OrderBy(k => k.KeyTime.TimeSpan).Last().Value;
-        }
     }
 
     [ContentProperty("KeyFrames")]
@@ -230,8 +171,6 @@ namespace System.Windows.Media.Animation
         }
     }
 
-    public enum ClockState { Active, Filling, Stopped }
-
     [ContentProperty("Children")]
     public class Storyboard : Timeline
     {
@@ -241,7 +180,6 @@ namespace System.Windows.Media.Animation
 
         private readonly List<KeyValuePair<Action<object>, object>> originals = new List<KeyValuePair<Action<object>, object>>();
         private int run;
-        private ClockState state = ClockState.Stopped;
 
         public List<Timeline> Children { get; private set; }
 
@@ -264,21 +202,14 @@ namespace System.Windows.Media.Animation
             return Children.Count == 0 ? TimeSpan.Zero : Children.Max(c => c.TotalLength());
         }
 
-        public ClockState GetCurrentState()
-        {
-            return state;
-        }
-
         public void Begin()
         {
             int thisRun = ++run;
-            state = ClockState.Active;
             foreach (Timeline child in Children) Apply(child);
             if (RepeatBehavior.IsForever || Children.Any(c => c.RepeatBehavior.IsForever)) return;
             Dispatcher.Post(() =>
             {
                 if (run != thisRun) return;
-                state = ClockState.Filling;
                 foreach (Timeline child in Children) child.RaiseCompleted();
                 RaiseCompleted();
             }, TotalLength());
@@ -287,21 +218,8 @@ namespace System.Windows.Media.Animation
         public void Stop()
         {
             run++;
-            state = ClockState.Stopped;
             for (int i = originals.Count - 1; i >= 0; i--) originals[i].Key(originals[i].Value);
             originals.Clear();
-        }
-
-        public void Pause()
-        {
-        }
-
-        public void Resume()
-        {
-        }
-
-        public void SkipToFill()
-        {
         }
 
         private void Apply(Timeline animation)

@@ -281,7 +281,6 @@ namespace System.Windows.Controls
         public FontFamily FontFamily { get; set; }
         public FontWeight FontWeight { get; set; }
         public TextWrapping TextWrapping { get; set; }
-        public TextAlignment TextAlignment { get; set; }
 
         public TextBlock()
         {
@@ -304,7 +303,6 @@ namespace System.Windows.Controls
         }
 
         public TextWrapping TextWrapping { get; set; }
-        public TextAlignment TextAlignment { get; set; }
         public bool IsReadOnly { get; set; }
         public int MaxLength { get; set; }
         public Input.InputScope InputScope { get; set; }
@@ -339,7 +337,6 @@ namespace System.Windows.Controls
         public Brush Background { get; set; }
         public Brush BorderBrush { get; set; }
         public Thickness BorderThickness { get; set; }
-        public CornerRadius CornerRadius { get; set; }
         public Thickness Padding { get; set; }
 
         public UIElement Child
@@ -448,20 +445,11 @@ namespace System.Windows.Controls
         }
     }
 
-    public class SelectionChangedEventArgs : RoutedEventArgs
-    {
-        public IList AddedItems { get; internal set; }
-        public IList RemovedItems { get; internal set; }
-    }
-
-    public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
-
     public class ListBox : ItemsControl
     {
         public object SelectedItem { get; set; }
         public int SelectedIndex { get; set; }
 
-        public event SelectionChangedEventHandler SelectionChanged;
     }
 }
 

@@ -134,11 +134,6 @@ namespace System.Windows.Media
         internal string Data { get; set; }
     }
 
-    public class RectangleGeometry : Geometry
-    {
-        public Rect Rect { get; set; }
-    }
-
     public class Transform : DependencyObject
     {
     }
@@ -180,18 +175,6 @@ namespace System.Windows.Media
         public double Angle { get; set; }
         public double CenterX { get; set; }
         public double CenterY { get; set; }
-    }
-
-    public class TranslateTransform : Transform
-    {
-        public double X { get; set; }
-        public double Y { get; set; }
-    }
-
-    public class ScaleTransform : Transform
-    {
-        public double ScaleX { get; set; }
-        public double ScaleY { get; set; }
     }
 
     public class ImageSource : DependencyObject

@@ -63,12 +63,10 @@ namespace System.Windows.Navigation
         }
 
         public bool CanGoBack { get { return frame.CanGoBack; } }
-        public IEnumerable<JournalEntry> BackStack { get { return frame.BackStack; } }
         public Uri CurrentSource { get { return frame.CurrentSource; } }
 
         public bool Navigate(Uri source) { return frame.Navigate(source); }
         public void GoBack() { frame.GoBack(); }
-        public JournalEntry RemoveBackEntry() { return frame.RemoveBackEntry(); }
     }
 }
 
@@ -141,7 +139,6 @@ namespace Microsoft.Phone.Controls
         public Uri CurrentSource { get; private set; }
         public Uri Source { get { return CurrentSource; } }
         public bool CanGoBack { get { return backStack.Count > 0; } }
-        public IEnumerable<JournalEntry> BackStack { get { return backStack.AsEnumerable().Reverse().ToList(); } }
 
         /// <summary>Navigation happens on the UI thread after the caller returns, as on the phone.</summary>
         public bool Navigate(Uri source)
@@ -154,14 +151,6 @@ namespace Microsoft.Phone.Controls
         {
             if (backStack.Count == 0) throw new InvalidOperationException("No entry in the back stack.");
             Dispatcher.BeginInvoke(() => NavigateNow(null, NavigationMode.Back));
-        }
-
-        public JournalEntry RemoveBackEntry()
-        {
-            if (backStack.Count == 0) return null;
-            JournalEntry last = backStack[backStack.Count - 1];
-            backStack.RemoveAt(backStack.Count - 1);
-            return last;
         }
 
         internal void NavigateNow(Uri source, NavigationMode mode)

@@ -17,10 +17,6 @@ namespace System.Windows
 
     public enum TextWrapping { NoWrap, Wrap }
 
-    public enum TextAlignment { Center, Left, Right, Justify }
-
-    public enum FontStyle { Normal, Italic }
-
     public struct Thickness
     {
         public double Left { get; set; }
@@ -36,16 +32,6 @@ namespace System.Windows
             Top = top;
             Right = right;
             Bottom = bottom;
-        }
-    }
-
-    public struct CornerRadius
-    {
-        public double TopLeft { get; set; }
-
-        public CornerRadius(double uniformRadius) : this()
-        {
-            TopLeft = uniformRadius;
         }
     }
 
@@ -201,11 +187,8 @@ namespace System.Windows
         public Size RenderSize { get; internal set; }
         public Size DesiredSize { get; internal set; }
         public Geometry Clip { get; set; }
-        public CacheMode CacheMode { get; set; }
 
         public event EventHandler<GestureEventArgs> Tap;
-        public event EventHandler<GestureEventArgs> DoubleTap;
-        public event EventHandler<GestureEventArgs> Hold;
         public event EventHandler<ManipulationStartedEventArgs> ManipulationStarted;
         public event EventHandler<ManipulationDeltaEventArgs> ManipulationDelta;
         public event EventHandler<ManipulationCompletedEventArgs> ManipulationCompleted;
@@ -336,12 +319,10 @@ namespace System.Windows
         public HorizontalAlignment HorizontalAlignment { get; set; }
         public VerticalAlignment VerticalAlignment { get; set; }
         public object Tag { get; set; }
-        public FlowDirection FlowDirection { get; set; }
         public DependencyObject Parent { get; internal set; }
 
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;
-        public event SizeChangedEventHandler SizeChanged;
 
         public FrameworkElement()
         {
@@ -478,18 +459,9 @@ namespace System.Windows
         public override void Arrange(Rect finalRect)
         {
             base.Arrange(finalRect);
-            if (SizeChanged != null) SizeChanged(this, new SizeChangedEventArgs { NewSize = RenderSize });
         }
     }
 
-    public enum FlowDirection { LeftToRight, RightToLeft }
-
-    public class SizeChangedEventArgs : RoutedEventArgs
-    {
-        public Size NewSize { get; internal set; }
-    }
-
-    public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
 
     public class ResourceDictionary : Dictionary<object, object>
     {
@@ -508,13 +480,6 @@ namespace System.Windows
         }
     }
 
-    public class CacheMode
-    {
-    }
-
-    public class BitmapCache : CacheMode
-    {
-    }
 }
 
 namespace System.ComponentModel

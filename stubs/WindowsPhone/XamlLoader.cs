@@ -506,7 +506,6 @@ namespace System.Windows.Markup
                 double[] n = Numbers(text);
                 return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
-            if (type == typeof(CornerRadius)) return new CornerRadius(Numbers(text)[0]);
             if (type == typeof(Point))
             {
                 double[] n = Numbers(text);

@@ -180,7 +180,7 @@ namespace WP8_Battery.Tests
                 Assert.Equal(6, App.NumberOfStarts);
                 Assert.True(Reported("store opens the review of this app"));
                 Assert.True(Reported("browser opens http://social.example/BatteryPlus"));
-                Assert.True(Reported("A new version"));
+                Assert.True(TestWeb.PumpUntil(() => Reported("A new version")));
             }
         }
     }
