@@ -63,9 +63,9 @@ namespace WP8_Battery.Tests
                 Serve(phone, "http://s.adexchange.example/Serve2/GetAd", Encoding.UTF8.GetBytes(
                     "{\"TextAdId\":7,\"Line1\":\"Battery Saver Pro\",\"Line2\":\"apps.example\",\"Line3\":\"Longer days\",\"Line4\":\"FREE\",\"Url\":\"http://apps.example/saver\",\"AdType\":\"Text\",\"ShowLogo\":true}"));
                 ADController banner = ShowBanner(phone, Ad("TelvoVan", "tv-1"));
-                Assert.True(TestWeb.PumpUntil(() => ((TextBlock)Phone.Find("Line1")).Text == "Battery Saver Pro"));
+                Assert.True(TestWeb.PumpUntil(() => ((TextBlock)Phone.Find("Line1")).Text == "Battery Saver Pro"
+                    && ((FrameworkElement)banner.FindName("Grid_DefaultAd")).Visibility == Visibility.Collapsed));
                 Print();
-                Assert.Equal(Visibility.Collapsed, ((FrameworkElement)banner.FindName("Grid_DefaultAd")).Visibility);
                 Assert.Equal("Longer days", ((TextBlock)Phone.Find("Line3")).Text);
 
                 bool closed = false;
@@ -123,11 +123,11 @@ namespace WP8_Battery.Tests
                 ADController banner = ShowBanner(phone, Ad("TorraNor", "tor-1"), Ad("TelvoVan", "tv-1"), Ad("PubCenter", "pc-1", "unit-1"), Ad("InMobi", "im-1"),
                     Ad("MobFox", "mf-1"), Ad("AdMob", "am-1"), Ad("HouseAD", "http://apps.example/house", "http://ads.example/house.png"));
                 var content = (Panel)banner.FindName("ContentPanel");
-                Assert.True(TestWeb.PumpUntil(() => content.Children.Count == 1 && content.Children[0] is Image));
+                var defaultAd = (FrameworkElement)banner.FindName("Grid_DefaultAd");
+                Assert.True(TestWeb.PumpUntil(() => content.Children.Count == 1 && content.Children[0] is Image && defaultAd.Visibility == Visibility.Collapsed));
                 var house = (BitmapSource)((Image)content.Children[0]).Source;
                 Assert.True(TestWeb.PumpUntil(() => house.PixelWidth == 480));
                 Print();
-                Assert.Equal(Visibility.Collapsed, ((FrameworkElement)banner.FindName("Grid_DefaultAd")).Visibility);
                 Assert.Contains(phone.Web.Server.Requests, r => r.Address.AbsolutePath == "/Serve2/GetAd" && r.Status == 404);
             }
         }
