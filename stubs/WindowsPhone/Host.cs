@@ -153,7 +153,8 @@ namespace PhoneHost
 
         /// <summary>
         /// Each start of the app is a new process on the phone: nothing of the app that ran before is left
-        /// (queued work, started sensors, event handlers, the settings read from storage).
+        /// (queued work, started sensors, event handlers, the state of its singletons, the settings read
+        /// from storage).
         /// </summary>
         private static void StartProcessAnew(Assembly appAssembly)
         {
@@ -168,7 +169,16 @@ namespace PhoneHost
             {
                 if (type.ContainsGenericParameters) continue;
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
                     if (!field.IsInitOnly && typeof(Delegate).IsAssignableFrom(field.FieldType)) field.SetValue(null, null);
+                    object single = field.IsInitOnly && field.FieldType.Assembly == appAssembly && field.FieldType.IsClass ? field.GetValue(null) : null;
+                    if (single != null && single.GetType().GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) != null)
+                    {
+                        object fresh = Activator.CreateInstance(single.GetType(), true);
+                        foreach (FieldInfo member in single.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                            member.SetValue(single, member.GetValue(fresh));
+                    }
+                }
             }
         }
 
