@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Text;
@@ -41,15 +40,6 @@ namespace WP8_Battery.Tests
             return "<AdSetting AdType=\"" + type + "\" AppID=\"" + appId + "\" SecondaryID=\"" + secondaryId + "\" Status=\"1\" />";
         }
 
-        /// <summary>Serves bytes as a server sends them (a JSON answer has no byte-order mark).</summary>
-        private static void Serve(TestPhone phone, string address, byte[] content)
-        {
-            var uri = new Uri(address);
-            string file = Path.Combine(phone.Web.Folder, uri.Host, uri.AbsolutePath.TrimStart('/'));
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllBytes(file, content);
-        }
-
         private void Print()
         {
             foreach (string line in Phone.Show()) output.WriteLine(line);
@@ -60,7 +50,7 @@ namespace WP8_Battery.Tests
         {
             using (var phone = new TestPhone())
             {
-                Serve(phone, "http://s.adexchange.example/Serve2/GetAd", Encoding.UTF8.GetBytes(
+                phone.Web.Serve("http://s.adexchange.example/Serve2/GetAd", Encoding.UTF8.GetBytes(
                     "{\"TextAdId\":7,\"Line1\":\"Battery Saver Pro\",\"Line2\":\"apps.example\",\"Line3\":\"Longer days\",\"Line4\":\"FREE\",\"Url\":\"http://apps.example/saver\",\"AdType\":\"Text\",\"ShowLogo\":true}"));
                 ADController banner = ShowBanner(phone, Ad("TelvoVan", "tv-1"));
                 Assert.True(TestWeb.PumpUntil(() => ((TextBlock)Phone.Find("Line1")).Text == "Battery Saver Pro"
@@ -84,7 +74,7 @@ namespace WP8_Battery.Tests
             {
                 phone.Web.Serve("http://adserver.example/oapi/reqAd.jsp",
                     "<response><status>success</status><ads><ad id=\"5\" type=\"IMG\"><link>http://adserver.example/ads/banner.png</link><action target=\"http://apps.example/soma\" /></ad></ads></response>");
-                Serve(phone, "http://adserver.example/ads/banner.png", Convert.FromBase64String(Png));
+                phone.Web.Serve("http://adserver.example/ads/banner.png", Convert.FromBase64String(Png));
                 ShowBanner(phone, Ad("Smaato", "111", "222"));
                 Assert.True(TestWeb.PumpUntil(() => Phone.Find("imageAdImage").Visibility == Visibility.Visible));
                 Print();
@@ -119,7 +109,7 @@ namespace WP8_Battery.Tests
         {
             using (var phone = new TestPhone())
             {
-                Serve(phone, "http://ads.example/house.png", Convert.FromBase64String(Png));
+                phone.Web.Serve("http://ads.example/house.png", Convert.FromBase64String(Png));
                 ADController banner = ShowBanner(phone, Ad("TorraNor", "tor-1"), Ad("TelvoVan", "tv-1"), Ad("PubCenter", "pc-1", "unit-1"), Ad("InMobi", "im-1"),
                     Ad("MobFox", "mf-1"), Ad("AdMob", "am-1"), Ad("HouseAD", "http://apps.example/house", "http://ads.example/house.png"));
                 var content = (Panel)banner.FindName("ContentPanel");

@@ -26,10 +26,16 @@ namespace WP8_Battery.Tests
 
         public void Serve(string address, string content)
         {
+            Serve(address, Encoding.UTF8.GetBytes(content));
+        }
+
+        /// <summary>Serves bytes as a server sends them (a text has no byte-order mark).</summary>
+        public void Serve(string address, byte[] content)
+        {
             var uri = new Uri(address);
             string file = Path.Combine(Folder, uri.Host, uri.AbsolutePath.TrimStart('/'));
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, content, Encoding.UTF8);
+            File.WriteAllBytes(file, content);
         }
 
         /// <summary>Pumps the UI thread until the condition holds (false after ten seconds).</summary>
