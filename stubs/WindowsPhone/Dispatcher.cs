@@ -3,6 +3,7 @@
 // the host can move forward (Advance), so waits do not take real time.
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace System.Windows.Threading
 {
@@ -38,6 +39,7 @@ namespace System.Windows.Threading
         private long sequence;
         private TimeSpan skew;
         private Thread uiThread;
+        private int busy;
 
         /// <summary>The time of the phone's clock, which Advance moves forward.</summary>
         public DateTime Now
@@ -60,6 +62,22 @@ namespace System.Windows.Threading
         public bool CheckAccess()
         {
             return uiThread == null || uiThread == Thread.CurrentThread;
+        }
+
+        /// <summary>Work the phone does off the UI thread (store, mobile service, radios): the host waits for it as for queued work.</summary>
+        internal Task<T> Run<T>(Func<T> work)
+        {
+            Interlocked.Increment(ref busy);
+            return Task.Run(() =>
+            {
+                try { return work(); }
+                finally { Interlocked.Decrement(ref busy); }
+            });
+        }
+
+        internal Task Run(Action work)
+        {
+            return Run(() => { work(); return true; });
         }
 
         /// <summary>Host: drops the work of an app that has ended.</summary>
@@ -125,7 +143,7 @@ namespace System.Windows.Threading
             DateTime idleSince = DateTime.Now;
             while (DateTime.Now - idleSince < quiet)
             {
-                if (RunPending() > 0)
+                if (RunPending() > 0 || Volatile.Read(ref busy) > 0)
                 {
                     idleSince = DateTime.Now;
                     continue;

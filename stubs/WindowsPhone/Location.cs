@@ -38,7 +38,7 @@ namespace Windows.Devices.Geolocation
             {
                 statusChanged += value;
                 var args = new StatusChangedEventArgs { Status = LocationStatus };
-                Task.Run(() => value(this, args));
+                PhoneHost.Phone.Dispatcher.Run(() => value(this, args));
             }
             remove { statusChanged -= value; }
         }

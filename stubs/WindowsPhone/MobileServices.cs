@@ -117,7 +117,7 @@ namespace Microsoft.WindowsAzure.MobileServices
 
         internal Task<List<T>> ReadAsync(Func<T, bool> predicate)
         {
-            return Task.Run(() =>
+            return PhoneHost.Phone.Dispatcher.Run(() =>
             {
                 using (Lock())
                 {
@@ -139,7 +139,7 @@ namespace Microsoft.WindowsAzure.MobileServices
 
         private Task Change(Action<List<JObject>> change)
         {
-            return Task.Run(() =>
+            return PhoneHost.Phone.Dispatcher.Run(() =>
             {
                 using (Lock())
                 {

@@ -24,7 +24,7 @@ namespace Windows.Networking.Proximity
 
         public static Task<IReadOnlyList<PeerInformation>> FindAllPeersAsync()
         {
-            return Task.Run<IReadOnlyList<PeerInformation>>(() =>
+            return PhoneHost.Phone.Dispatcher.Run<IReadOnlyList<PeerInformation>>(() =>
             {
                 if (!bluetoothOn) throw new global::System.Runtime.InteropServices.COMException("Bluetooth is off", unchecked((int)0x8007048F));
                 return new List<PeerInformation>();

@@ -46,12 +46,12 @@ namespace Windows.ApplicationModel.Store
 
         public static Task<ListingInformation> LoadListingInformationAsync()
         {
-            return Task.Run(() => Listing(Products.Keys));
+            return PhoneHost.Phone.Dispatcher.Run(() => Listing(Products.Keys));
         }
 
         public static Task<ListingInformation> LoadListingInformationByProductIdsAsync(IEnumerable<string> productIds)
         {
-            return Task.Run(() => Listing(productIds.Where(Products.ContainsKey)));
+            return PhoneHost.Phone.Dispatcher.Run(() => Listing(productIds.Where(Products.ContainsKey)));
         }
 
         /// <summary>The purchase is asked for and left unpaid: no licence becomes active.</summary>

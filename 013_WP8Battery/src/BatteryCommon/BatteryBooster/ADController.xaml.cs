@@ -656,6 +656,8 @@ namespace WP8_Battery
                 try
                 {
                     ((Image)_currentAdControl).ManipulationStarted -= new EventHandler<System.Windows.Input.ManipulationStartedEventArgs>(HouseAD_ManipulationStarted);
+                    bi.ImageFailed -= new EventHandler<ExceptionRoutedEventArgs>(bi_ImageFailed);
+                    bi.ImageOpened -= new EventHandler<RoutedEventArgs>(bi_ImageOpened);
                 }
                 catch
                 {
