@@ -2,7 +2,6 @@
 // status of the phone's location setting (on: Ready, off: Disabled), which the host sets, as soon as
 // someone listens to its StatusChanged event.
 using System;
-using System.Threading.Tasks;
 
 namespace Windows.Foundation
 {
