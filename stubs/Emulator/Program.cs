@@ -16,9 +16,9 @@ namespace Emulator
     public static class Program
     {
         private const string Usage =
-            "options: --web DIR  --cloud DIR  --device-id ID  --culture NAME  --uri URI\n" +
+            "options: --web DIR  --cloud DIR  --device-id ID  --culture NAME  --uri URI  --answer ok|cancel (repeatable)\n" +
             "commands: show | tap NAME | swipe NAME DX DY | type NAME TEXT | back | answer ok|cancel |\n" +
-            "  battery PERCENT [charging | MINUTES-LEFT] | network wifi|cellular|none | sensor accel X Y Z |\n" +
+            "  battery PERCENT [charging | MINUTES-LEFT] | network wifi|cellular|none | bluetooth on|off | location on|off | sensor accel X Y Z |\n" +
             "  sensor compass HEADING ACCURACY | store PRODUCT PRICE | tile URI | wait SECONDS | quit";
 
         public static int Main(string[] args)
@@ -34,6 +34,7 @@ namespace Emulator
                     case "--device-id": Phone.SetDeviceId(value); i++; break;
                     case "--culture": Phone.SetCulture(value); i++; break;
                     case "--uri": uri = value; i++; break;
+                    case "--answer": Phone.Answers.Enqueue(value == "cancel" ? MessageBoxResult.Cancel : MessageBoxResult.OK); i++; break;
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;
@@ -124,6 +125,12 @@ namespace Emulator
                     break;
                 case "network":
                     Phone.SetNetwork(words[1]);
+                    break;
+                case "bluetooth":
+                    Phone.SetBluetooth(words[1] == "on");
+                    break;
+                case "location":
+                    Phone.SetLocation(words[1] == "on");
                     break;
                 case "sensor":
                     if (words[1] == "accel") Phone.Accelerometer(double.Parse(words[2], number), double.Parse(words[3], number), double.Parse(words[4], number));

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Shapes;
 using System.Windows.Threading;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
@@ -20,7 +21,7 @@ namespace PhoneHost
     {
         private static readonly List<string> log = new List<string>();
 
-        /// <summary>Answers for the next OK/Cancel message boxes, in order (none: OK).</summary>
+        /// <summary>Answers for the next OK/Cancel message boxes, in order, those of the next start included (none: OK).</summary>
         public static readonly Queue<MessageBoxResult> Answers = new Queue<MessageBoxResult>();
 
         /// <summary>Each thing the app makes the phone do, as "[kind] text".</summary>
@@ -56,11 +57,26 @@ namespace PhoneHost
         /// <summary>The phone's language, for the UI thread and every thread started after.</summary>
         public static void SetCulture(string name)
         {
-            var culture = new CultureInfo(name);
+            var culture = new PhoneCulture(name);
             CultureInfo.DefaultThreadCurrentCulture = culture;
             CultureInfo.DefaultThreadCurrentUICulture = culture;
             Thread.CurrentThread.CurrentCulture = culture;
             Thread.CurrentThread.CurrentUICulture = culture;
+        }
+
+        /// <summary>A culture as the phone names it: a Chinese one says its script in English, "Chinese (Simplified, China)".</summary>
+        private sealed class PhoneCulture : CultureInfo
+        {
+            public PhoneCulture(string name) : base(name) { }
+
+            public override string EnglishName
+            {
+                get
+                {
+                    string script = Parent.Name == "zh-Hans" ? "Simplified" : Parent.Name == "zh-Hant" ? "Traditional" : null;
+                    return script == null || base.EnglishName.Contains(script) ? base.EnglishName : base.EnglishName.Replace("(", "(" + script + ", ");
+                }
+            }
         }
 
         /// <summary>The battery's charge; charging (power source External), else the time the charge lasts.</summary>
@@ -85,9 +101,29 @@ namespace PhoneHost
             Pump();
         }
 
+        /// <summary>The user switches Bluetooth on or off in the phone's settings and comes back to the app.</summary>
         public static void SetBluetooth(bool on)
         {
             Windows.Networking.Proximity.PeerFinder.bluetoothOn = on;
+            BackFromSettings();
+        }
+
+        /// <summary>The user switches the location service on or off in the phone's settings and comes back to the app.</summary>
+        public static void SetLocation(bool on)
+        {
+            Windows.Devices.Geolocation.Geolocator.locationOn = on;
+            BackFromSettings();
+        }
+
+        /// <summary>The app is switched away from and comes back: Deactivated, Activated, and its page is shown again.</summary>
+        private static void BackFromSettings()
+        {
+            PhoneApplicationService.Current.RaiseDeactivated();
+            Page.RaiseNavigatedFrom(new System.Windows.Navigation.NavigationEventArgs { NavigationMode = System.Windows.Navigation.NavigationMode.New });
+            Report("app", "activated from the phone's settings");
+            PhoneApplicationService.Current.RaiseActivated();
+            Page.RaiseNavigatedTo(new System.Windows.Navigation.NavigationEventArgs { Uri = Frame.CurrentSource, Content = Page, NavigationMode = System.Windows.Navigation.NavigationMode.Back });
+            Pump();
         }
 
         public static void SetDeviceId(string id)
@@ -115,7 +151,7 @@ namespace PhoneHost
             Windows.ApplicationModel.Store.CurrentApp.Products[productId] = price;
         }
 
-        /// <summary>A phone as new: no pinned tile, agent or purchase, the store empty, music stopped, the log empty.</summary>
+        /// <summary>A phone as new: no pinned tile, agent, purchase or answer, the store empty, music stopped, the log empty.</summary>
         public static void Reset()
         {
             Windows.ApplicationModel.Store.CurrentApp.Products.Clear();
@@ -123,6 +159,7 @@ namespace PhoneHost
             ShellTile.Reset();
             Microsoft.Phone.Scheduler.ScheduledActionService.Reset();
             Microsoft.Xna.Framework.Media.MediaPlayer.state = Microsoft.Xna.Framework.Media.MediaState.Stopped;
+            Answers.Clear();
             lock (log) log.Clear();
         }
 
@@ -138,7 +175,6 @@ namespace PhoneHost
             Type appType = appAssembly.GetTypes().First(t => typeof(Application).IsAssignableFrom(t) && !t.IsAbstract);
             if (launched.Contains(appAssembly)) StartProcessAnew(appAssembly);
             launched.Add(appAssembly);
-            Answers.Clear();
             var app = (Application)Activator.CreateInstance(appType);
             IsRunning = true;
             Report("app", "launching");
@@ -235,7 +271,7 @@ namespace PhoneHost
             PhoneApplicationPage page = Page;
             if (page == null) return null;
             if (name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\""))
-                return Descendants(page).FirstOrDefault(e => What(e).StartsWith(name));
+                return Descendants(page).Where(e => What(e).StartsWith(name)).OrderBy(e => !Reachable(e)).FirstOrDefault();
             var named = page.FindName(name) as FrameworkElement;
             return named ?? Descendants(page).FirstOrDefault(e => e.Name == name);
         }
@@ -244,12 +280,44 @@ namespace PhoneHost
         {
             FrameworkElement element = Find(name);
             if (element == null) throw new ArgumentException("No element named " + name + " on this page");
+            if (!Reachable(element)) throw new ArgumentException(name + " is collapsed or disabled: a finger cannot touch it");
             return element;
         }
 
+        /// <summary>A finger reaches an element unless it or a parent is collapsed, or is a disabled control.</summary>
+        private static bool Reachable(FrameworkElement element)
+        {
+            for (DependencyObject e = element; e != null; e = VisualTreeHelper.GetParent(e))
+            {
+                var ui = e as UIElement;
+                var control = e as Control;
+                if ((ui != null && ui.Visibility == Visibility.Collapsed) || (control != null && !control.IsEnabled)) return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// What a finger on the middle of an element touches: the element, if it takes touches itself, else its
+        /// topmost reachable child not aligned to a side (the last in the tree), and so on down.
+        /// </summary>
+        private static FrameworkElement UnderFinger(FrameworkElement element)
+        {
+            FrameworkElement top = element;
+            while (top != null && !top.TakesTouch)
+            {
+                element = top;
+                top = element.TreeChildren().OfType<FrameworkElement>().LastOrDefault(child => Reachable(child) &&
+                    (child.HorizontalAlignment == HorizontalAlignment.Stretch || child.HorizontalAlignment == HorizontalAlignment.Center) &&
+                    (child.VerticalAlignment == VerticalAlignment.Stretch || child.VerticalAlignment == VerticalAlignment.Center));
+            }
+            return top ?? element;
+        }
+
+        /// <summary>A tap on the named element (on what a finger on its middle touches) or on the element showing a "quoted text".</summary>
         public static void Tap(string name)
         {
-            Require(name).RaiseTap();
+            FrameworkElement element = Require(name);
+            (name.StartsWith("\"") ? element : UnderFinger(element)).RaiseTap();
             Pump();
         }
 
@@ -299,7 +367,7 @@ namespace PhoneHost
                 if (fe == null) continue;
                 bool visible = shown && fe.Visibility == Visibility.Visible && fe.Opacity > 0;
                 string what = What(fe);
-                bool listed = !string.IsNullOrEmpty(fe.Name) || (what.Length > 0 && (fe is TextBlock || fe is ContentControl || fe is Image || fe is WebBrowser));
+                bool listed = !string.IsNullOrEmpty(fe.Name) || (what.Length > 0 && (fe is TextBlock || fe is ContentControl || fe is Image || fe is WebBrowser || fe is Shape));
                 if (listed)
                 {
                     lines.Add(new string(' ', depth * 2) + (string.IsNullOrEmpty(fe.Name) ? "-" : fe.Name) + " : " + fe.GetType().Name +
@@ -326,6 +394,10 @@ namespace PhoneHost
             if (isChecked != null) parts.Add(Equals(isChecked.GetValue(element), true) ? "[checked]" : "[unchecked]");
             var control = element as Control;
             if (control != null && !control.IsEnabled) parts.Add("(disabled)");
+            PropertyInfo backgroundOf = element.GetType().GetProperty("Background");
+            var background = backgroundOf == null ? null : backgroundOf.GetValue(element) as SolidColorBrush;
+            if (background != null && background.Color.A > 0) parts.Add("background=" + background.Color);
+            if (element is Shape && !(double.IsNaN(element.Width) && double.IsNaN(element.Height))) parts.Add(string.Format(CultureInfo.InvariantCulture, "size={0:0.#}x{1:0.#}", element.ActualWidth, element.ActualHeight));
             var image = element as Image;
             if (image != null && image.Source != null) parts.Add("source=" + image.Source);
             var browser = element as WebBrowser;

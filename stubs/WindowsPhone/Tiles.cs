@@ -1,8 +1,12 @@
 // Stand-in of the phone's tiles and toasts (Microsoft.Phone.Shell): ShellTile.ActiveTiles starts with the
-// app's own tile; Create, Update and Delete change that list; the host reports each change and toast.
+// app's own tile; Create, Update and Delete change that list, which is kept in the phone's storage (the
+// user's isolated storage), as tiles stay on Start; the host reports each change and toast.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
+using Newtonsoft.Json;
 
 namespace Microsoft.Phone.Shell
 {
@@ -22,7 +26,8 @@ namespace Microsoft.Phone.Shell
 
         internal override string Describe()
         {
-            return "\"" + Title + "\" back \"" + BackTitle + "\" \"" + BackContent + "\"";
+            return "\"" + Title + "\" back \"" + BackTitle + "\" \"" + BackContent + "\"" + (Count != null ? " count " + Count : "") +
+                (BackgroundImage != null ? " image " + BackgroundImage.OriginalString : "");
         }
     }
 
@@ -43,7 +48,9 @@ namespace Microsoft.Phone.Shell
 
     public sealed class ShellTile
     {
-        private static readonly List<ShellTile> tiles = new List<ShellTile> { new ShellTile { NavigationUri = new Uri("/", UriKind.Relative) } };
+        private const string FileName = "__ShellTiles";
+        private static readonly JsonSerializerSettings typed = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+        private static readonly List<ShellTile> tiles = Load();
 
         public Uri NavigationUri { get; private set; }
 
@@ -62,6 +69,25 @@ namespace Microsoft.Phone.Shell
             tiles[0].Data = null;
         }
 
+        /// <summary>The tiles on Start as the phone's storage keeps them (the app's own first).</summary>
+        private static List<ShellTile> Load()
+        {
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                if (!store.FileExists(FileName)) return new List<ShellTile> { new ShellTile { NavigationUri = new Uri("/", UriKind.Relative) } };
+                using (var reader = new StreamReader(store.OpenFile(FileName, FileMode.Open, FileAccess.Read)))
+                    return JsonConvert.DeserializeObject<List<KeyValuePair<string, ShellTileData>>>(reader.ReadToEnd(), typed)
+                        .Select(t => new ShellTile { NavigationUri = new Uri(t.Key, UriKind.RelativeOrAbsolute), Data = t.Value }).ToList();
+            }
+        }
+
+        private static void Save()
+        {
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var writer = new StreamWriter(store.OpenFile(FileName, FileMode.Create, FileAccess.Write)))
+                writer.Write(JsonConvert.SerializeObject(tiles.Select(t => new KeyValuePair<string, ShellTileData>(t.NavigationUri.OriginalString, t.Data)).ToList(), typed));
+        }
+
         public static void Create(Uri navigationUri, ShellTileData initialData)
         {
             Create(navigationUri, initialData, false);
@@ -72,12 +98,14 @@ namespace Microsoft.Phone.Shell
             if (tiles.Any(t => t.NavigationUri.OriginalString == navigationUri.OriginalString))
                 throw new InvalidOperationException("Tiles can only be created when the application is in the foreground and no tile has the same URI.");
             tiles.Add(new ShellTile { NavigationUri = navigationUri, Data = initialData });
+            Save();
             PhoneHost.Phone.Report("tile", "pinned " + navigationUri.OriginalString + " " + initialData.Describe());
         }
 
         public void Update(ShellTileData data)
         {
             Data = data;
+            Save();
             PhoneHost.Phone.Report("tile", "updated " + NavigationUri.OriginalString + " " + data.Describe());
         }
 
@@ -85,6 +113,7 @@ namespace Microsoft.Phone.Shell
         {
             if (tiles.IndexOf(this) == 0) throw new InvalidOperationException("The app's own tile cannot be deleted.");
             tiles.Remove(this);
+            Save();
             PhoneHost.Phone.Report("tile", "removed " + NavigationUri.OriginalString);
         }
     }

@@ -229,12 +229,15 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// Host: a touch on this element. As on the phone, the finger raises ManipulationStarted and
-        /// ManipulationCompleted, then Tap; each runs up through the parents until one handles it.
+        /// Host: a touch on this element. As on the phone, the finger raises MouseLeftButtonDown,
+        /// ManipulationStarted, MouseLeftButtonUp and ManipulationCompleted, then Tap; each runs up through
+        /// the parents until one handles it.
         /// </summary>
         public void RaiseTap()
         {
+            Bubble(e => Mouse(e.MouseLeftButtonDown), new MouseButtonEventArgs { OriginalSource = this }, a => a.Handled);
             Bubble(e => e.ManipulationStarted, new ManipulationStartedEventArgs { OriginalSource = this }, a => a.Handled);
+            Bubble(e => Mouse(e.MouseLeftButtonUp), new MouseButtonEventArgs { OriginalSource = this }, a => a.Handled);
             Bubble(e => e.ManipulationCompleted, new ManipulationCompletedEventArgs
             {
                 OriginalSource = this,
@@ -245,11 +248,26 @@ namespace System.Windows
             OnTapped();
         }
 
+        private static EventHandler<MouseButtonEventArgs> Mouse(MouseButtonEventHandler handler)
+        {
+            return handler == null ? null : new EventHandler<MouseButtonEventArgs>(handler);
+        }
+
         /// <summary>Host: the user puts the caret in this element, types, and leaves it.</summary>
         public void RaiseFocusChange(bool got)
         {
             RoutedEventHandler handler = got ? GotFocus : LostFocus;
             if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
+        }
+
+        /// <summary>Whether this element does anything with a touch itself: its own touch handlers, or a control's press.</summary>
+        internal bool TakesTouch
+        {
+            get
+            {
+                return Tap != null || ManipulationStarted != null || ManipulationCompleted != null || MouseLeftButtonDown != null || MouseLeftButtonUp != null ||
+                    GetType().GetMethod("OnTapped", Reflection.BindingFlags.Instance | Reflection.BindingFlags.NonPublic).DeclaringType != typeof(UIElement);
+            }
         }
 
         /// <summary>What a tap does beside the Tap event (a button's Click, a check box's toggle).</summary>
@@ -328,6 +346,8 @@ namespace System.Windows
         {
             Width = double.NaN;
             Height = double.NaN;
+            HorizontalAlignment = HorizontalAlignment.Stretch;
+            VerticalAlignment = VerticalAlignment.Stretch;
             MaxWidth = double.PositiveInfinity;
             MaxHeight = double.PositiveInfinity;
         }

@@ -77,6 +77,16 @@ namespace Microsoft.Phone.Controls
             });
         }
 
+        /// <summary>A tap on the page follows its first link: Navigating, then, unless cancelled, the link opens here.</summary>
+        internal override void OnTapped()
+        {
+            Match link = Regex.Match(Html ?? "", "<a\\s[^>]*href=\"([^\"]*)\"", RegexOptions.IgnoreCase);
+            if (!link.Success) return;
+            var args = new NavigatingEventArgs { Uri = new Uri(WebUtility.HtmlDecode(link.Groups[1].Value), UriKind.RelativeOrAbsolute) };
+            if (Navigating != null) Navigating(this, args);
+            if (!args.Cancel) Navigate(args.Uri);
+        }
+
         /// <summary>As in a browser, a failing script stops itself only.</summary>
         private void Run(string script)
         {

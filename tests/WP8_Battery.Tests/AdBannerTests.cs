@@ -57,6 +57,8 @@ namespace WP8_Battery.Tests
                     && ((FrameworkElement)banner.FindName("Grid_DefaultAd")).Visibility == Visibility.Collapsed));
                 Print();
                 Assert.Equal("Longer days", ((TextBlock)Phone.Find("Line3")).Text);
+                Phone.Tap("ContentPanel");
+                Assert.Contains(Phone.Log, line => line.StartsWith("[task] browser opens http://s.adexchange.example/Serve2/LogAdClick?hostAppId=tv-1&"));
 
                 bool closed = false;
                 Events.ADsCloseed += (s, e) => closed = true;
@@ -119,6 +121,8 @@ namespace WP8_Battery.Tests
                 Assert.True(TestWeb.PumpUntil(() => house.PixelWidth == 480));
                 Print();
                 Assert.Contains(phone.Web.Server.Requests, r => r.Address.AbsolutePath == "/Serve2/GetAd" && r.Status == 404);
+                Phone.Tap("ContentPanel");
+                Assert.Contains("[task] browser opens http://apps.example/house", Phone.Log);
             }
         }
     }

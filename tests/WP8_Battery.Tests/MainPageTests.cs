@@ -169,10 +169,7 @@ namespace WP8_Battery.Tests
             using (var phone = new TestPhone())
             {
                 for (int start = 1; start <= 5; start++)
-                {
-                    Phone.Answers.Enqueue(MessageBoxResult.Cancel);
                     phone.Restart();
-                }
                 Assert.False(Reported("browser opens"));
                 phone.Web.Serve("http://updates.example/MoblieServices/MobileUpdateSetting/BatteryPlus/WPUpdateSettings.xml",
                     "<UpdateSettings><UpdateSetting Version=\"02.00.00.00\" /></UpdateSettings>");
