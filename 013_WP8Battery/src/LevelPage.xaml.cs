@@ -64,6 +64,11 @@ namespace WP8_Battery
             {
                 Grid_XY.Visibility = System.Windows.Visibility.Collapsed;
                 Canvas_All.Visibility = System.Windows.Visibility.Visible;
+            }
+            else
+            {
+                Grid_XY.Visibility = System.Windows.Visibility.Visible;
+                Canvas_All.Visibility = System.Windows.Visibility.Collapsed;
 
                 if (Math.Abs(e.Y) >= 0.5)
                 {
@@ -75,12 +80,6 @@ namespace WP8_Battery
                     Grid_X.Visibility = Visibility.Collapsed;
                     Grid_Y.Visibility = Visibility.Visible;
                 }
-            }
-            else
-            {
-                Grid_XY.Visibility = System.Windows.Visibility.Visible;
-                Canvas_All.Visibility = System.Windows.Visibility.Collapsed;
-
             }
 
             #region 运行气泡AllRegion

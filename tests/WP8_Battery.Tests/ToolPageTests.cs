@@ -14,6 +14,11 @@ namespace WP8_Battery.Tests
             return (CompositeTransform)Phone.Find(name).RenderTransform;
         }
 
+        private static string Text(string name)
+        {
+            return ((TextBlock)Phone.Find(name)).Text;
+        }
+
         [Fact]
         public void LevelMovesTheBubbleWhenFlatAndTheBarsWhenUpright()
         {
@@ -30,6 +35,10 @@ namespace WP8_Battery.Tests
                 Assert.Equal(Visibility.Visible, Phone.Find("Grid_XY").Visibility);
                 Assert.Equal(-60, TransformOf("Ellipse_BubbleX").TranslateX, 3);
                 Assert.Equal(-20, TransformOf("Ellipse_Bubble").TranslateX, 3);
+                Assert.True(Phone.Find("Grid_X").Visibility == Visibility.Visible && Phone.Find("Grid_Y").Visibility == Visibility.Collapsed);
+
+                Phone.Accelerometer(-0.95, 0.15, 0.1);
+                Assert.True(Phone.Find("Grid_X").Visibility == Visibility.Collapsed && Phone.Find("Grid_Y").Visibility == Visibility.Visible);
             }
         }
 
@@ -42,12 +51,16 @@ namespace WP8_Battery.Tests
                 Phone.Compass(90, 5);
                 Assert.Equal(270, TransformOf("CompassFace").Rotation, 3);
                 Assert.Equal(Visibility.Collapsed, Phone.Find("calibrationStackPanel").Visibility);
+                Assert.Equal("90 270", Text("HeadingTextBlock") + " " + Text("RecipTextBlock"));
+                Phone.Tap("AlphaButton");
+                Phone.Compass(90, 5);
+                Assert.Equal("E W", Text("HeadingTextBlock") + " " + Text("RecipTextBlock"));
 
                 Phone.Compass(100, 35);
                 Assert.Equal(Visibility.Visible, Phone.Find("calibrationStackPanel").Visibility);
-                Assert.Equal("35.0", ((TextBlock)Phone.Find("CalibrationTextBlock")).Text);
+                Assert.Equal("35.0", Text("CalibrationTextBlock"));
                 Phone.Compass(100, 8);
-                Assert.Equal("Complete!", ((TextBlock)Phone.Find("CalibrationTextBlock")).Text);
+                Assert.Equal("Complete!", Text("CalibrationTextBlock"));
                 Phone.Tap("calibrationButton");
                 Assert.Equal(Visibility.Visible, Phone.Find("ContentPanel").Visibility);
             }

@@ -157,6 +157,8 @@ namespace WP8_Battery
                             else
                                 ReciprocalHeading = TrueHeading + 180;
 
+                            HeadingTextBlock.Text = HeadingText(TrueHeading);
+                            RecipTextBlock.Text = HeadingText(ReciprocalHeading);
                             RenderTransformAnim(360 - TrueHeading);
                         }
                         else
@@ -183,6 +185,12 @@ namespace WP8_Battery
             {
                 System.Windows.MessageBox.Show(c.Message.ToString(), "Error!", MessageBoxButton.OK);
             }
+        }
+
+        private string HeadingText(double heading)
+        {
+            string[] points = { "N", "NE", "E", "SE", "S", "SW", "W", "NW" };
+            return Alphabetic ? points[(int)Math.Round(heading / 45) % 8] : heading.ToString("0");
         }
 
         private void LockButton_Click(object sender, RoutedEventArgs e)
