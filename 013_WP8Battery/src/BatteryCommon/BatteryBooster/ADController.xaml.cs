@@ -651,6 +651,39 @@ namespace WP8_Battery
                 {
                 }
             }
+            if (_currentAdControl is IMAdView)
+            {
+                try
+                {
+                    ((IMAdView)_currentAdControl).OnAdRequestFailed -= new AdRequestErrorHandler(AdView_AdRequestFailed);
+                    ((IMAdView)_currentAdControl).OnAdRequestLoaded -= new EventHandler(AdView_AdRequestLoaded);
+                }
+                catch
+                {
+                }
+            }
+            if (_currentAdControl is MobFox.Ads.AdControl)
+            {
+                try
+                {
+                    ((MobFox.Ads.AdControl)_currentAdControl).NewAd -= new NewAdEventHandler(ad_NewAd);
+                    ((MobFox.Ads.AdControl)_currentAdControl).NoAd -= new NoAdEventHandler(ad_NoAd);
+                }
+                catch
+                {
+                }
+            }
+            if (_currentAdControl is GoogleAds.AdView)
+            {
+                try
+                {
+                    ((GoogleAds.AdView)_currentAdControl).ReceivedAd -= new EventHandler<GoogleAds.AdEventArgs>(AdView_ReceivedAd);
+                    ((GoogleAds.AdView)_currentAdControl).FailedToReceiveAd -= new EventHandler<GoogleAds.AdErrorEventArgs>(AdView_FailedToReceiveAd);
+                }
+                catch
+                {
+                }
+            }
             if (_currentAdControl is Image)
             {
                 try
