@@ -100,6 +100,7 @@ namespace WP8_Battery
             IsJoinToSocialNetWork = settings.Contains("IsJoinToSocialNetWork") && (bool)settings["IsJoinToSocialNetWork"];
             IsOpenProfitSharing = settings.Contains("IsOpenProfitSharing") && (bool)settings["IsOpenProfitSharing"];
             NewVersionNumber = settings.Contains("NewVersionNumber") ? (string)settings["NewVersionNumber"] : DefaultSettings.CurrentVersionNumber;
+            RateDescriptionList = settings.Contains("RateDescriptionList") ? (RateDescriptionViewModel)settings["RateDescriptionList"] : new RateDescriptionViewModel();
             PSM = settings.Contains("PSM") ? (Model.ProfitSharingMember)settings["PSM"] : null;
 
             IsPatron = IsPatronLicenseActive();
@@ -115,6 +116,7 @@ namespace WP8_Battery
             settings["IsJoinToSocialNetWork"] = IsJoinToSocialNetWork;
             settings["IsOpenProfitSharing"] = IsOpenProfitSharing;
             settings["NewVersionNumber"] = NewVersionNumber;
+            settings["RateDescriptionList"] = RateDescriptionList;
             settings["PSM"] = PSM;
             settings.Save();
         }
@@ -139,7 +141,6 @@ namespace WP8_Battery
         {
             ADList = new ADViewModel();
             FreeAppList = new FreeAppViewModel();
-            RateDescriptionList = new RateDescriptionViewModel();
 
             IsNetworkAvailableWorker = DeviceNetworkInformation.IsNetworkAvailable;
             DeviceNetworkInformation.NetworkAvailabilityChanged += (s, e) => IsNetworkAvailableWorker = DeviceNetworkInformation.IsNetworkAvailable;

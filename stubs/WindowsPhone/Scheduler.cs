@@ -1,7 +1,9 @@
 // Stand-in of the phone's background agents (Microsoft.Phone.Scheduler) and music player
-// (Microsoft.Xna.Framework.Media): the host reports what is scheduled, played and stopped.
+// (Microsoft.Xna.Framework.Media): the host reports what is scheduled, played and stopped. As on the phone,
+// a scheduled periodic task runs the app's agent every 30 minutes of the phone's clock.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Microsoft.Phone.Scheduler
 {
@@ -18,9 +20,36 @@ namespace Microsoft.Phone.Scheduler
         }
     }
 
-    public sealed class PeriodicTask : ScheduledAction
+    public abstract class ScheduledTask : ScheduledAction
+    {
+        protected ScheduledTask(string name) : base(name) { }
+    }
+
+    public sealed class PeriodicTask : ScheduledTask
     {
         public PeriodicTask(string name) : base(name) { }
+    }
+
+    public abstract class BackgroundAgent
+    {
+        protected void NotifyComplete()
+        {
+            PhoneHost.Phone.Report("scheduler", "agent completed");
+        }
+    }
+
+    public abstract class ScheduledTaskAgent : BackgroundAgent
+    {
+        protected abstract void OnInvoke(ScheduledTask task);
+
+        /// <summary>Host: runs the app's agent (the app's one ScheduledTaskAgent, as its manifest would name it) for the task.</summary>
+        internal static void Run(ScheduledTask task)
+        {
+            Type type = System.Windows.Application.Current.GetType().Assembly.GetTypes().FirstOrDefault(t => t.IsSubclassOf(typeof(ScheduledTaskAgent)) && !t.IsAbstract);
+            if (type == null) return;
+            PhoneHost.Phone.Report("scheduler", "running " + task.Name);
+            ((ScheduledTaskAgent)Activator.CreateInstance(type)).OnInvoke(task);
+        }
     }
 
     public static class ScheduledActionService
@@ -44,6 +73,17 @@ namespace Microsoft.Phone.Scheduler
             action.IsScheduled = true;
             actions[action.Name] = action;
             PhoneHost.Phone.Report("scheduler", "added " + action.Name);
+            if (action is PeriodicTask) RunEvery30Minutes((PeriodicTask)action);
+        }
+
+        private static void RunEvery30Minutes(PeriodicTask task)
+        {
+            PhoneHost.Phone.Dispatcher.Post(() =>
+            {
+                if (Find(task.Name) != task) return;
+                RunEvery30Minutes(task);
+                ScheduledTaskAgent.Run(task);
+            }, TimeSpan.FromMinutes(30));
         }
 
         public static void Remove(string name)

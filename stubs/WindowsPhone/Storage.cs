@@ -9,6 +9,9 @@ namespace System.IO.IsolatedStorage
     public sealed class IsolatedStorageSettings : Dictionary<string, object>
     {
         private const string FileName = "__ApplicationSettings";
+
+        /// <summary>As the phone's serializer runs no constructor, a saved list replaces the one a constructor fills.</summary>
+        private static readonly JsonSerializerSettings replace = new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace };
         private static IsolatedStorageSettings current;
 
         public static IsolatedStorageSettings ApplicationSettings
@@ -43,7 +46,7 @@ namespace System.IO.IsolatedStorage
                     foreach (var entry in saved)
                     {
                         Type type = FindType(entry.Value.Key);
-                        if (type != null) settings[entry.Key] = JsonConvert.DeserializeObject(entry.Value.Value, type);
+                        if (type != null) settings[entry.Key] = JsonConvert.DeserializeObject(entry.Value.Value, type, replace);
                     }
                 }
                 return settings;

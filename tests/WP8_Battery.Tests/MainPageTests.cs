@@ -69,6 +69,12 @@ namespace WP8_Battery.Tests
                 Assert.Equal("30%", ShellTile.ActiveTiles.Last().Data.Title);
                 Assert.True(Reported("[tile] updated / \"Battery+\""));
 
+                Phone.SetBattery(50, true, TimeSpan.Zero);
+                Phone.Tap("Button_RefreshBatteryLife");
+                Assert.StartsWith("Last updated", ((StandardTileData)ShellTile.ActiveTiles.First().Data).BackContent);
+                Phone.Wait(TimeSpan.FromMinutes(30));
+                Assert.Contains(Phone.Log.SkipWhile(line => line != "[scheduler] running Battery_Periodic_Task"), line => line.StartsWith("[tile] updated / "));
+
                 Phone.Tap("Button_Pin");
                 Assert.Single(ShellTile.ActiveTiles);
             }
@@ -168,6 +174,8 @@ namespace WP8_Battery.Tests
         {
             using (var phone = new TestPhone())
             {
+                phone.Web.Serve("http://ratedata.example/MoblieServices/MobileRateDescriptionData/BatteryPlusNext/RateDescriptionData.xml",
+                    "<Descriptions><Description Title=\"Served title\" Content=\"Served text\" UICultureType=\"enus\" /></Descriptions>");
                 for (int start = 1; start <= 5; start++)
                     phone.Restart();
                 Assert.False(Reported("browser opens"));
@@ -175,7 +183,7 @@ namespace WP8_Battery.Tests
                     "<UpdateSettings><UpdateSetting Version=\"02.00.00.00\" /></UpdateSettings>");
                 phone.Restart();
                 Assert.Equal(6, App.NumberOfStarts);
-                Assert.True(Reported("store opens the review of this app"));
+                Assert.True(Reported("[message] Served title: Served text") && Reported("store opens the review of this app"));
                 Assert.True(Reported("browser opens http://social.example/BatteryPlus"));
                 Assert.True(TestWeb.PumpUntil(() => Reported("A new version")));
             }

@@ -70,6 +70,9 @@ namespace WP8_Battery.Tests
                 Phone.Tap("Button_FindMember");
                 Assert.True(TestWeb.PumpUntil(() => Text("TextBlock_ProfitSharingCode") == codeA));
                 Assert.Equal("Qg==", App.PSM.UDID);
+                Phone.Back();
+                Phone.Back();
+                Assert.IsType<MainPage>(Phone.Page);
             }
         }
     }

@@ -242,7 +242,10 @@ namespace WP8_Battery
                 if (action == "Tools")
                     this.myPivot.SelectedIndex = 1;
                 else if (action == "ProfitSharing")
+                {
+                    NavigationContext.QueryString.Remove("Action");
                     NavigationService.Navigate(new Uri("/ProfitSharing.xaml", UriKind.Relative));
+                }
             }
             #endregion
         }

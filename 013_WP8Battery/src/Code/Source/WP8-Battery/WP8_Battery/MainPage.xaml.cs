@@ -252,7 +252,10 @@ namespace WP8_Battery
             FlipTileData MainTileData = new FlipTileData();
             MainTileData.Count = Battery.RemainingChargePercent;
             MainTileData.Title = AppResources.BatteryPlus;
-            MainTileData.BackContent = string.Format(AppResources.RemainingChargePercentBackContent, Battery.RemainingDischargeTime.Days, Battery.RemainingDischargeTime.Hours, Battery.RemainingDischargeTime.Minutes);
+            if (Battery.RemainingDischargeTime.Days > 50)
+                MainTileData.BackContent = AppResources.LUDWhitColon + string.Format("{0}", DateTime.Now);
+            else
+                MainTileData.BackContent = string.Format(AppResources.RemainingChargePercentBackContent, Battery.RemainingDischargeTime.Days, Battery.RemainingDischargeTime.Hours, Battery.RemainingDischargeTime.Minutes);
             MainTileData.BackTitle = AppResources.BatteryPlus;
             ShellTile MainTile = ShellTile.ActiveTiles.FirstOrDefault();
             MainTile.Update(MainTileData);
