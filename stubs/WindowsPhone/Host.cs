@@ -270,10 +270,16 @@ namespace PhoneHost
         {
             PhoneApplicationPage page = Page;
             if (page == null) return null;
-            if (name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\""))
+            if (IsShownText(name))
                 return Descendants(page).Where(e => What(e).StartsWith(name)).OrderBy(e => !Reachable(e)).FirstOrDefault();
             var named = page.FindName(name) as FrameworkElement;
             return named ?? Descendants(page).FirstOrDefault(e => e.Name == name);
+        }
+
+        /// <summary>A "quoted text" names the element showing it, not an element's name.</summary>
+        private static bool IsShownText(string name)
+        {
+            return name.Length > 1 && name.StartsWith("\"") && name.EndsWith("\"");
         }
 
         private static FrameworkElement Require(string name)
@@ -302,22 +308,22 @@ namespace PhoneHost
         /// </summary>
         private static FrameworkElement UnderFinger(FrameworkElement element)
         {
-            FrameworkElement top = element;
-            while (top != null && !top.TakesTouch)
+            while (!element.TakesTouch)
             {
-                element = top;
-                top = element.TreeChildren().OfType<FrameworkElement>().LastOrDefault(child => Reachable(child) &&
+                FrameworkElement top = element.TreeChildren().OfType<FrameworkElement>().LastOrDefault(child => Reachable(child) &&
                     (child.HorizontalAlignment == HorizontalAlignment.Stretch || child.HorizontalAlignment == HorizontalAlignment.Center) &&
                     (child.VerticalAlignment == VerticalAlignment.Stretch || child.VerticalAlignment == VerticalAlignment.Center));
+                if (top == null) break;
+                element = top;
             }
-            return top ?? element;
+            return element;
         }
 
         /// <summary>A tap on the named element (on what a finger on its middle touches) or on the element showing a "quoted text".</summary>
         public static void Tap(string name)
         {
             FrameworkElement element = Require(name);
-            (name.StartsWith("\"") ? element : UnderFinger(element)).RaiseTap();
+            (IsShownText(name) ? element : UnderFinger(element)).RaiseTap();
             Pump();
         }
 
