@@ -46,7 +46,7 @@ namespace BatteryUtility
 			} catch (Exception e)
 			{
 				var err = e.Message;
-				OnReadFailed();
+				Deployment.Current.Dispatcher.BeginInvoke(() => OnReadFailed());
 			}
 		}
 		public event EventHandler ReadCompleted;

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using BatteryUtility;
 using Custom.AD;
 using Custom.FreeApps;
@@ -90,19 +91,21 @@ namespace WP8_Battery.Tests
         }
 
         [Fact]
-        public void EveryReaderReportsAnUnservedFileAsFailed()
+        public void EveryReaderReportsAnUnservedFileAsFailedOnTheUIThread()
         {
             using (var web = new TestWeb())
             {
                 int failed = 0;
+                Thread ui = Thread.CurrentThread;
+                EventHandler onUI = (s, e) => { if (Thread.CurrentThread == ui) failed++; };
                 var update = new UpdateSettingReader();
-                update.ReadFailed += (s, e) => failed++;
+                update.ReadFailed += onUI;
                 var ads = new ADSettingReader();
-                ads.ReadFailed += (s, e) => failed++;
+                ads.ReadFailed += onUI;
                 var apps = new FreeAppSettingReader();
-                apps.ReadFailed += (s, e) => failed++;
+                apps.ReadFailed += onUI;
                 var rate = new RateDescriptionSettingReader();
-                rate.ReadFailed += (s, e) => failed++;
+                rate.ReadFailed += onUI;
                 update.Read();
                 ads.Read();
                 apps.Read();

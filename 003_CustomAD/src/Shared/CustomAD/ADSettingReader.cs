@@ -67,7 +67,7 @@ namespace Custom.AD
             catch(Exception ex)
             {
                 string errorMessage = ex.Message;
-                OnReadFailed();
+                Deployment.Current.Dispatcher.BeginInvoke(() => { OnReadFailed(); });
             }
         }
         #region Public Event

@@ -90,7 +90,7 @@ namespace Custom.FreeApps
             catch (Exception e)
             {
                 string message = e.Message;
-                OnReadFailed();
+                Deployment.Current.Dispatcher.BeginInvoke(() => OnReadFailed());
             }
         }
         private void OnReadCompleted()

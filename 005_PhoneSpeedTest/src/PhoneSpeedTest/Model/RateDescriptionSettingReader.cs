@@ -56,7 +56,10 @@ namespace Custom.RateDescription
             catch (Exception ex)
             {
                 var ss = ex.Message;
-                OnReadFailed();
+                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                {
+                    OnReadFailed();
+                });
             }
         }
         public event EventHandler ReadCompleted;
