@@ -33,15 +33,17 @@ namespace Analytics
 	            Logger.Log("HttpReqstCallback");
 	            HttpWebRequest request = (HttpWebRequest)ar.AsyncState;
 	            Stream stream = request.EndGetRequestStream(ar);
-	            BinaryWriter writer = new BinaryWriter(stream);
-	            writer.Write(this.requestBytes);
-	            writer.Close();
+	            using (BinaryWriter writer = new BinaryWriter(stream))
+	            {
+	                writer.Write(this.requestBytes);
+	            }
 	            Logger.Log("BeginGetResponse");
 	            request.BeginGetResponse(new AsyncCallback(HttpRspnsCallback), request);
             }
             catch (Exception e)
             {
 	            Logger.Log(Logger.LogLevel.Error, "HttpReqstCallback exception: " + e.StackTrace);
+	            this.responseHandler(null);
             }
 			
 		}
@@ -77,6 +79,10 @@ namespace Analytics
             Logger.Log("Calling response handler");
 
             this.responseHandler(response);
+            if (response != null)
+            {
+                response.Close();
+            }
         }
 
     }
