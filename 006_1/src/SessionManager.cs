@@ -124,8 +124,8 @@ namespace Analytics
                 this.currentSession = new SessionRecord();
                 if (sessionEvent == SessionManager.SessionEvent.Start)
                 {
-                    Thread thread = new Thread(new ThreadStart(SessionManager.instance.UpdateNetworkStatus));
-                    thread.Start();
+                    Thread thread = new Thread(new ParameterizedThreadStart(SessionManager.instance.UpdateNetworkStatus));
+                    thread.Start(this.currentSession);
                     AppSettings.CurrentSessionId = this.currentSession.SessionId;
                     AppSettings.ContinueSessionSeconds = 10;
                     Logger.Log("Create New Session " + this.currentSession.SessionId);
@@ -145,9 +145,9 @@ namespace Analytics
             }
         }
 
-        private void UpdateNetworkStatus()
+        private void UpdateNetworkStatus(object session)
         {
-            SessionManager.instance.CurrentSession.NetworkStatus = NetworkInfo.GetNetworkStatus();
+            ((SessionRecord)session).NetworkStatus = NetworkInfo.GetNetworkStatus();
         }
     }
 }

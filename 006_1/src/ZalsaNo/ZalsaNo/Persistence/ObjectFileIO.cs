@@ -201,13 +201,16 @@ namespace Analytics
 
         public static void Delete(string directory, string fileName)
         {
-            Logger.Log(StringLookup.Get(3554) + fileName + StringLookup.Get(3436) + directory);
+            lock (typeof(IsolatedStorageHelper))
+            {
+                Logger.Log(StringLookup.Get(3554) + fileName + StringLookup.Get(3436) + directory);
 
-            if (!string.IsNullOrEmpty(directory))
-                fileName = directory + StringLookup.Get(3215) + fileName;
+                if (!string.IsNullOrEmpty(directory))
+                    fileName = directory + StringLookup.Get(3215) + fileName;
 
-            if (instance.FileSystem.FileExists(fileName))
-                instance.FileSystem.DeleteFile(fileName);
+                if (instance.FileSystem.FileExists(fileName))
+                    instance.FileSystem.DeleteFile(fileName);
+            }
         }
 
     }

@@ -455,6 +455,8 @@ namespace Analytics
             NumErrors = reader.ReadInt32();
             //LogErrors
             ErrorLogs = reader.ReadList<ErrorLog>();
+            //Flags
+            reader.ReadUInt16();
             Logger.Log(StringLookup.GetString(1411));
         }
         /// <summary>

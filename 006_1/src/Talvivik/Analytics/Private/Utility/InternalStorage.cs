@@ -58,7 +58,9 @@ namespace Analytics
 			object cached = null;
 			
 			//first grab the value from cache
-			if (!cache.TryGetValue(key, out cached))
+			bool found;
+			lock (cache) found = cache.TryGetValue(key, out cached);
+			if (!found)
             {
                 try
                 {
