@@ -85,6 +85,23 @@ namespace WP8_Battery.Tests
             }
         }
 
+        [Theory]
+        [InlineData("")]
+        [InlineData("<link>http://adserver.example/ads/gone.png</link>")]
+        public void SomaWithoutAPictureForItsImageAdPassesTheWalkOn(string link)
+        {
+            using (var phone = new TestPhone())
+            {
+                phone.Web.Serve("http://adserver.example/oapi/reqAd.jsp",
+                    "<response><status>success</status><ads><ad id=\"5\" type=\"IMG\">" + link + "<action target=\"http://apps.example/soma\" /></ad></ads></response>");
+                phone.Web.Serve("http://ads.example/house.png", Convert.FromBase64String(Png));
+                ADController banner = ShowBanner(phone, Ad("Smaato", "111", "222"), Ad("HouseAD", "http://apps.example/house", "http://ads.example/house.png"));
+                var content = (Panel)banner.FindName("ContentPanel");
+                Assert.True(TestWeb.PumpUntil(() => content.Children.Count == 1 && content.Children[0] is Image
+                    && ((FrameworkElement)banner.FindName("Grid_DefaultAd")).Visibility == Visibility.Collapsed));
+            }
+        }
+
         [Fact]
         public void TorranorRegistersTheClientAndShowsTheServedBanner()
         {

@@ -733,6 +733,10 @@ namespace SOMAWP8
                     string myErr = "";
                     if (xmlDoc != null) myErr = xmlDoc.ToString();
                     ErrorLog.PutError("no Image url specified in Response XML", "", "", myErr, this);
+                    _status = "error";
+                    _errorCode = "108";
+                    _errorDescription = "no Image url specified in Response XML";
+                    notifyUser();
                     return;
                 }
                 try
@@ -834,7 +838,7 @@ namespace SOMAWP8
                     }
                 );
                 }
-                else if (errorMessage1 != "NotFound")
+                else
                 {
                     ErrorLog.PutError("Error occurred during retrieval of ad Image", errorMessage1, errorMessage2, errorMessage3, this);
                     _status = "error";
