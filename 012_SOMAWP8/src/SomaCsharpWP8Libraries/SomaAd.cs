@@ -472,8 +472,11 @@ namespace SOMAWP8
             catch
             {
             }
+            iStore.Dispose();
             object myState = new object();
             TimerCallback callback = new TimerCallback(adTimer_Tick);
+            if (getAdLoop != null)
+                getAdLoop.Dispose();
             getAdLoop = new Timer(callback, myState, 0, _adInterval);
         }
 

@@ -482,6 +482,7 @@ namespace SOMAWP8
       {
         somaAd = new SomaAd();
       }
+      somaAd.NewAdAvailable -= somaAd_NewAdAvailable;
       somaAd.NewAdAvailable += somaAd_NewAdAvailable;
       somaAd.Adspace = _adspace;
       somaAd.Pub = _pub;
