@@ -752,6 +752,11 @@ namespace SOMAWP8
                     string myErr2 = "";
                     if (err.InnerException != null) myErr2 = err.InnerException.ToString();
                     ErrorLog.PutError("HTTP Get for Ad Image failed", err.Message, myErr2, err.StackTrace, this);
+                    myDataAccess.NewFileAvailable -= new DataAccess.OnFileAvailable(myDataAccess_NewAdImageAvailable);
+                    _status = "error";
+                    _errorCode = "108";
+                    _errorDescription = "HTTP Get for Ad Image failed, " + err.Message;
+                    notifyUser();
                 }
             }
             else if (_adType == "TXT" || _adType == "RICHMEDIA")
