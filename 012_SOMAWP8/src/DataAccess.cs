@@ -165,6 +165,7 @@ namespace SOMAWP8
 					HttpWebResponse response = (HttpWebResponse)e.Response;
 					somaAd.errorMessage3 = response.StatusDescription.ToString();
 					somaAd.errorMessage1 = response.StatusCode.ToString();
+					response.Close();
 				}
 			}
 			catch (IOException e)
@@ -183,9 +184,10 @@ namespace SOMAWP8
 				somaAd.errorMessage3 = e.Message;
 			}
 
-			if (d != null)
+			OnFileAvailable handler = d;
+			if (handler != null)
 			{
-				d();
+				handler();
 			}
 
 			if (httpResponse != null)
@@ -280,6 +282,7 @@ namespace SOMAWP8
 					HttpWebResponse response = (HttpWebResponse)e.Response;
 					somaAd.errorMessage3 = response.StatusDescription.ToString();
 					somaAd.errorMessage1 = response.StatusCode.ToString();
+					response.Close();
 				}
 			}
 			catch (Exception e)
