@@ -56,7 +56,7 @@ namespace SOMAWP8
 						StringBuilder sb = new StringBuilder();
 						foreach (byte b in hashresult)
 						{
-							sb.Append(string.Format("{0:X}", b));
+							sb.Append(string.Format("{0:X2}", b));
 						}
 						phoneNumberHash = sb.ToString();
 						mySettings.Add(phoneNumberHashName, phoneNumberHash);

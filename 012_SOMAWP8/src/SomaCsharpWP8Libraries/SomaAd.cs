@@ -163,7 +163,7 @@ namespace SOMAWP8
             StringBuilder hashString = new StringBuilder();
             foreach (byte x in hash)
             {
-                hashString.Append(String.Format("{0:X}", x));
+                hashString.Append(String.Format("{0:X2}", x));
             }
             _session = hashString.ToString();
             if (_locationUseOK)
@@ -546,14 +546,14 @@ namespace SOMAWP8
             strB.Append("&msisdnhash=" + Globals.mySettings.phoneNumberHash);
             if (_age > 0) strB.Append("&age=" + _age.ToString());
             if (_gender != string.Empty && _gender != null) strB.Append("&gender=" + _gender);
-            if (_kws != string.Empty && _kws != null) strB.Append("&kws=" + _kws);
-            if (_qs != string.Empty && _qs != null) strB.Append("&qs=" + _qs);
-            if (_city != string.Empty && _city != null) strB.Append("&city=" + _city);
-            if (_country != string.Empty && _country != null) strB.Append("&country=" + _country);
-            if (_countrycode != string.Empty && _countrycode != null) strB.Append("&countrycode=" + _countrycode);
+            if (_kws != string.Empty && _kws != null) strB.Append("&kws=" + System.Uri.EscapeDataString(_kws));
+            if (_qs != string.Empty && _qs != null) strB.Append("&qs=" + System.Uri.EscapeDataString(_qs));
+            if (_city != string.Empty && _city != null) strB.Append("&city=" + System.Uri.EscapeDataString(_city));
+            if (_country != string.Empty && _country != null) strB.Append("&country=" + System.Uri.EscapeDataString(_country));
+            if (_countrycode != string.Empty && _countrycode != null) strB.Append("&countrycode=" + System.Uri.EscapeDataString(_countrycode));
             if (_gps != string.Empty && _gps != null && _locationUseOK) strB.Append("&gps=" + _gps);
-            if (_state != string.Empty && _state != null) strB.Append("&state=" + _state);
-            if (_zip != string.Empty && _zip != null) strB.Append("&zip=" + _zip);
+            if (_state != string.Empty && _state != null) strB.Append("&state=" + System.Uri.EscapeDataString(_state));
+            if (_zip != string.Empty && _zip != null) strB.Append("&zip=" + System.Uri.EscapeDataString(_zip));
             strB.Append("&portrait=" + _portrait.ToString());
             strB.Append("&session=" + _session);
             strB.Append("&adcount=1");
