@@ -125,5 +125,18 @@ namespace WP8_Battery.Tests
                 Assert.Contains("[task] browser opens http://apps.example/house", Phone.Log);
             }
         }
+
+        [Fact]
+        public void AHouseAdWhosePictureAddressIsNotAbsoluteIsPassed()
+        {
+            using (var phone = new TestPhone())
+            {
+                phone.Web.Serve("http://ads.example/house.png", Convert.FromBase64String(Png));
+                ADController banner = ShowBanner(phone, Ad("HouseAD", "http://apps.example/old", "house/old.png"), Ad("HouseAD", "http://apps.example/house", "http://ads.example/house.png"));
+                var content = (Panel)banner.FindName("ContentPanel");
+                Assert.True(TestWeb.PumpUntil(() => content.Children.Count == 1 && ((BitmapImage)((Image)content.Children[0]).Source).UriSource.AbsolutePath == "/house.png"));
+                Assert.True(Phone.IsRunning);
+            }
+        }
     }
 }

@@ -139,12 +139,19 @@ namespace WP8_Battery
 
                         _currentAdControl = CreatePubCentertAdControl(ADList.AD[order].AppID, ADList.AD[order].SecondaryID);
 
-                        ((AdControl)_currentAdControl).AdRefreshed += new EventHandler(pubCenterAd_AdRefreshed);
-                        ((AdControl)_currentAdControl).ErrorOccurred += new EventHandler<Microsoft.Advertising.AdErrorEventArgs>(pubCenterAd_ErrorOccurred);
+                        if (_currentAdControl != null)
+                        {
+                            ((AdControl)_currentAdControl).AdRefreshed += new EventHandler(pubCenterAd_AdRefreshed);
+                            ((AdControl)_currentAdControl).ErrorOccurred += new EventHandler<Microsoft.Advertising.AdErrorEventArgs>(pubCenterAd_ErrorOccurred);
 
-                        ContentPanel.Children.Clear();
-                        ContentPanel.Children.Add(_currentAdControl);
-
+                            ContentPanel.Children.Clear();
+                            ContentPanel.Children.Add(_currentAdControl);
+                        }
+                        else
+                        {
+                            order += 1;
+                            StartAD();
+                        }
                         break;
 
                     case ADType.Smaato:
@@ -210,11 +217,19 @@ namespace WP8_Battery
                         if (_currentAdControl is System.Windows.Controls.Image)
                             break;
                         _currentAdControl = CreateHouseADControl(ADList.AD[order].AppID, ADList.AD[order].SecondaryID);
-                        ((Image)_currentAdControl).ManipulationStarted += new EventHandler<System.Windows.Input.ManipulationStartedEventArgs>(HouseAD_ManipulationStarted);
-                        ContentPanel.Children.Clear();
-                        ContentPanel.Children.Add(_currentAdControl);
-                        Grid_DefaultAd.Visibility = Visibility.Collapsed;
-                        dispatcherTimer.Start();
+                        if (_currentAdControl != null)
+                        {
+                            ((Image)_currentAdControl).ManipulationStarted += new EventHandler<System.Windows.Input.ManipulationStartedEventArgs>(HouseAD_ManipulationStarted);
+                            ContentPanel.Children.Clear();
+                            ContentPanel.Children.Add(_currentAdControl);
+                            Grid_DefaultAd.Visibility = Visibility.Collapsed;
+                            dispatcherTimer.Start();
+                        }
+                        else
+                        {
+                            order += 1;
+                            StartAD();
+                        }
                         break;
 
                     case ADType.TelvoVan:
