@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows.Controls;
 using PhoneHost;
@@ -50,6 +51,30 @@ namespace WP8_Battery.Tests
                 phone.Restart();
                 Assert.Equal("pay@mail.example", App.PSM.PaymentAccount);
                 Assert.Equal("PayPal", App.PSM.PaymentAccountType);
+            }
+        }
+
+        [Fact]
+        public void ASaleOrAMemberThatTheServiceDoesNotStoreIsNotCounted()
+        {
+            using (var phone = new TestPhone())
+            {
+                string codeA = JoinOn(phone, "A");
+                JoinOn(phone, "B");
+                Directory.CreateDirectory(Path.Combine(phone.Cloud, "SalesHistory.json")); // the service stores no sale
+                Phone.Type("TextBox_ProfitSharingCodeInput", codeA);
+                Phone.Tap("Button_SubmitProfitSharingCode");
+                Assert.True(TestWeb.PumpUntil(() => Phone.Log.Any(line => line.StartsWith("[message] Network error"))));
+                Assert.Equal("0", Text("TextBlock_Earnings"));
+
+                phone.SwitchTo("C");
+                File.Delete(Path.Combine(phone.Cloud, "ProfitSharingMember.json"));
+                Directory.CreateDirectory(Path.Combine(phone.Cloud, "ProfitSharingMember.json")); // nor a member
+                Phone.SetCulture("zh-Hans-CN");
+                phone.Launch();
+                Phone.Tap("Button_CreateMember");
+                Assert.True(TestWeb.PumpUntil(() => Phone.Log.Any(line => line.StartsWith("[message] Registration failed: Your profit sharing account could not be created"))));
+                Assert.Null(App.PSM);
             }
         }
 

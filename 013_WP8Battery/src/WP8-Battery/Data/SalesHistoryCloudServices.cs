@@ -16,12 +16,12 @@ namespace WP8_Battery
 
         static MobileServiceCollection<SalesHistory, SalesHistory> SalesHistorys;
 
-        private static async void InsertItem(SalesHistory Item)
+        private static async Task InsertItem(SalesHistory Item)
         {
             await SalesHistoryTable.InsertAsync(Item);
             SalesHistorys.Add(Item);
         }
-        private static async void DelItem(SalesHistory Item)
+        private static async Task DelItem(SalesHistory Item)
         {
             await SalesHistoryTable.DeleteAsync(Item);
             SalesHistorys.Remove(Item);
@@ -41,7 +41,15 @@ namespace WP8_Battery
                 )
             {
                 var mSalesHistory = new SalesHistory { CustomerProfitSharingCode = mCustomerProfitSharingCode, SalesPersonProfitSharingCode = mSalesPersonProfitSharingCode, SaleTime = DateTime.UtcNow };
-                InsertItem(mSalesHistory);
+                try
+                {
+                    await InsertItem(mSalesHistory);
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show(AppResources.ProfitSharingRegistrationFailedNetworkMessage, AppResources.ProfitSharingRegistrationFailedNetworkTitle, MessageBoxButton.OK);
+                    return false;
+                }
                 return true;
             }
 
@@ -62,13 +70,20 @@ namespace WP8_Battery
             {
                 SalesHistorys = await SalesHistoryTable.Where(todoItem => (todoItem.CustomerProfitSharingCode == mCustomerProfitSharingCode && todoItem.SalesPersonProfitSharingCode == mSalesPersonProfitSharingCode)).ToCollectionAsync();
             }
-            catch (MobileServiceInvalidOperationException)
+            catch (Exception)
             {
                 return false;
             }
             if (SalesHistorys.Count != 0)
             {
-                DelItem(SalesHistorys[0]);
+                try
+                {
+                    await DelItem(SalesHistorys[0]);
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
                 return true;
             }
             else
@@ -83,9 +98,11 @@ namespace WP8_Battery
             {
                 SalesHistorys = await SalesHistoryTable.Where(todoItem => todoItem.CustomerProfitSharingCode == CustomerProfitSharingCode).ToCollectionAsync();
             }
-            catch (MobileServiceInvalidOperationException)
+            catch (Exception)
             {
-                return false;
+                //check your internet connection: not knowing whether the code is registered, register nothing
+                MessageBox.Show(AppResources.ProfitSharingRegistrationFailedNetworkMessage, AppResources.ProfitSharingRegistrationFailedNetworkTitle, MessageBoxButton.OK);
+                return true;
             }
             if (SalesHistorys.Count == 0)
             {

@@ -15,7 +15,7 @@ namespace WP8_Battery
     {
         static MobileServiceCollection<ProfitSharingMember, ProfitSharingMember> ProfitSharingMembers;
         private static IMobileServiceTable<ProfitSharingMember> ProfitSharingMemberTable = App.MobileService.GetTable<ProfitSharingMember>();
-        static async void InsertItem(ProfitSharingMember Item)
+        static async System.Threading.Tasks.Task InsertItem(ProfitSharingMember Item)
         {
             await ProfitSharingMemberTable.InsertAsync(Item);
             ProfitSharingMembers.Add(Item);
@@ -79,7 +79,7 @@ namespace WP8_Battery
                     .ToCollectionAsync();
 
             }
-            catch (Microsoft.WindowsAzure.MobileServices.MobileServiceInvalidOperationException exc)
+            catch (Exception exc)
             {
                 //check your internet connection
                 return false;
@@ -89,7 +89,7 @@ namespace WP8_Battery
                 //create default object
                 try
                 {
-                    InsertItem(mMember);
+                    await InsertItem(mMember);
                 }
                 catch
                 {
@@ -120,7 +120,7 @@ namespace WP8_Battery
                     .ToCollectionAsync();
 
             }
-            catch (Microsoft.WindowsAzure.MobileServices.MobileServiceInvalidOperationException exc)
+            catch (Exception exc)
             {
                 //check your internet connection
                 return false;
@@ -152,7 +152,7 @@ namespace WP8_Battery
                     .ToCollectionAsync();
 
             }
-            catch (Microsoft.WindowsAzure.MobileServices.MobileServiceInvalidOperationException exc)
+            catch (Exception exc)
             {
                 //check your internet connection
                 MessageBox.Show(AppResources.ProfitSharingRegistrationFailedNetworkMessage, AppResources.ProfitSharingRegistrationFailedNetworkTitle, MessageBoxButton.OK);
