@@ -51,7 +51,7 @@ namespace WP8_Battery.Tests
                 Assert.Equal("Charging", Text("TextBlock_Status"));
                 Assert.False(Shown("StackPanel_MainLifeTime"));
                 Assert.False(Shown("StackPanel_PowerUsage"));
-                Assert.True(Reported("[toast] "));
+                Assert.True(Reported("[message] Battery+: Your battery is fully charged."));
             }
         }
 

@@ -453,12 +453,8 @@ namespace WP8_Battery
                 {
                     if (_battery.RemainingDischargeTime.Days > 50)
                     {
-                        ShellToast toast = new ShellToast()
-                            {
-                                Title = AppResources.ChargingCompletedAlertTitle,
-                                Content = AppResources.ChargingCompletedAlertMessage
-                            };
-                        toast.Show();
+                        // The page is in the foreground here, where the phone shows no toast.
+                        MessageBox.Show(AppResources.ChargingCompletedAlertMessage, AppResources.ChargingCompletedAlertTitle, MessageBoxButton.OK);
                     }
                 }
             }
