@@ -45,6 +45,8 @@ namespace WP8_Battery.Tests
                 Assert.Contains(Phone.Log, line => line.Contains("This profit sharing code is not valid"));
                 Assert.Equal("2", Text("TextBlock_Earnings"));
 
+                Phone.Tap("Button_SavePayment");
+                Assert.Equal("", App.PSM.PaymentAccount);
                 Phone.Type("TextBox_PaymentAccount", "pay@mail.example");
                 Phone.Tap("RadioButton_PaymentAccountTypePaypal");
                 Phone.Tap("Button_SavePayment");

@@ -127,7 +127,7 @@ namespace WP8_Battery
             PaymentAccountTypeTemporary = App.PSM.PaymentAccountType;
 
             //更新帳號以及帳號類別資訊；
-            App.PSM.PaymentAccount = TextBox_PaymentAccount.Text.Trim();
+            App.PSM.PaymentAccount = TextBox_PaymentAccount.Text == AppResources.ProfitSharingEnterAccountInfo ? "" : TextBox_PaymentAccount.Text.Trim();
 
             if (RadioButton_PaymentAccountTypeAlipay.IsChecked == true)
             {
