@@ -59,6 +59,7 @@ namespace WP8_Battery
         {
             if (!DesignerProperties.IsInDesignTool)
             {
+                (Application.Current as App).FreeAppReadCompleted -= ControlFreeAppPage_FreeAppReadCompleted;
                 (Application.Current as App).FreeAppReadCompleted += ControlFreeAppPage_FreeAppReadCompleted;
             }
         }

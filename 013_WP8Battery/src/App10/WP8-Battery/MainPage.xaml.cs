@@ -34,7 +34,7 @@ namespace WP8_Battery
                 FlipTileData tileData = new FlipTileData();
                 tileData.Title = AppResources.BlueToothForTile;
                 tileData.BackgroundImage = AltTile;
-                tileData.SmallBackgroundImage = AltTile;
+                tileData.SmallBackgroundImage = NormalTile;
                 ShellTile.Create(new Uri("/FunctionPage.xaml?Action=BlueTooth", UriKind.Relative), tileData, false);
             }
             else

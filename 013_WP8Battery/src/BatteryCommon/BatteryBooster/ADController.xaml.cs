@@ -93,6 +93,8 @@ namespace WP8_Battery
 
         void ADController_Unloaded(object sender, RoutedEventArgs e)
         {
+            dispatcherTimer.Stop();
+            Path_Close.Tap -= new EventHandler<System.Windows.Input.GestureEventArgs>(Path_Close_Tap);
             TorranorAd.AdReceived -= new TorranorAd.IaAdReceived(TorranorAd_AdReceived);
             TorranorAd.DefaultAdReceived -= new TorranorAd.IaDefaultAdReceived(TorranorAd_DefaultAdReceived);
             TorranorAd.AdFailed -= new TorranorAd.IaAdFailed(TorranorAd_AdFailed);          

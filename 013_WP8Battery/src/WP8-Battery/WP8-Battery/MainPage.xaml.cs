@@ -412,7 +412,7 @@ namespace WP8_Battery
                 {
                     Title = WP8_Battery.Resources.AppResources.WIFIForTile,
                     BackgroundImage = narrowTileUri,
-                    SmallBackgroundImage = narrowTileUri,
+                    SmallBackgroundImage = wideTileUri,
 
 
                 };
@@ -446,7 +446,7 @@ namespace WP8_Battery
                 {
                     Title = WP8_Battery.Resources.AppResources.CellularForTile,
                     BackgroundImage = narrowTileUri,
-                    SmallBackgroundImage = narrowTileUri,
+                    SmallBackgroundImage = wideTileUri,
 
 
                 };

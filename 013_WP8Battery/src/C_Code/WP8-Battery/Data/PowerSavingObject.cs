@@ -96,7 +96,7 @@ namespace WP8_Battery.Data
                 TurnOffPushNotifications.Add(new BodyObject("Some applications from the Windows Phone Store use the Push Notifications services to alert you of new data. Application that extensively rely on push notifications (such as instant messaging applications) may impact battery life.\nTo disable push notifications, go to your applications and set Notifications to Off."));
                 var Use3rdPartyApps = new ConversationObject("Use Fewer 3rd-party Apps", "Excessive use of applications such as games...");
                 Use3rdPartyApps.Add(new BodyObject("Excessive use of applications such as games that prevent the screen from dimming or shutting off or applications that use location services can reduce battery lifetime."));
-                var bluetooth = new ConversationObject("Turn Off Bluetooth", "Excessive use of applications such as games...");
+                var bluetooth = new ConversationObject("Turn Off Bluetooth", "If you rarely use Bluetooth headset or car kit...");
                 bluetooth.Add(new BodyObject("If you rarely use Bluetooth headset or car kit, you can turn off Bluetooth to save power.\nGo to settings > Bluetooth and set Bluetooth to Off."));
                 var wifi = new ConversationObject("Turn Off WiFi", "If you rarely use WiFi, you can turn it off to save power...");
                 wifi.Add(new BodyObject("If you rarely use WiFi, you can turn it off to save power. Note that if you frequently use your Windows Phone to browse the web, battery lifetime may be improved by using WiFi instead of cellular data networks.\nGo to settings > Wi-Fi and set Wi-Fi to Off."));

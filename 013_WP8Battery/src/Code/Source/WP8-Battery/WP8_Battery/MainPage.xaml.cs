@@ -135,6 +135,7 @@ namespace WP8_Battery
             {
                 wb.SaveJpeg(imageStream, 336, 336, 0, 100);
             }
+            isoStore.Dispose();
 
             Uri imageUri = new Uri("isostore:" + filename, UriKind.Absolute);
 
