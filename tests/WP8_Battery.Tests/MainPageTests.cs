@@ -138,6 +138,10 @@ namespace WP8_Battery.Tests
                 Assert.False(Shown("Button_FastPin_Wifi_Lock"));
                 Phone.Tap("Button_FastPin_Wifi");
                 Assert.Contains(ShellTile.ActiveTiles, t => t.NavigationUri.OriginalString == "/FunctionPage.xaml?Action=Wifi");
+                Phone.SetNetwork("cellular");
+                Phone.Tap("Button_Setting");
+                Phone.Back();
+                Assert.Equal("/Assets/LiveTiles/M-WIFI-Off.png", ((FlipTileData)ShellTile.ActiveTiles.Last().Data).BackgroundImage.OriginalString);
                 Phone.Tap("Button_FastPin_Wifi");
                 Assert.DoesNotContain(ShellTile.ActiveTiles, t => t.NavigationUri.OriginalString.Contains("Action=Wifi"));
             }

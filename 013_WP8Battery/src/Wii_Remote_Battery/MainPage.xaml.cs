@@ -642,6 +642,7 @@ namespace WP8_Battery
             else
             {
                 Button_Wifi.Background = new SolidColorBrush(Color.FromArgb(255, 229, 20, 0));
+                IsWifiEnable = false;
             }
             if (DeviceNetworkInformation.IsCellularDataEnabled == true)
             {
@@ -651,6 +652,7 @@ namespace WP8_Battery
             else
             {
                 Button_Cellular.Background = new SolidColorBrush(Color.FromArgb(255, 229, 20, 0));
+                IsNetWorkEnable = false;
             }
             if (MediaPlayer.State == MediaState.Playing)
             {
