@@ -116,6 +116,10 @@ namespace WP8_Battery.Tests
                 var green = Color.FromArgb(255, 51, 153, 51);
                 Assert.Equal(green, ((SolidColorBrush)((Button)Phone.Find("Button_Cellular")).Background).Color);
                 Assert.NotEqual(green, ((SolidColorBrush)((Button)Phone.Find("Button_Wifi")).Background).Color);
+                Phone.SetBluetooth(true);
+                Assert.Equal(green, ((SolidColorBrush)((Button)Phone.Find("Button_BlueTooth")).Background).Color);
+                Phone.SetBluetooth(false);
+                Assert.NotEqual(green, ((SolidColorBrush)((Button)Phone.Find("Button_BlueTooth")).Background).Color);
                 foreach (string name in new[] { "Button_Airplane", "Button_Wifi", "Button_Cellular", "Button_BlueTooth" })
                     Phone.Tap(name);
                 Assert.True(Reported("settings open: AirplaneMode") && Reported("settings open: WiFi") && Reported("settings open: Cellular") && Reported("settings open: Bluetooth"));

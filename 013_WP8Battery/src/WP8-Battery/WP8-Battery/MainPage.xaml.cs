@@ -92,6 +92,10 @@ namespace WP8_Battery
             {
                 Button_BlueTooth.Background = new SolidColorBrush(Color.FromArgb(255, 0x33, 0x99, 0x33));
             }
+            else
+            {
+                Button_BlueTooth.Background = new SolidColorBrush(Color.FromArgb(255, 0xE5, 0x14, 0x00));
+            }
         }
 
         private async void FindPaired()
