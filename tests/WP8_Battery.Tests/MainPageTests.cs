@@ -51,7 +51,7 @@ namespace WP8_Battery.Tests
                 Assert.Equal("Charging", Text("TextBlock_Status"));
                 Assert.False(Shown("StackPanel_MainLifeTime"));
                 Assert.False(Shown("StackPanel_PowerUsage"));
-                Assert.True(Reported("[toast] "));
+                Assert.True(Reported("[message] Battery+: Your battery is fully charged."));
             }
         }
 
@@ -116,6 +116,10 @@ namespace WP8_Battery.Tests
                 var green = Color.FromArgb(255, 51, 153, 51);
                 Assert.Equal(green, ((SolidColorBrush)((Button)Phone.Find("Button_Cellular")).Background).Color);
                 Assert.NotEqual(green, ((SolidColorBrush)((Button)Phone.Find("Button_Wifi")).Background).Color);
+                Phone.SetBluetooth(true);
+                Assert.Equal(green, ((SolidColorBrush)((Button)Phone.Find("Button_BlueTooth")).Background).Color);
+                Phone.SetBluetooth(false);
+                Assert.NotEqual(green, ((SolidColorBrush)((Button)Phone.Find("Button_BlueTooth")).Background).Color);
                 foreach (string name in new[] { "Button_Airplane", "Button_Wifi", "Button_Cellular", "Button_BlueTooth" })
                     Phone.Tap(name);
                 Assert.True(Reported("settings open: AirplaneMode") && Reported("settings open: WiFi") && Reported("settings open: Cellular") && Reported("settings open: Bluetooth"));
@@ -138,6 +142,10 @@ namespace WP8_Battery.Tests
                 Assert.False(Shown("Button_FastPin_Wifi_Lock"));
                 Phone.Tap("Button_FastPin_Wifi");
                 Assert.Contains(ShellTile.ActiveTiles, t => t.NavigationUri.OriginalString == "/FunctionPage.xaml?Action=Wifi");
+                Phone.SetNetwork("cellular");
+                Phone.Tap("Button_Setting");
+                Phone.Back();
+                Assert.Equal("/Assets/LiveTiles/M-WIFI-Off.png", ((FlipTileData)ShellTile.ActiveTiles.Last().Data).BackgroundImage.OriginalString);
                 Phone.Tap("Button_FastPin_Wifi");
                 Assert.DoesNotContain(ShellTile.ActiveTiles, t => t.NavigationUri.OriginalString.Contains("Action=Wifi"));
             }
