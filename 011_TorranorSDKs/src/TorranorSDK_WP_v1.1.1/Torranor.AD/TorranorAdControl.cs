@@ -479,7 +479,15 @@ namespace Torranor.Ad
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.BeginGetRequestStream((ar) =>
                 {
-                    Stream postStream = request.EndGetRequestStream(ar);
+                    Stream postStream;
+                    try
+                    {
+                        postStream = request.EndGetRequestStream(ar);
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
                     using (StreamWriter reqWriter = new StreamWriter(postStream))
                     {
                         reqWriter.Write(CPDPostParams);
