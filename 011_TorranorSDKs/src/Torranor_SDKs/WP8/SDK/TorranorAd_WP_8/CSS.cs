@@ -80,7 +80,7 @@ namespace Torranor.Ad
                     "       display:table;\n" +
                     "     vertical-align:bottom;\n" +
                     "}\n" +
-                    "#iaAd {\n" +
+                    "#iaAndroidContainer {\n" +
                     "       display:table-cell;\n" +
                     "     vertical-align:bottom;\n" +
                     "}\n" +
@@ -108,7 +108,7 @@ namespace Torranor.Ad
                     "      display:table;\n" +
                     "      vertical-align:middle;\n" +
                     "}\n" +
-                    "#iaAd {\n" +
+                    "#iaAndroidContainer {\n" +
                     "      display:table-cell;\n" +
                     "      vertical-align:middle;\n" +
                     "}\n" +
