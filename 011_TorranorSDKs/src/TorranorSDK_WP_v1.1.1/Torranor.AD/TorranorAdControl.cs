@@ -210,6 +210,7 @@ namespace Torranor.Ad
             {
                 timer.Stop();
             }
+            Touch.FrameReported -= new TouchFrameEventHandler(Touch_FrameReported);
         }
 
         #endregion
@@ -409,7 +410,7 @@ namespace Torranor.Ad
             if (recovery_cuid != null)
             {
                 cuid = recovery_cuid;
-                if (cuid != null)
+                if (cuid != null && !iaBaseRequest.Contains("&cuid="))
                 {
                     iaBaseRequest = iaBaseRequest + "&cuid=" + cuid;
                 }
@@ -518,7 +519,7 @@ namespace Torranor.Ad
                                     if (!CreateClientRequestSent)
                                     {
                                         CreateClientRequestSent = true;
-                                        CPD();
+                                        Deployment.Current.Dispatcher.BeginInvoke(CPD);
                                     }
                                 }
                             }
@@ -540,7 +541,7 @@ namespace Torranor.Ad
             {
                 myXMLReader.ReadToFollowing("handShake");
                 String status = myXMLReader.GetAttribute("status");
-                if (status.Equals("OK"))
+                if ("OK".Equals(status))
                 {
                     try
                     {
@@ -558,7 +559,7 @@ namespace Torranor.Ad
                         if (!CreateClientRequestSent)
                         {
                             CreateClientRequestSent = true;
-                            CPD();
+                            Deployment.Current.Dispatcher.BeginInvoke(CPD);
                         }
                     }
                 }
@@ -568,7 +569,7 @@ namespace Torranor.Ad
                     if (!CreateClientRequestSent)
                     {
                         CreateClientRequestSent = true;
-                        CPD();
+                        Deployment.Current.Dispatcher.BeginInvoke(CPD);
                     }
                 }
             }
@@ -624,6 +625,8 @@ namespace Torranor.Ad
 
         private void iaWebBrowser_Loaded(object sender, RoutedEventArgs e)
         {
+            Touch.FrameReported -= new TouchFrameEventHandler(Touch_FrameReported);
+            Touch.FrameReported += new TouchFrameEventHandler(Touch_FrameReported);
             if (isClicked == true &&
                 iaAdType == TorranorAd.IaAdType.IaAdType_Interstitial)
             {
@@ -636,7 +639,7 @@ namespace Torranor.Ad
                 {
                     iaWebBrowser.NavigateToString("<html><body onload=\"window.external.notify(navigator.userAgent);\"></body></html>");
                 }
-                else
+                else if (timer != null)
                 {
                     timer.Start();
                 }
@@ -688,9 +691,11 @@ namespace Torranor.Ad
                 requestState.AsyncWebResponse = (HttpWebResponse)webRequest.EndGetResponse(asyncResult);
                 if (requestState.AsyncWebResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    StreamReader reader = new StreamReader(requestState.AsyncWebResponse.GetResponseStream(), Encoding.UTF8);
-                    sWebPage = reader.ReadToEnd();
-                    reader.Close();
+                    using (StreamReader reader = new StreamReader(requestState.AsyncWebResponse.GetResponseStream(), Encoding.UTF8))
+                    {
+                        sWebPage = reader.ReadToEnd();
+                        reader.Close();
+                    }
                 }else{
                     adFailed = true;
                 }
@@ -890,6 +895,10 @@ namespace Torranor.Ad
                 if (timer != null)
                 {
                     ReloadAd();
+                }
+                else
+                {
+                    HandleAdFailed();
                 }
             }
         }
