@@ -169,6 +169,10 @@ namespace Torranor.Ad
                 return false;
             }
 
+            if (iaAd != null)
+            {
+                PhoneApplicationService.Current.Closing -= new EventHandler<ClosingEventArgs>(iaAd.Current_Closing);
+            }
             iaAd = new TorranorAd(true);
 
             if (iaAd == null)
@@ -274,6 +278,7 @@ namespace Torranor.Ad
             }
 
             // delegate for cleaning up objects used when finish using a xaml control
+            PhoneApplicationService.Current.Closing -= new EventHandler<ClosingEventArgs>(Current_Closing);
             PhoneApplicationService.Current.Closing += new EventHandler<ClosingEventArgs>(Current_Closing);
 
             if (adType == IaAdType.IaAdType_Interstitial)
