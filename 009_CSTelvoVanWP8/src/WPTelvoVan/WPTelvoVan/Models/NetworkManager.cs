@@ -374,10 +374,12 @@ namespace TelvoVan.Models
                 HttpWebRequest webrequest = (HttpWebRequest)asyncResult.AsyncState;
                 try
                 {
-                    HttpWebResponse webresponse = (HttpWebResponse)webrequest.EndGetResponse(asyncResult);
-
-                    DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(TextAdInfo));
-                    TextAdInfo adInfo = (TextAdInfo)serializer.ReadObject(webresponse.GetResponseStream());
+                    TextAdInfo adInfo;
+                    using (HttpWebResponse webresponse = (HttpWebResponse)webrequest.EndGetResponse(asyncResult))
+                    {
+                        DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(TextAdInfo));
+                        adInfo = (TextAdInfo)serializer.ReadObject(webresponse.GetResponseStream());
+                    }
 
                     Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
