@@ -932,9 +932,9 @@ namespace TelvoVan
                     // Run transition
                     this.RunTransitionAnimation();
                 }
-                catch
+                catch (Exception excp)
                 {
-                    // Ignore
+                    this.OnAdLoadingError(excp);
                 }
             }
         }
