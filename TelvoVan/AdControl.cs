@@ -176,7 +176,7 @@ namespace TelvoVan
             networkManager.AdLoaded += OnNetworkManagerAdLoaded;
             networkManager.ImageLoaded += OnNetworkManagerImageLoaded;
             networkManager.AdLoadingError += OnNetworkManagerAdLoadingError;
-            networkManager.ClickLogCompleted += OnClickLoadCompleted;
+            networkManager.ClickLogCompleted += OnClickLogCompleted;
             networkManager.InstallationLogCompleted += OnInstallationLogCompleted;
 
             Loaded += OnLoaded;
@@ -591,12 +591,12 @@ namespace TelvoVan
             mirrorAd = (Rectangle)GetTemplateChild("MirrorAd");
             hideStoryboard = (Storyboard)(mirrorAd.Resources["HideAnimation"]);
             Storyboard.SetTarget(hideStoryboard, mirrorAd);
-            hideStoryboard.Completed += transitionStoryboard;
+            hideStoryboard.Completed += OnTransitionStoryboardCompleted;
 
             dynamicGrid = (Grid)GetTemplateChild("DynamicGrid");
             showStoryboard = (Storyboard)(dynamicGrid.Resources["ShowAnimation"]);
             Storyboard.SetTarget(showStoryboard, dynamicGrid);
-            showStoryboard.Completed += transitionStoryboard;
+            showStoryboard.Completed += OnTransitionStoryboardCompleted;
         }
 
         /// <summary>
@@ -900,7 +900,7 @@ namespace TelvoVan
             }
         }
 
-        private void transitionStoryboard(object sender, EventArgs e)
+        private void OnTransitionStoryboardCompleted(object sender, EventArgs e)
         {
             (sender as Storyboard).Stop();
 
@@ -955,7 +955,7 @@ namespace TelvoVan
             OnAdLoadingError(e.Error);
         }
 
-        private void OnClickLoadCompleted(object sender, EventArgs e)
+        private void OnClickLogCompleted(object sender, EventArgs e)
         {
             settings.ClickedAdId = null;
 
