@@ -103,11 +103,9 @@ namespace Torranor.Ad
             string optionalParamsStr,
             Dictionary<TorranorAd.IaOptionalParams, string> optionalParams)
         {
-            Grid grid = rootGrid;
-
             aid = appId;
             iaAdType = adType;
-            iaRoot = grid;
+            iaRoot = rootGrid;
             iaRoot.Unloaded += new RoutedEventHandler(iaRoot_Unloaded);
             SetBaseRequest(distIdStr, optionalParamsStr);
             
@@ -387,8 +385,7 @@ namespace Torranor.Ad
                         long numBytes = fileStream.Length;
                         byte[] buffer = new byte[numBytes];
                         int bytesRead = fileStream.Read(buffer, 0, (int)numBytes);
-                        string s = Encoding.UTF8.GetString(buffer, 0, (int)numBytes);
-                        cid = s;
+                        cid = Encoding.UTF8.GetString(buffer, 0, (int)numBytes);
                         DateTimeOffset date = isolatedStorageFile.GetLastWriteTime(filename);
                         DateTime cidDate = DateTime.Now;
                         if (date.AddHours(24).CompareTo(cidDate) < 0)
@@ -437,8 +434,7 @@ namespace Torranor.Ad
                         long numBytes = fileStream.Length;
                         byte[] buffer = new byte[numBytes];
                         int bytesRead = fileStream.Read(buffer, 0, (int)numBytes);
-                        string s = Encoding.UTF8.GetString(buffer, 0, (int)numBytes);
-                        return s;
+                        return Encoding.UTF8.GetString(buffer, 0, (int)numBytes);
                     }
                     catch
                     {
@@ -819,8 +815,7 @@ namespace Torranor.Ad
                     iaWebBrowser.Visibility = Visibility.Visible;
                 }
 
-                string s = iaWebBrowser.InvokeScript("eval", "GetIaSession();") as string;
-                sessionId = (string)s;
+                sessionId = iaWebBrowser.InvokeScript("eval", "GetIaSession();") as string;
 
                 int aw = Convert.ToInt32(iaWebBrowser.InvokeScript("eval", "GetIaAdWidth();") as string);
                 int ah = Convert.ToInt32(iaWebBrowser.InvokeScript("eval", "GetIaAdHeight();") as string);
