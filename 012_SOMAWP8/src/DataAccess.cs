@@ -23,32 +23,32 @@ namespace SOMAWP8
 
 		// Define a delegate and an event for reporting
 		public delegate void OnFileAvailable();
-		private OnFileAvailable d;
+		private OnFileAvailable newFileAvailable;
 
 		public event OnFileAvailable NewFileAvailable
 		{
 			add
 			{
 				OnFileAvailable initial;
-				OnFileAvailable current = d;
+				OnFileAvailable current = newFileAvailable;
 
 				do
 				{
 					initial = current;
 					OnFileAvailable updated = (OnFileAvailable)System.Delegate.Combine(initial, value);
-					current = System.Threading.Interlocked.CompareExchange(ref d, updated, initial);
+					current = System.Threading.Interlocked.CompareExchange(ref newFileAvailable, updated, initial);
 				} while (current != initial);
 			}
 			remove
 			{
 				OnFileAvailable initial;
-				OnFileAvailable current = d;
+				OnFileAvailable current = newFileAvailable;
 
 				do
 				{
 					initial = current;
 					OnFileAvailable updated = (OnFileAvailable)System.Delegate.Remove(initial, value);
-					current = System.Threading.Interlocked.CompareExchange(ref d, updated, initial);
+					current = System.Threading.Interlocked.CompareExchange(ref newFileAvailable, updated, initial);
 				} while (current != initial);
 			}
 		}
@@ -184,7 +184,7 @@ namespace SOMAWP8
 				somaAd.errorMessage3 = e.Message;
 			}
 
-			OnFileAvailable handler = d;
+			OnFileAvailable handler = newFileAvailable;
 			if (handler != null)
 			{
 				handler();

@@ -158,8 +158,8 @@ namespace SOMAWP8
             _adImage = new BitmapImage();
             beacons = new List<string>();
 
-            SHA256Managed hashstring = new SHA256Managed();
-            byte[] hash = hashstring.ComputeHash(Encoding.UTF8.GetBytes(DateTime.UtcNow.ToString()));
+            SHA256Managed hasher = new SHA256Managed();
+            byte[] hash = hasher.ComputeHash(Encoding.UTF8.GetBytes(DateTime.UtcNow.ToString()));
             StringBuilder hashString = new StringBuilder();
             foreach (byte x in hash)
             {
@@ -785,7 +785,7 @@ namespace SOMAWP8
                     lock (lockIso)
                     {
                         IsolatedStorageFile iStore = IsolatedStorageFile.GetUserStoreForApplication();
-                        int xx = (int)returnStream.Length;
+                        int streamLength = (int)returnStream.Length;
                         string mask = Globals.appPath + "\\" + adImageFileName + "*.*";
                         string[] filesToClear = iStore.GetFileNames(mask);
                         int adImageCountBottom = Globals.adImageCount - 10;
@@ -795,8 +795,8 @@ namespace SOMAWP8
                             {
                                 if (item.Substring(0, adImageFileName.Length) == adImageFileName)
                                 {
-                                    int adImageCount_TemporaryVariable = Convert.ToInt32(item.Substring(adImageFileName.Length, item.Length - adImageFileName.Length - 4));
-                                    if (adImageCount_TemporaryVariable < adImageCountBottom)
+                                    int savedAdImageCount = Convert.ToInt32(item.Substring(adImageFileName.Length, item.Length - adImageFileName.Length - 4));
+                                    if (savedAdImageCount < adImageCountBottom)
                                     {
                                         iStore.DeleteFile(Globals.appPath + "\\" + item);
                                     }

@@ -609,9 +609,9 @@ namespace SOMAWP8
               {
                 // this is a png or jpg image, set the image element and go.
                 imageAdImage.Source = somaAd.AdImage;
-                double aspectRatio = ((BitmapSource)somaAd.AdImage).PixelHeight;
+                double aspectHeight = ((BitmapSource)somaAd.AdImage).PixelHeight;
                 double aspectWidth = ((BitmapSource)somaAd.AdImage).PixelWidth;
-                imageAdImage.Height = imageAdImage.Width / (aspectWidth / aspectRatio);
+                imageAdImage.Height = imageAdImage.Width / (aspectWidth / aspectHeight);
                 if (imageAdImage.Height > this.Height)
                 {
                   imageAdImage.Height = this.Height;
