@@ -609,8 +609,8 @@ namespace SOMAWP8
               {
                 // this is a png or jpg image, set the image element and go.
                 imageAdImage.Source = somaAd.AdImage;
-                double aspectHeight = ((BitmapSource)somaAd.AdImage).PixelHeight;
-                double aspectWidth = ((BitmapSource)somaAd.AdImage).PixelWidth;
+                double aspectHeight = somaAd.AdImage.PixelHeight;
+                double aspectWidth = somaAd.AdImage.PixelWidth;
                 imageAdImage.Height = imageAdImage.Width / (aspectWidth / aspectHeight);
                 if (imageAdImage.Height > this.Height)
                 {
