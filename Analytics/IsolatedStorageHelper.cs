@@ -58,13 +58,13 @@ namespace Analytics
         }
 
         public static T Load<T>(string fileName)
-            where T : IEventHandler
+            where T : IReportSerializable
         {
             return Load<T>(null, fileName);
         }
 
         public static T Load<T>(string directory, string fileName)
-            where T : IEventHandler
+            where T : IReportSerializable
         {
             lock (typeof(IsolatedStorageHelper))
             {
@@ -82,7 +82,7 @@ namespace Analytics
         }
 
         public static System.Collections.Generic.List<T> LoadAll<T>(string directory, string prefix)
-            where T : IEventHandler
+            where T : IReportSerializable
         {
             lock (typeof(IsolatedStorageHelper))
             {
@@ -130,7 +130,7 @@ namespace Analytics
         }
 
         public static T Deserialize<T>(byte[] data)
-            where T : IEventHandler
+            where T : IReportSerializable
         {
             using (MemoryStream stream = new MemoryStream(data))
             {
@@ -138,7 +138,7 @@ namespace Analytics
             }
         }
 
-        private static T ReadObject<T>(Stream stream) where T : IEventHandler
+        private static T ReadObject<T>(Stream stream) where T : IReportSerializable
         {
             if (stream == null)
             {
@@ -148,7 +148,7 @@ namespace Analytics
             try
             {
                 T item = Activator.CreateInstance<T>();
-                item.HandleRequest(new ReadAdapter(stream));
+                item.ReadFromStream(new ReportStreamReader(stream));
                 return item;
             }
             catch (Exception ex)
@@ -158,12 +158,12 @@ namespace Analytics
             }
         }
 
-        public static void Save(string fileName, IEventHandler value)
+        public static void Save(string fileName, IReportSerializable value)
         {
             Save(null, fileName, value);
         }
 
-        public static void Save(string directory, string fileName, IEventHandler value)
+        public static void Save(string directory, string fileName, IReportSerializable value)
         {
             lock (typeof(IsolatedStorageHelper))
             {
@@ -183,7 +183,7 @@ namespace Analytics
                     {
                         try
                         {
-                            value.HandleResponse(new ReportStreamWriter(stream));
+                            value.WriteToStream(new ReportStreamWriter(stream));
                         }
                         catch (Exception ex)
                         {

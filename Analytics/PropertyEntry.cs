@@ -3,18 +3,18 @@ namespace Analytics
     /// <summary>
     /// A named property of the device, sent in the report's header.
     /// </summary>
-    class PropertyEntry : IEventHandler
+    class PropertyEntry : IReportSerializable
     {
         public string Name { get; set; }
         public string Value { get; set; }
 
-        public void HandleRequest(ReadAdapter reader)
+        public void ReadFromStream(ReportStreamReader reader)
         {
             Name = reader.ReadString();
             Value = reader.ReadString();
         }
 
-        public void HandleResponse(ReportStreamWriter writer)
+        public void WriteToStream(ReportStreamWriter writer)
         {
             writer.Write(Name);
             writer.Write(Value);

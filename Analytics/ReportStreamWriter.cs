@@ -136,13 +136,13 @@ namespace Analytics
 		/// </summary>
 		/// <typeparam name="T">The serializable type.</typeparam>
 		/// <param name="item">The object to write to the stream.</param>
-		public void WriteObject<T>(T item) where T : IEventHandler
+		public void WriteObject<T>(T item) where T : IReportSerializable
 		{
 			// write a boolean that says whether the object follows or not
 			Write(!Equals(item, null));
 
 			if (!Equals(item, null))
-				item.HandleResponse(this);
+				item.WriteToStream(this);
 		}
 
 		/// <summary>
@@ -151,15 +151,15 @@ namespace Analytics
 		/// </summary>
 		/// <typeparam name="T">The serializable type.</typeparam>
 		/// <param name="items">The objects to write to the stream.</param>
-		public void WriteList<T>(List<T> items) where T : IEventHandler
+		public void WriteList<T>(List<T> items) where T : IReportSerializable
 		{
 			Write((ushort)items.Count);
 
 			foreach (T item in items)
-				item.HandleResponse(this);
+				item.WriteToStream(this);
 		}
 
-		public void WriteTableOf<T>(List<T> items) where T : IEventHandler { WriteList<T>(items); }
+		public void WriteTableOf<T>(List<T> items) where T : IReportSerializable { WriteList<T>(items); }
 
 		/// <summary>
 		/// If the system is little endian, byte ordering is reversed, as values in the stream

@@ -16,10 +16,10 @@ namespace Analytics
         }
     }
 
-    class LocationInfo : IEventHandler
+    class LocationInfo : IReportSerializable
     {
-        public void HandleRequest(ReadAdapter reader) { }
-        public void HandleResponse(ReportStreamWriter writer) { }
+        public void ReadFromStream(ReportStreamReader reader) { }
+        public void WriteToStream(ReportStreamWriter writer) { }
     }
 
     class EventSegment
@@ -29,7 +29,7 @@ namespace Analytics
     /// <summary>
     /// An event logged during a session; its end time is kept relative to the session's start.
     /// </summary>
-    class EventLog : IEventHandler
+    class EventLog : IReportSerializable
     {
         public string EventName { get; set; }
         public bool Timed { get; set; }
@@ -37,14 +37,14 @@ namespace Analytics
         public DateTime EndTime { get; set; }
         public List<EventSegment> Parameters { get; set; }
 
-        public void HandleRequest(ReadAdapter reader)
+        public void ReadFromStream(ReportStreamReader reader)
         {
             EventName = reader.ReadString();
             Timed = reader.ReadBoolean();
             EndTime = SessionStartTime.AddMilliseconds(reader.ReadInt64());
         }
 
-        public void HandleResponse(ReportStreamWriter writer)
+        public void WriteToStream(ReportStreamWriter writer)
         {
             writer.Write(EventName);
             writer.Write(Timed);
@@ -52,34 +52,34 @@ namespace Analytics
         }
     }
 
-    class EventSummary : IEventHandler
+    class EventSummary : IReportSerializable
     {
         public string Name { get; set; }
         public int Count { get; set; }
 
-        public void HandleRequest(ReadAdapter reader)
+        public void ReadFromStream(ReportStreamReader reader)
         {
             Name = reader.ReadString();
             Count = reader.ReadInt32();
         }
 
-        public void HandleResponse(ReportStreamWriter writer)
+        public void WriteToStream(ReportStreamWriter writer)
         {
             writer.Write(Name);
             writer.Write(Count);
         }
     }
 
-    class ErrorLog : IEventHandler
+    class ErrorLog : IReportSerializable
     {
         public string Message { get; set; }
 
-        public void HandleRequest(ReadAdapter reader)
+        public void ReadFromStream(ReportStreamReader reader)
         {
             Message = reader.ReadString();
         }
 
-        public void HandleResponse(ReportStreamWriter writer)
+        public void WriteToStream(ReportStreamWriter writer)
         {
             writer.Write(Message);
         }

@@ -8,10 +8,10 @@ namespace Analytics
 {
     /// <summary>
     /// CLASS: SessionRecord
-    /// EXTENDS: IEventHandler
+    /// EXTENDS: IReportSerializable
     /// Models and encapsulates a single user session.
     /// </summary>
-    class SessionRecord: IEventHandler
+    class SessionRecord: IReportSerializable
     {
         //const
         public const string SessionIdPrefix = "Session_";
@@ -409,7 +409,7 @@ namespace Analytics
         /// Reads the session from a report block
         /// </summary>
         /// <param name="reader"></param>
-        public void HandleRequest(ReadAdapter reader)
+        public void ReadFromStream(ReportStreamReader reader)
         {
             Logger.Log(StringLookup.GetString(1370));
 
@@ -463,7 +463,7 @@ namespace Analytics
         /// Writes the session as a report block
         /// </summary>
         /// <param name="writer"></param>
-        public void HandleResponse(ReportStreamWriter writer)
+        public void WriteToStream(ReportStreamWriter writer)
         {Logger.Log(StringLookup.GetString(1448));
             //Block version
             writer.Write(ReportVersion);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Analytics
 {
-    internal class SessionReport: IEventHandler
+    internal class SessionReport: IReportSerializable
     {
         #region Fields
         private const int HEADER_LENGTH = 15;
@@ -102,7 +102,7 @@ namespace Analytics
         /// <summary>
         /// Populate the request header from the specified stream
         /// </summary>
-        public void HandleRequest(ReadAdapter readableStream)
+        public void ReadFromStream(ReportStreamReader readableStream)
         {
             Logger.Log("RequestHeader.ReadFromStream");
             ushort headerLength = readableStream.ReadUInt16();
@@ -123,7 +123,7 @@ namespace Analytics
             Logger.Log("RequestHeader.ReadFromStream completed");
         }
 
-        public void HandleResponse(ReportStreamWriter writableStream)
+        public void WriteToStream(ReportStreamWriter writableStream)
         {
             Logger.Log(StringLookup.GetString(1072));
             writableStream.Write(ProtocolVersion);

@@ -111,7 +111,7 @@ namespace Analytics
                     SessionReport report = new SessionReport(AppSettings.ApiKey, appVersion, startTime, deviceProperties, list);
                     PostUploader uploader = new PostUploader();
                     MemoryStream memoryStream = new MemoryStream();
-                    report.HandleResponse(new ReportStreamWriter(memoryStream));
+                    report.WriteToStream(new ReportStreamWriter(memoryStream));
                     Logger.Log("Sending Request to URL: " + this.targetUrl + " Size of the Data: " + memoryStream.Length + " Sessions: " + ((this.pendingSessionIds == null) ? "" : string.Join("."
                         , this.pendingSessionIds.ToArray<string>())));
                     this.lastSendTime = DateTime.Now;

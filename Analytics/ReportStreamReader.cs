@@ -9,7 +9,7 @@ namespace Analytics
 	/// that lets you read primitive C# types (such as int, float, double, and string)
 	/// in binary from the stream.
 	/// </summary>
-	internal class ReadAdapter
+	internal class ReportStreamReader
 	{
 		private BinaryReader reader;
 
@@ -17,7 +17,7 @@ namespace Analytics
 		/// Creates a new reader over the input stream given.
 		/// </summary>
 		/// <param name="stream">The input stream what you wish to read in binary format.</param>
-		public ReadAdapter(Stream stream)
+		public ReportStreamReader(Stream stream)
 		{
 			reader = new BinaryReader(stream);
 		}
@@ -163,12 +163,12 @@ namespace Analytics
 		/// </summary>
 		/// <typeparam name="T">The serializable type.</typeparam>
 		/// <returns>The object read from the stream, or the default value if nothing was read from the stream.</returns>
-		public T ReadObject<T>() where T : IEventHandler
+		public T ReadObject<T>() where T : IReportSerializable
 		{
 			if (ReadBoolean())
 			{
 				T item = System.Activator.CreateInstance<T>();
-				item.HandleRequest(this);
+				item.ReadFromStream(this);
 				return item;
 			}
 
@@ -181,14 +181,14 @@ namespace Analytics
 		/// </summary>
 		/// <typeparam name="T">The serializable type.</typeparam>
 		/// <returns>The list of deserialized objects that were read from the stream.</returns>
-		public List<T> ReadList<T>() where T : IEventHandler
+		public List<T> ReadList<T>() where T : IReportSerializable
 		{
 			List<T> list = new List<T>();
 
 			for (int count = ReadUInt16(), i = 0; i < count; i++)
 			{
 				T item = System.Activator.CreateInstance<T>();
-				item.HandleRequest(this);
+				item.ReadFromStream(this);
 
 				list.Add(item);
 			}
@@ -196,7 +196,7 @@ namespace Analytics
 			return list;
 		}
 
-		public List<T> ReadTableOf<T>() where T : IEventHandler { return ReadList<T>(); }
+		public List<T> ReadTableOf<T>() where T : IReportSerializable { return ReadList<T>(); }
 
 		/// <summary>
 		/// Reads a List of events (type provided as a generic) from the stream provided by the constructor.
@@ -215,7 +215,7 @@ namespace Analytics
 			{
 				T item = System.Activator.CreateInstance<T>();
 				item.SessionStartTime = sessionStartTime;
-				item.HandleRequest(this);
+				item.ReadFromStream(this);
 
 				list.Add(item);
 			}
