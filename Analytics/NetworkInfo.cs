@@ -12,35 +12,35 @@ namespace Analytics
 		/// Default implementation for determining the connectivity capabilities of the system.
 		/// </summary>
 		/// <returns></returns>
-		public static ResultCode GetNetworkStatus()
+		public static ConnectionType GetNetworkStatus()
 		{
 			Logger.Log(StringLookup.GetString(2574));
 
 			switch (NetworkInterface.NetworkInterfaceType)
 			{
 				case NetworkInterfaceType.None:
-					return ResultCode.Zero;
+					return ConnectionType.Zero;
 
 				case NetworkInterfaceType.Unknown:
-					return ResultCode.NegativeOne;
+					return ConnectionType.NegativeOne;
 
 				case NetworkInterfaceType.MobileBroadbandCdma:
 				case NetworkInterfaceType.MobileBroadbandGsm:
-					return ResultCode.Three;
+					return ConnectionType.Three;
 
 				case NetworkInterfaceType.Wireless80211:
-					return ResultCode.Two;
+					return ConnectionType.Two;
 
 				default:
 
 					// for other network types, report whether any network is available at all.
 					if (System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
-						return ResultCode.One;
+						return ConnectionType.One;
 
 					break;
 			}
 
-			return ResultCode.Zero;
+			return ConnectionType.Zero;
 		}
 	}
 }

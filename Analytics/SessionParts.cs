@@ -6,7 +6,7 @@ namespace Analytics
     /// <summary>
     /// Network status of a session: -1 unknown, 0 none, 1 other, 2 Wi-Fi, 3 cellular.
     /// </summary>
-    enum ResultCode : sbyte { NegativeOne = -1, Zero, One, Two, Three }
+    enum ConnectionType : sbyte { NegativeOne = -1, Zero, One, Two, Three }
 
     class AppInfo
     {

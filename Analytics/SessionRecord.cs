@@ -26,7 +26,7 @@ namespace Analytics
         private long pauseTime;             //PauseTime
         private string locale;           //Locale
         private string timeZone;           //TimeZone
-        private ResultCode networkStatus;    //NetworkStatus
+        private ConnectionType networkStatus;    //NetworkStatus
         private string userId;           //UserId
         private LocationInfo location;          //Location
         private int pageViewCount;              //PageViewCount
@@ -53,7 +53,7 @@ namespace Analytics
             Locale = CultureInfo.CurrentCulture.Name.Replace(StringLookup.GetString(1540)
                                                             , StringLookup.GetString(2140));
             TimeZone = GetTimeZone();
-            NetworkStatus = ResultCode.NegativeOne;
+            NetworkStatus = ConnectionType.NegativeOne;
             Location = null;
             UserId = "";
             PageViewCount = 0;
@@ -187,7 +187,7 @@ namespace Analytics
         /// PROPERTY: NetworkStatus
         /// The type of network connectivity available
         /// </summary>
-        public ResultCode NetworkStatus
+        public ConnectionType NetworkStatus
         {
             get
             {
@@ -428,7 +428,7 @@ namespace Analytics
             //TimeZone
             TimeZone = reader.ReadString();
             //NetworkStatus
-            NetworkStatus = (ResultCode)reader.ReadSByte();
+            NetworkStatus = (ConnectionType)reader.ReadSByte();
             //UserId
             UserId = reader.ReadString();
             //Location
