@@ -6,13 +6,13 @@ namespace Analytics
     internal class SessionReport: IReportSerializable
     {
         #region Fields
-        private const int HEADER_LENGTH = 15;
-        private const int PLATFORM_ID = 0;
-        private const long SESSION_ID = 0L;
-        private const ushort API_KEY = 0;
+        private const int PROTOCOL_VERSION = 15;
+        private const int RESERVED_SHORT = 0;
+        private const long RESERVED_LONG = 0L;
+        private const ushort RESERVED_FLAGS = 0;
         private const ushort MESSAGE_TYPE = 15;
-        private const int PARAMETER_COUNT = 0;
-        private const int PAYLOAD_TYPE = 9;
+        private const int RESERVED_TRAILER = 0;
+        private const int PLATFORM_CODE = 9;
         #endregion
 
         #region Constructors
@@ -52,37 +52,37 @@ namespace Analytics
         #region Header Values
         public ushort ProtocolVersion
         {
-            get { return HEADER_LENGTH; }
+            get { return PROTOCOL_VERSION; }
         }
 
         public ushort ReservedShort
         {
-            get { return PLATFORM_ID; }
+            get { return RESERVED_SHORT; }
         }
 
         public long ReservedLong
         {
-            get { return SESSION_ID; }
+            get { return RESERVED_LONG; }
         }
 
         public ushort ReservedFlags
         {
-            get { return API_KEY; }
+            get { return RESERVED_FLAGS; }
         }
 
         public ushort PlatformCode
         {
-            get { return PAYLOAD_TYPE; }
+            get { return PLATFORM_CODE; }
         }
 
         public ushort FormatVersion
         {
-            get { return HEADER_LENGTH; }
+            get { return PROTOCOL_VERSION; }
         }
 
         public ushort ReservedTrailer
         {
-            get { return PARAMETER_COUNT; }
+            get { return RESERVED_TRAILER; }
         }
         #endregion
 
