@@ -536,31 +536,31 @@ namespace Analytics
         /// <returns></returns>
         private List<EventSummary> GetEventSummaries()        
         {   Logger.Log(StringLookup.GetString(1543));
-            var Warnings = new Dictionary<string,int>();
+            var eventCounts = new Dictionary<string,int>();
             
             //Count events by name..
             foreach (EventLog o in EventLogs)
             {                
                 if (o.EventName != null)
                 {                    
-                    if (Warnings.ContainsKey(o.EventName)) { Warnings[o.EventName] = Warnings[o.EventName] + 1; }
-                    else { Warnings.Add(o.EventName, 1); }
+                    if (eventCounts.ContainsKey(o.EventName)) { eventCounts[o.EventName] = eventCounts[o.EventName] + 1; }
+                    else { eventCounts.Add(o.EventName, 1); }
                 }
             }
 
             //Create Summary Objects..
-            var Warns = new List<EventSummary>();
-            foreach (var w in Warnings.Keys)
+            var summaries = new List<EventSummary>();
+            foreach (var name in eventCounts.Keys)
             {
-                Warns.Add(new EventSummary(){Name= w,Count=Warnings[w]});
-                if (Warns.Count >= MaxEventSummaries) {
+                summaries.Add(new EventSummary(){Name= name,Count=eventCounts[name]});
+                if (summaries.Count >= MaxEventSummaries) {
                     Logger.Log(StringLookup.GetString(1638)
                             + MaxEventSummaries
                             + StringLookup.GetString(1717)
-                            + Warnings.Keys.Count); break;
+                            + eventCounts.Keys.Count); break;
                 }
             }            
-            return Warns;            
+            return summaries;            
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace Analytics
 		
 		public static void SetValue(String key, Object value){
 			
-			bool keyExists = false;
+			bool changed = false;
             try
             {
                 if (appSettings.Contains(key))
@@ -20,28 +20,28 @@ namespace Analytics
                     if (appSettings[key] != value)
                     {
                       appSettings[key] = value;
-                      keyExists = true;
+                      changed = true;
                     }
                 }
 				else
                 {
                     appSettings.Add(key, value);
-                    keyExists = true;
+                    changed = true;
                 }
                 
             }
             catch (KeyNotFoundException)
             {
                 appSettings.Add(key, value);
-                keyExists = true;
+                changed = true;
             }
             catch (ArgumentException)
             {
                 appSettings.Add(key, value);
-                keyExists = true;
+                changed = true;
             }		
 			
-			if (!keyExists)
+			if (!changed)
 				return;
 
             Save();

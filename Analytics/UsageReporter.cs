@@ -155,9 +155,9 @@ namespace Analytics
                         if (this.pendingSessionIds != null)
                         {
                             Logger.Log("Going to Delete sessions");
-                            foreach (string current in this.pendingSessionIds)
+                            foreach (string sessionId in this.pendingSessionIds)
                             {
-                                AnalyticsSession.DeleteSession(current);
+                                AnalyticsSession.DeleteSession(sessionId);
                             }
                         }
                     }
