@@ -39,8 +39,7 @@ namespace Analytics
 
         public void BeginSession()
         {
-            object obj = this;
-            lock (obj)
+            lock (this)
             {
                 if (!string.IsNullOrEmpty(AppSettings.CurrentSessionId))
                 {
@@ -74,8 +73,7 @@ namespace Analytics
 
         private bool TryContinueSession()
         {
-            object obj = this;
-            lock (obj)
+            lock (this)
             {
                 if (!string.IsNullOrEmpty(AppSettings.CurrentSessionId))
                 {
@@ -91,8 +89,7 @@ namespace Analytics
                         {
                             if (AppSettings.ContinueSessionSeconds > 0)
                             {
-                                DateTime now = DateTime.Now;
-                                if (now.Subtract(sessionInfo.EndTime) < new TimeSpan(0, 0, AppSettings.ContinueSessionSeconds))
+                                if (DateTime.Now.Subtract(sessionInfo.EndTime) < new TimeSpan(0, 0, AppSettings.ContinueSessionSeconds))
                                 {
                                     Logger.Log("Session Continuing");
                                     this.currentSession = sessionInfo;
@@ -109,8 +106,7 @@ namespace Analytics
 
         private void ChangeSession(SessionManager.SessionEvent sessionEvent)
         {
-            object obj = this;
-            lock (obj)
+            lock (this)
             {
                 if (!string.IsNullOrEmpty(AppSettings.CurrentSessionId))
                 {

@@ -105,16 +105,16 @@ namespace Analytics
         public void ReadFromStream(ReportStreamReader readableStream)
         {
             Logger.Log("RequestHeader.ReadFromStream");
-            ushort headerLength = readableStream.ReadUInt16();
             readableStream.ReadUInt16();
-            long sessionId = readableStream.ReadInt64();
-            ushort apiKey = readableStream.ReadUInt16();
+            readableStream.ReadUInt16();
+            readableStream.ReadInt64();
+            readableStream.ReadUInt16();
             readableStream.ReadUInt16();
             readableStream.ReadUInt16();
             TimeStamp = readableStream.ReadDateTime();
             APIKey = readableStream.ReadString();
             AppVersion = readableStream.ReadString();
-            ushort language = readableStream.ReadUInt16();
+            readableStream.ReadUInt16();
             FlurryID = readableStream.ReadString();
             InitialTimeStamp = readableStream.ReadDateTime();
             SessionTimeStamp = readableStream.ReadDateTime();

@@ -57,8 +57,7 @@ namespace Analytics
         public void SendReport()
         {
             Logger.Log("Die Enter");
-            object obj = this;
-            lock (obj)
+            lock (this)
             {
                 if (this.lastSendTime != DateTime.MinValue)
                 {
@@ -143,8 +142,7 @@ namespace Analytics
 
         public void OnUploadCompleted(HttpWebResponse response)
         {
-            object obj = this;
-            lock (obj)
+            lock (this)
             {
                 this.lastSendTime = DateTime.MinValue;
                 Logger.Log((response != null) ? ("Response Code is " + response.StatusCode.ToString()) : "Response not found");
@@ -168,8 +166,7 @@ namespace Analytics
         private static List<PropertyEntry> GetDeviceProperties()
         {
             List<PropertyEntry> list = new List<PropertyEntry>();
-            OperatingSystem oSVersion = Environment.OSVersion;
-            PropertyEntry osVersionEntry = ExtendedPropertyHelper.ToSetting("Os Version", oSVersion.Version);
+            PropertyEntry osVersionEntry = ExtendedPropertyHelper.ToSetting("Os Version", Environment.OSVersion.Version);
             PropertyEntry deviceMake;
             ExtendedPropertyHelper.TryGetDeviceProperty("DeviceManufacturer", out deviceMake);
             PropertyEntry deviceModel;
