@@ -69,7 +69,7 @@ namespace Analytics
 		/// </summary>
 		public static int MaxStoredSessions
 		{
-			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2143), 10); }
+			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2143), DefaultMaxSessionsStored); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2143), value); }
 		}
 
@@ -98,7 +98,7 @@ namespace Analytics
 		/// </summary>
 		public static int ContinueSessionSeconds
 		{
-			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2300), 10); }
+			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2300), DefaultSessionContinueSeconds); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2300), value); }
 		}
 
@@ -107,7 +107,7 @@ namespace Analytics
 		/// </summary>
 		public static bool EndOfSessionReporting
 		{
-			get { return SettingsCache.GetValue<bool>(StringLookup.GetString(2359), true); }
+			get { return SettingsCache.GetValue<bool>(StringLookup.GetString(2359), DefaultEndOfSessionReporting); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2359), value); }
 		}
 
@@ -116,7 +116,7 @@ namespace Analytics
 		/// </summary>
 		public static int SendDelaySeconds
 		{
-			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2416), 0); }
+			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2416), DefaultReportDelay); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2416), value); }
 		}
 

@@ -123,7 +123,7 @@ namespace Analytics
                     Thread thread = new Thread(new ParameterizedThreadStart(SessionManager.instance.UpdateNetworkStatus));
                     thread.Start(this.currentSession);
                     AppSettings.CurrentSessionId = this.currentSession.SessionId;
-                    AppSettings.ContinueSessionSeconds = 10;
+                    AppSettings.ContinueSessionSeconds = AppSettings.DefaultSessionContinueSeconds;
                     Logger.Log("Create New Session " + this.currentSession.SessionId);
                 }
                 else
