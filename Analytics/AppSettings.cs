@@ -82,8 +82,6 @@ namespace Analytics
 			set { SettingsCache.SetValue(StringLookup.GetString(2192), value); }
 		}
 
-		public static System.DateTime FirstSessionStartTime { get { return InitialTimeStamp; } set { InitialTimeStamp = value; } }
-
 		/// <summary>
 		/// Gets or sets the file name of the current session store.
 		/// </summary>

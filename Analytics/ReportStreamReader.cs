@@ -196,8 +196,6 @@ namespace Analytics
 			return list;
 		}
 
-		public List<T> ReadTableOf<T>() where T : IReportSerializable { return ReadList<T>(); }
-
 		/// <summary>
 		/// Reads a List of events (type provided as a generic) from the stream provided by the constructor.
 		/// 

@@ -159,8 +159,6 @@ namespace Analytics
 				item.WriteToStream(this);
 		}
 
-		public void WriteTableOf<T>(List<T> items) where T : IReportSerializable { WriteList<T>(items); }
-
 		/// <summary>
 		/// If the system is little endian, byte ordering is reversed, as values in the stream
 		/// are stored in big endian byte order.

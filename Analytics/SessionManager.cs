@@ -54,10 +54,10 @@ namespace Analytics
                 }
                 this.ChangeSession(SessionManager.SessionEvent.Start);
             }
-            if (AppSettings.FirstSessionStartTime == DateTime.MinValue)
+            if (AppSettings.InitialTimeStamp == DateTime.MinValue)
             {
-                AppSettings.FirstSessionStartTime = this.currentSession.StartTime;
-                Logger.Log("First Session Start Time " + AppSettings.FirstSessionStartTime);
+                AppSettings.InitialTimeStamp = this.currentSession.StartTime;
+                Logger.Log("First Session Start Time " + AppSettings.InitialTimeStamp);
             }
         }
 

@@ -118,8 +118,8 @@ namespace Analytics
             FlurryID = readableStream.ReadString();
             InitialTimeStamp = readableStream.ReadDateTime();
             SessionTimeStamp = readableStream.ReadDateTime();
-            Properties = readableStream.ReadTableOf<PropertyEntry>();
-            Sessions = readableStream.ReadTableOf<SessionRecord>();
+            Properties = readableStream.ReadList<PropertyEntry>();
+            Sessions = readableStream.ReadList<SessionRecord>();
             Logger.Log("RequestHeader.ReadFromStream completed");
         }
 
@@ -141,8 +141,8 @@ namespace Analytics
             writableStream.Write(FlurryID);
             writableStream.WriteDateTime(InitialTimeStamp);
             writableStream.WriteDateTime(SessionTimeStamp);
-            writableStream.WriteTableOf<PropertyEntry>(Properties);
-            writableStream.WriteTableOf<SessionRecord>(Sessions);
+            writableStream.WriteList<PropertyEntry>(Properties);
+            writableStream.WriteList<SessionRecord>(Sessions);
             Logger.Log(StringLookup.GetString(1125));
         }
 
