@@ -57,8 +57,7 @@ namespace Analytics
         public void SendReport()
         {
             Logger.Log("Die Enter");
-            object obj = this;
-            lock (obj)
+            lock (this)
             {
                 if (this.lastSendTime != DateTime.MinValue)
                 {
@@ -111,7 +110,7 @@ namespace Analytics
                     SessionReport report = new SessionReport(AppSettings.ApiKey, appVersion, startTime, deviceProperties, list);
                     PostUploader uploader = new PostUploader();
                     MemoryStream memoryStream = new MemoryStream();
-                    report.HandleResponse(new ReportStreamWriter(memoryStream));
+                    report.WriteToStream(new ReportStreamWriter(memoryStream));
                     Logger.Log("Sending Request to URL: " + this.targetUrl + " Size of the Data: " + memoryStream.Length + " Sessions: " + ((this.pendingSessionIds == null) ? "" : string.Join("."
                         , this.pendingSessionIds.ToArray<string>())));
                     this.lastSendTime = DateTime.Now;
@@ -143,8 +142,7 @@ namespace Analytics
 
         public void OnUploadCompleted(HttpWebResponse response)
         {
-            object obj = this;
-            lock (obj)
+            lock (this)
             {
                 this.lastSendTime = DateTime.MinValue;
                 Logger.Log((response != null) ? ("Response Code is " + response.StatusCode.ToString()) : "Response not found");
@@ -155,9 +153,9 @@ namespace Analytics
                         if (this.pendingSessionIds != null)
                         {
                             Logger.Log("Going to Delete sessions");
-                            foreach (string current in this.pendingSessionIds)
+                            foreach (string sessionId in this.pendingSessionIds)
                             {
-                                AnalyticsSession.DeleteSession(current);
+                                AnalyticsSession.DeleteSession(sessionId);
                             }
                         }
                     }
@@ -168,8 +166,7 @@ namespace Analytics
         private static List<PropertyEntry> GetDeviceProperties()
         {
             List<PropertyEntry> list = new List<PropertyEntry>();
-            OperatingSystem oSVersion = Environment.OSVersion;
-            PropertyEntry osVersionEntry = ExtendedPropertyHelper.ToSetting("Os Version", oSVersion.Version);
+            PropertyEntry osVersionEntry = ExtendedPropertyHelper.ToSetting("Os Version", Environment.OSVersion.Version);
             PropertyEntry deviceMake;
             ExtendedPropertyHelper.TryGetDeviceProperty("DeviceManufacturer", out deviceMake);
             PropertyEntry deviceModel;

@@ -3,16 +3,16 @@ using System.Collections.Generic;
 
 namespace Analytics
 {
-    internal class SessionReport: IEventHandler
+    internal class SessionReport: IReportSerializable
     {
         #region Fields
-        private const int HEADER_LENGTH = 15;
-        private const int PLATFORM_ID = 0;
-        private const long SESSION_ID = 0L;
-        private const ushort API_KEY = 0;
+        private const int PROTOCOL_VERSION = 15;
+        private const int RESERVED_SHORT = 0;
+        private const long RESERVED_LONG = 0L;
+        private const ushort RESERVED_FLAGS = 0;
         private const ushort MESSAGE_TYPE = 15;
-        private const int PARAMETER_COUNT = 0;
-        private const int PAYLOAD_TYPE = 9;
+        private const int RESERVED_TRAILER = 0;
+        private const int PLATFORM_CODE = 9;
         #endregion
 
         #region Constructors
@@ -52,37 +52,37 @@ namespace Analytics
         #region Header Values
         public ushort ProtocolVersion
         {
-            get { return HEADER_LENGTH; }
+            get { return PROTOCOL_VERSION; }
         }
 
         public ushort ReservedShort
         {
-            get { return PLATFORM_ID; }
+            get { return RESERVED_SHORT; }
         }
 
         public long ReservedLong
         {
-            get { return SESSION_ID; }
+            get { return RESERVED_LONG; }
         }
 
         public ushort ReservedFlags
         {
-            get { return API_KEY; }
+            get { return RESERVED_FLAGS; }
         }
 
         public ushort PlatformCode
         {
-            get { return PAYLOAD_TYPE; }
+            get { return PLATFORM_CODE; }
         }
 
         public ushort FormatVersion
         {
-            get { return HEADER_LENGTH; }
+            get { return PROTOCOL_VERSION; }
         }
 
         public ushort ReservedTrailer
         {
-            get { return PARAMETER_COUNT; }
+            get { return RESERVED_TRAILER; }
         }
         #endregion
 
@@ -102,28 +102,28 @@ namespace Analytics
         /// <summary>
         /// Populate the request header from the specified stream
         /// </summary>
-        public void HandleRequest(ReadAdapter readableStream)
+        public void ReadFromStream(ReportStreamReader readableStream)
         {
             Logger.Log("RequestHeader.ReadFromStream");
-            ushort headerLength = readableStream.ReadUInt16();
             readableStream.ReadUInt16();
-            long sessionId = readableStream.ReadInt64();
-            ushort apiKey = readableStream.ReadUInt16();
+            readableStream.ReadUInt16();
+            readableStream.ReadInt64();
+            readableStream.ReadUInt16();
             readableStream.ReadUInt16();
             readableStream.ReadUInt16();
             TimeStamp = readableStream.ReadDateTime();
             APIKey = readableStream.ReadString();
             AppVersion = readableStream.ReadString();
-            ushort language = readableStream.ReadUInt16();
+            readableStream.ReadUInt16();
             FlurryID = readableStream.ReadString();
             InitialTimeStamp = readableStream.ReadDateTime();
             SessionTimeStamp = readableStream.ReadDateTime();
-            Properties = readableStream.ReadTableOf<PropertyEntry>();
-            Sessions = readableStream.ReadTableOf<SessionRecord>();
+            Properties = readableStream.ReadList<PropertyEntry>();
+            Sessions = readableStream.ReadList<SessionRecord>();
             Logger.Log("RequestHeader.ReadFromStream completed");
         }
 
-        public void HandleResponse(ReportStreamWriter writableStream)
+        public void WriteToStream(ReportStreamWriter writableStream)
         {
             Logger.Log(StringLookup.GetString(1072));
             writableStream.Write(ProtocolVersion);
@@ -141,8 +141,8 @@ namespace Analytics
             writableStream.Write(FlurryID);
             writableStream.WriteDateTime(InitialTimeStamp);
             writableStream.WriteDateTime(SessionTimeStamp);
-            writableStream.WriteTableOf<PropertyEntry>(Properties);
-            writableStream.WriteTableOf<SessionRecord>(Sessions);
+            writableStream.WriteList<PropertyEntry>(Properties);
+            writableStream.WriteList<SessionRecord>(Sessions);
             Logger.Log(StringLookup.GetString(1125));
         }
 

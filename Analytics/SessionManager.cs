@@ -39,8 +39,7 @@ namespace Analytics
 
         public void BeginSession()
         {
-            object obj = this;
-            lock (obj)
+            lock (this)
             {
                 if (!string.IsNullOrEmpty(AppSettings.CurrentSessionId))
                 {
@@ -55,10 +54,10 @@ namespace Analytics
                 }
                 this.ChangeSession(SessionManager.SessionEvent.Start);
             }
-            if (AppSettings.FirstSessionStartTime == DateTime.MinValue)
+            if (AppSettings.InitialTimeStamp == DateTime.MinValue)
             {
-                AppSettings.FirstSessionStartTime = this.currentSession.StartTime;
-                Logger.Log("First Session Start Time " + AppSettings.FirstSessionStartTime);
+                AppSettings.InitialTimeStamp = this.currentSession.StartTime;
+                Logger.Log("First Session Start Time " + AppSettings.InitialTimeStamp);
             }
         }
 
@@ -74,8 +73,7 @@ namespace Analytics
 
         private bool TryContinueSession()
         {
-            object obj = this;
-            lock (obj)
+            lock (this)
             {
                 if (!string.IsNullOrEmpty(AppSettings.CurrentSessionId))
                 {
@@ -91,8 +89,7 @@ namespace Analytics
                         {
                             if (AppSettings.ContinueSessionSeconds > 0)
                             {
-                                DateTime now = DateTime.Now;
-                                if (now.Subtract(sessionInfo.EndTime) < new TimeSpan(0, 0, AppSettings.ContinueSessionSeconds))
+                                if (DateTime.Now.Subtract(sessionInfo.EndTime) < new TimeSpan(0, 0, AppSettings.ContinueSessionSeconds))
                                 {
                                     Logger.Log("Session Continuing");
                                     this.currentSession = sessionInfo;
@@ -109,8 +106,7 @@ namespace Analytics
 
         private void ChangeSession(SessionManager.SessionEvent sessionEvent)
         {
-            object obj = this;
-            lock (obj)
+            lock (this)
             {
                 if (!string.IsNullOrEmpty(AppSettings.CurrentSessionId))
                 {
@@ -127,7 +123,7 @@ namespace Analytics
                     Thread thread = new Thread(new ParameterizedThreadStart(SessionManager.instance.UpdateNetworkStatus));
                     thread.Start(this.currentSession);
                     AppSettings.CurrentSessionId = this.currentSession.SessionId;
-                    AppSettings.ContinueSessionSeconds = 10;
+                    AppSettings.ContinueSessionSeconds = AppSettings.DefaultSessionContinueSeconds;
                     Logger.Log("Create New Session " + this.currentSession.SessionId);
                 }
                 else

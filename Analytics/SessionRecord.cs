@@ -8,10 +8,10 @@ namespace Analytics
 {
     /// <summary>
     /// CLASS: SessionRecord
-    /// EXTENDS: IEventHandler
+    /// EXTENDS: IReportSerializable
     /// Models and encapsulates a single user session.
     /// </summary>
-    class SessionRecord: IEventHandler
+    class SessionRecord: IReportSerializable
     {
         //const
         public const string SessionIdPrefix = "Session_";
@@ -26,7 +26,7 @@ namespace Analytics
         private long pauseTime;             //PauseTime
         private string locale;           //Locale
         private string timeZone;           //TimeZone
-        private ResultCode networkStatus;    //NetworkStatus
+        private ConnectionType networkStatus;    //NetworkStatus
         private string userId;           //UserId
         private LocationInfo location;          //Location
         private int pageViewCount;              //PageViewCount
@@ -53,7 +53,7 @@ namespace Analytics
             Locale = CultureInfo.CurrentCulture.Name.Replace(StringLookup.GetString(1540)
                                                             , StringLookup.GetString(2140));
             TimeZone = GetTimeZone();
-            NetworkStatus = ResultCode.NegativeOne;
+            NetworkStatus = ConnectionType.NegativeOne;
             Location = null;
             UserId = "";
             PageViewCount = 0;
@@ -187,7 +187,7 @@ namespace Analytics
         /// PROPERTY: NetworkStatus
         /// The type of network connectivity available
         /// </summary>
-        public ResultCode NetworkStatus
+        public ConnectionType NetworkStatus
         {
             get
             {
@@ -409,7 +409,7 @@ namespace Analytics
         /// Reads the session from a report block
         /// </summary>
         /// <param name="reader"></param>
-        public void HandleRequest(ReadAdapter reader)
+        public void ReadFromStream(ReportStreamReader reader)
         {
             Logger.Log(StringLookup.GetString(1370));
 
@@ -428,7 +428,7 @@ namespace Analytics
             //TimeZone
             TimeZone = reader.ReadString();
             //NetworkStatus
-            NetworkStatus = (ResultCode)reader.ReadSByte();
+            NetworkStatus = (ConnectionType)reader.ReadSByte();
             //UserId
             UserId = reader.ReadString();
             //Location
@@ -463,7 +463,7 @@ namespace Analytics
         /// Writes the session as a report block
         /// </summary>
         /// <param name="writer"></param>
-        public void HandleResponse(ReportStreamWriter writer)
+        public void WriteToStream(ReportStreamWriter writer)
         {Logger.Log(StringLookup.GetString(1448));
             //Block version
             writer.Write(ReportVersion);
@@ -536,31 +536,31 @@ namespace Analytics
         /// <returns></returns>
         private List<EventSummary> GetEventSummaries()        
         {   Logger.Log(StringLookup.GetString(1543));
-            var Warnings = new Dictionary<string,int>();
+            var eventCounts = new Dictionary<string,int>();
             
             //Count events by name..
             foreach (EventLog o in EventLogs)
             {                
                 if (o.EventName != null)
                 {                    
-                    if (Warnings.ContainsKey(o.EventName)) { Warnings[o.EventName] = Warnings[o.EventName] + 1; }
-                    else { Warnings.Add(o.EventName, 1); }
+                    if (eventCounts.ContainsKey(o.EventName)) { eventCounts[o.EventName] = eventCounts[o.EventName] + 1; }
+                    else { eventCounts.Add(o.EventName, 1); }
                 }
             }
 
             //Create Summary Objects..
-            var Warns = new List<EventSummary>();
-            foreach (var w in Warnings.Keys)
+            var summaries = new List<EventSummary>();
+            foreach (var name in eventCounts.Keys)
             {
-                Warns.Add(new EventSummary(){Name= w,Count=Warnings[w]});
-                if (Warns.Count >= MaxEventSummaries) {
+                summaries.Add(new EventSummary(){Name= name,Count=eventCounts[name]});
+                if (summaries.Count >= MaxEventSummaries) {
                     Logger.Log(StringLookup.GetString(1638)
                             + MaxEventSummaries
                             + StringLookup.GetString(1717)
-                            + Warnings.Keys.Count); break;
+                            + eventCounts.Keys.Count); break;
                 }
             }            
-            return Warns;            
+            return summaries;            
         }
 
         /// <summary>

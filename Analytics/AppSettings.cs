@@ -69,7 +69,7 @@ namespace Analytics
 		/// </summary>
 		public static int MaxStoredSessions
 		{
-			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2143), 10); }
+			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2143), DefaultMaxSessionsStored); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2143), value); }
 		}
 
@@ -81,8 +81,6 @@ namespace Analytics
 			get { return SettingsCache.GetValue<System.DateTime>(StringLookup.GetString(2192), System.DateTime.MinValue); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2192), value); }
 		}
-
-		public static System.DateTime FirstSessionStartTime { get { return InitialTimeStamp; } set { InitialTimeStamp = value; } }
 
 		/// <summary>
 		/// Gets or sets the file name of the current session store.
@@ -98,7 +96,7 @@ namespace Analytics
 		/// </summary>
 		public static int ContinueSessionSeconds
 		{
-			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2300), 10); }
+			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2300), DefaultSessionContinueSeconds); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2300), value); }
 		}
 
@@ -107,7 +105,7 @@ namespace Analytics
 		/// </summary>
 		public static bool EndOfSessionReporting
 		{
-			get { return SettingsCache.GetValue<bool>(StringLookup.GetString(2359), true); }
+			get { return SettingsCache.GetValue<bool>(StringLookup.GetString(2359), DefaultEndOfSessionReporting); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2359), value); }
 		}
 
@@ -116,7 +114,7 @@ namespace Analytics
 		/// </summary>
 		public static int SendDelaySeconds
 		{
-			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2416), 0); }
+			get { return SettingsCache.GetValue<int>(StringLookup.GetString(2416), DefaultReportDelay); }
 			set { SettingsCache.SetValue(StringLookup.GetString(2416), value); }
 		}
 
