@@ -371,9 +371,9 @@ namespace WP8_Battery
 
         private void AddAirplaneTile()
         {
-            Uri narrowTileUri;
-            Uri wideTileUri;
-            SetFastTileBackgroundUri(FastTileType.AirPlane, out narrowTileUri, out wideTileUri);
+            Uri backgroundUri;
+            Uri smallBackgroundUri;
+            SetFastTileBackgroundUri(FastTileType.AirPlane, out backgroundUri, out smallBackgroundUri);
             ShellTile existingTile = ShellTile.ActiveTiles.FirstOrDefault(
             x => x.NavigationUri.ToString().Contains("Action=Airplane"));
 
@@ -382,8 +382,8 @@ namespace WP8_Battery
                 FlipTileData data = new FlipTileData()
                 {
                     Title = WP8_Battery.Resources.AppResources.AirplaneForTile,
-                    BackgroundImage = narrowTileUri,
-                    SmallBackgroundImage = wideTileUri,
+                    BackgroundImage = backgroundUri,
+                    SmallBackgroundImage = smallBackgroundUri,
 
                 };
 
@@ -404,9 +404,9 @@ namespace WP8_Battery
         }
         private void AddWifiTile()
         {
-            Uri narrowTileUri;
-            Uri wideTileUri;
-            SetFastTileBackgroundUri(FastTileType.Wifi, out narrowTileUri, out wideTileUri);
+            Uri backgroundUri;
+            Uri smallBackgroundUri;
+            SetFastTileBackgroundUri(FastTileType.Wifi, out backgroundUri, out smallBackgroundUri);
             ShellTile existingTile = ShellTile.ActiveTiles.FirstOrDefault(
             x => x.NavigationUri.ToString().Contains("Action=Wifi"));
 
@@ -415,8 +415,8 @@ namespace WP8_Battery
                 FlipTileData data = new FlipTileData()
                 {
                     Title = WP8_Battery.Resources.AppResources.WIFIForTile,
-                    BackgroundImage = narrowTileUri,
-                    SmallBackgroundImage = wideTileUri,
+                    BackgroundImage = backgroundUri,
+                    SmallBackgroundImage = smallBackgroundUri,
 
 
                 };
@@ -438,9 +438,9 @@ namespace WP8_Battery
         }
         private void AddCellularTile()
         {
-            Uri narrowTileUri;
-            Uri wideTileUri;
-            SetFastTileBackgroundUri(FastTileType.Cellular, out narrowTileUri, out wideTileUri);
+            Uri backgroundUri;
+            Uri smallBackgroundUri;
+            SetFastTileBackgroundUri(FastTileType.Cellular, out backgroundUri, out smallBackgroundUri);
             ShellTile existingTile = ShellTile.ActiveTiles.FirstOrDefault(
             x => x.NavigationUri.ToString().Contains("Action=Cellular"));
 
@@ -449,8 +449,8 @@ namespace WP8_Battery
                 FlipTileData data = new FlipTileData()
                 {
                     Title = WP8_Battery.Resources.AppResources.CellularForTile,
-                    BackgroundImage = narrowTileUri,
-                    SmallBackgroundImage = wideTileUri,
+                    BackgroundImage = backgroundUri,
+                    SmallBackgroundImage = smallBackgroundUri,
 
 
                 };
