@@ -53,8 +53,8 @@ namespace WP8_Battery
         }
         void AddSecondaryTile()
         {
-            System.Uri Nullout, SmallBackgroundImage, WideBackgroundImage;
-            SetBackgroundUri(out Nullout, out SmallBackgroundImage, out WideBackgroundImage);
+            System.Uri SmallBackgroundImage, BackgroundImage, WideBackgroundImage;
+            SetBackgroundUri(out SmallBackgroundImage, out BackgroundImage, out WideBackgroundImage);
 
             ShellTile TileToFind = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("DefaultTitle=SecondaryTile"));
             if (TileToFind == null)
@@ -77,8 +77,8 @@ namespace WP8_Battery
                 }
 
 
-                TileData.SmallBackgroundImage = Nullout;
-                TileData.BackgroundImage = SmallBackgroundImage;
+                TileData.SmallBackgroundImage = SmallBackgroundImage;
+                TileData.BackgroundImage = BackgroundImage;
                 TileData.WideBackgroundImage = WideBackgroundImage;
                 ShellTile.Create(new Uri("/MainPage.xaml?DefaultTitle=SecondaryTile", UriKind.Relative), TileData, true);
             }
