@@ -288,8 +288,7 @@ namespace WP8_Battery
                             if (App.BatterySettings.IsFreeAppsPromoOpened)
                             {
                                 e.Cancel = true;
-                                string temp1 = "/Promotion.xaml";
-                                this.NavigationService.Navigate(new Uri(temp1, UriKind.Relative));
+                                this.NavigationService.Navigate(new Uri("/Promotion.xaml", UriKind.Relative));
 
                             }
                             else

@@ -137,9 +137,7 @@ namespace WP8_Battery
             }
             isoStore.Dispose();
 
-            Uri imageUri = new Uri("isostore:" + filename, UriKind.Absolute);
-
-            return imageUri;
+            return new Uri("isostore:" + filename, UriKind.Absolute);
         }
 
         static void SetBackgroundUri(out System.Uri SmallBackground, out System.Uri Background, out System.Uri WideBackground)

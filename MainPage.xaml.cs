@@ -399,8 +399,7 @@ namespace WP8_Battery
                 Rectangle.StrokeThickness = 0;
                 Rectangle.VerticalAlignment = VerticalAlignment.Bottom;
                 Rectangle.Margin = new Thickness(7, 0, 0, 0);
-                var Rectangle0 = Rectangle;
-                StackPanel_BatteryChart.Children.Add(Rectangle0);
+                StackPanel_BatteryChart.Children.Add(Rectangle);
             }
             TextBlock_RecordTimes.Text = App.BatteryStats.RecordTimes.ToString();
             TextBlock_RecordHistoryTimes.Text = App.BatteryStats.RecordHistoryTimes.ToString();
