@@ -25,14 +25,12 @@ using SOMAWP8;
 
 
 using Microsoft.Phone.Info;
-using HelperLibrary;
 using Analytics;
 
 
 using Windows.Networking.Proximity;
 using Microsoft.Phone.Globalization;
 using WP8_Battery.Model;
-using Microsoft.Phone.Shell;
 using Microsoft.Advertising.Mobile.UI;
 using Newtonsoft.Json;
 

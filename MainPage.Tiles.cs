@@ -20,7 +20,6 @@ using Windows.Storage;
 using Microsoft.Advertising.Mobile.UI;
 using System.Windows.Graphics;
 using System.IO;
-using Microsoft.Phone.Tasks;
 using System.IO.IsolatedStorage;
 using Microsoft.WindowsAzure.MobileServices;
 using Windows.ApplicationModel;
