@@ -20,7 +20,6 @@ using Windows.Storage;
 using Microsoft.Advertising.Mobile.UI;
 using System.Windows.Graphics;
 using System.IO;
-using Microsoft.Phone.Tasks;
 using System.IO.IsolatedStorage;
 using Microsoft.WindowsAzure.MobileServices;
 using Windows.ApplicationModel;
@@ -53,8 +52,8 @@ namespace WP8_Battery
         }
         void AddSecondaryTile()
         {
-            System.Uri Nullout, SmallBackgroundImage, WideBackgroundImage;
-            SetBackgroundUri(out Nullout, out SmallBackgroundImage, out WideBackgroundImage);
+            System.Uri SmallBackgroundImage, BackgroundImage, WideBackgroundImage;
+            SetBackgroundUri(out SmallBackgroundImage, out BackgroundImage, out WideBackgroundImage);
 
             ShellTile TileToFind = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("DefaultTitle=SecondaryTile"));
             if (TileToFind == null)
@@ -77,8 +76,8 @@ namespace WP8_Battery
                 }
 
 
-                TileData.SmallBackgroundImage = Nullout;
-                TileData.BackgroundImage = SmallBackgroundImage;
+                TileData.SmallBackgroundImage = SmallBackgroundImage;
+                TileData.BackgroundImage = BackgroundImage;
                 TileData.WideBackgroundImage = WideBackgroundImage;
                 ShellTile.Create(new Uri("/MainPage.xaml?DefaultTitle=SecondaryTile", UriKind.Relative), TileData, true);
             }
@@ -137,9 +136,7 @@ namespace WP8_Battery
             }
             isoStore.Dispose();
 
-            Uri imageUri = new Uri("isostore:" + filename, UriKind.Absolute);
-
-            return imageUri;
+            return new Uri("isostore:" + filename, UriKind.Absolute);
         }
 
         static void SetBackgroundUri(out System.Uri SmallBackground, out System.Uri Background, out System.Uri WideBackground)
