@@ -40,7 +40,7 @@ namespace BatteryUtility
 		{
 			try {
 				int mTempServer = int.Parse (mNewVersionNumber.Replace (".", ""));
-				int mTempMe = int.Parse ("01.16.01.00".Replace (".", ""));
+				int mTempMe = int.Parse (BatteryConfig.DefaultSettings.CurrentVersionNumber.Replace (".", ""));
 				if (mTempServer > mTempMe) {
 					OnHasNewUpdate ();
 				}
