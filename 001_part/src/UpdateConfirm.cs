@@ -1,38 +1,15 @@
 using System;
-using System.Threading;
 
 namespace BatteryUtility
 {
 	public class UpdateConfirm
 	{
-		private static EventHandler _hasNewUpdate;
-		public static event EventHandler HasNewUpdate
-	  {
-	     add {
-	    	 EventHandler handler = _hasNewUpdate;
-	    	 EventHandler newHandler;
-	         do {
-	             newHandler = handler;
-	             EventHandler updated = (EventHandler)Delegate.Combine(newHandler, value);
-	             handler = Interlocked.CompareExchange(ref _hasNewUpdate, updated, newHandler);
-	         } while (handler != newHandler);
-	     }
-	     remove {
-	    	 EventHandler handler = _hasNewUpdate;
-	    	 EventHandler newHandler;
-	         do {
-	             newHandler = handler;
-	             EventHandler updated = (EventHandler)Delegate.Remove(newHandler, value);
-	             handler = Interlocked.CompareExchange(ref _hasNewUpdate, updated, newHandler);
-	         }
-	         while (handler != newHandler);
-	  	 }
-	  }
+		public static event EventHandler HasNewUpdate;
 		private static void OnHasNewUpdate()
 		{
-			if (_hasNewUpdate != null)
+			if (HasNewUpdate != null)
 			{
-					_hasNewUpdate(null, EventArgs.Empty);
+					HasNewUpdate(null, EventArgs.Empty);
 			}
 		}
 		
