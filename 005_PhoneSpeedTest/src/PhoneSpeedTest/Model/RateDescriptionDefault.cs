@@ -3,10 +3,10 @@ namespace Custom.RateDescription
 {
     public class RateDescriptionDefault
     {
-        public static Uri DefaultFreeAppURI;
+        public static Uri DefaultRateDescriptionURI;
         static RateDescriptionDefault()
         {
-            DefaultFreeAppURI = new Uri("http://ratedata.example/MoblieServices/MobileRateDescriptionData/BatteryPlusNext/RateDescriptionData.xml", UriKind.Absolute);
+            DefaultRateDescriptionURI = new Uri("http://ratedata.example/MoblieServices/MobileRateDescriptionData/BatteryPlusNext/RateDescriptionData.xml", UriKind.Absolute);
         }
     }
 }

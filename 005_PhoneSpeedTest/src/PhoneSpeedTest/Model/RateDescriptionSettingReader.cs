@@ -15,7 +15,7 @@ namespace Custom.RateDescription
         }
         public void Read()
         {
-            var request = (HttpWebRequest)WebRequest.Create(RateDescriptionDefault.DefaultFreeAppURI);
+            var request = (HttpWebRequest)WebRequest.Create(RateDescriptionDefault.DefaultRateDescriptionURI);
             request.Headers["Pragma"] = "no-cache";
             request.Headers["Cache-Control"] = "no-cache";
             request.BeginGetResponse(new AsyncCallback(ReadCallback), request);
