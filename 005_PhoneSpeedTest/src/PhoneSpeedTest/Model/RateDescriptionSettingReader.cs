@@ -40,11 +40,11 @@ namespace Custom.RateDescription
                             string tempTitle = item.Attribute("Title").Value;
                             string tempContent = item.Attribute("Content").Value;
                             string tempUICultureType = item.Attribute("UICultureType").Value;
-                            var tmp1 = new RateDescriptionModel();
-                            tmp1.Title = tempTitle;
-                            tmp1.Content = tempContent;
-                            tmp1.UICultureType = tempUICultureType;
-                            RateDescriptionList.RateDescription.Add(tmp1);
+                            var rateDescription = new RateDescriptionModel();
+                            rateDescription.Title = tempTitle;
+                            rateDescription.Content = tempContent;
+                            rateDescription.UICultureType = tempUICultureType;
+                            RateDescriptionList.RateDescription.Add(rateDescription);
                         }
                         Deployment.Current.Dispatcher.BeginInvoke(() =>
                         {
@@ -55,7 +55,7 @@ namespace Custom.RateDescription
             }
             catch (Exception ex)
             {
-                var ss = ex.Message;
+                var message = ex.Message;
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
                     OnReadFailed();
