@@ -23,35 +23,7 @@ namespace SOMAWP8
 
 		// Define a delegate and an event for reporting
 		public delegate void OnFileAvailable();
-		private OnFileAvailable newFileAvailable;
-
-		public event OnFileAvailable NewFileAvailable
-		{
-			add
-			{
-				OnFileAvailable initial;
-				OnFileAvailable current = newFileAvailable;
-
-				do
-				{
-					initial = current;
-					OnFileAvailable updated = (OnFileAvailable)System.Delegate.Combine(initial, value);
-					current = System.Threading.Interlocked.CompareExchange(ref newFileAvailable, updated, initial);
-				} while (current != initial);
-			}
-			remove
-			{
-				OnFileAvailable initial;
-				OnFileAvailable current = newFileAvailable;
-
-				do
-				{
-					initial = current;
-					OnFileAvailable updated = (OnFileAvailable)System.Delegate.Remove(initial, value);
-					current = System.Threading.Interlocked.CompareExchange(ref newFileAvailable, updated, initial);
-				} while (current != initial);
-			}
-		}
+		public event OnFileAvailable NewFileAvailable;
 
 		public DataAccess()
 		{
@@ -184,7 +156,7 @@ namespace SOMAWP8
 				somaAd.errorMessage3 = e.Message;
 			}
 
-			OnFileAvailable handler = newFileAvailable;
+			OnFileAvailable handler = NewFileAvailable;
 			if (handler != null)
 			{
 				handler();
