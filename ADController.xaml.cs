@@ -204,8 +204,7 @@ namespace WP8_Battery
                         break;
 
                     case ADType.TorraNor:
-                        bool bTemp = CreateTorranorControl(ContentPanel,ADList.AD[order].AppID);                          
-                        if (!bTemp)
+                        if (!CreateTorranorControl(ContentPanel,ADList.AD[order].AppID))
                         {
                             LoadNewADs();
                         }

@@ -106,8 +106,7 @@ namespace WP8_Battery
 
         private static char Chr(int Num)
         {
-            char cVal = Convert.ToChar(Num);
-            return cVal;
+            return Convert.ToChar(Num);
         }
 
     }
