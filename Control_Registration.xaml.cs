@@ -68,13 +68,13 @@ namespace WP8_Battery
 
             var UDID = (byte[])Microsoft.Phone.Info.DeviceExtendedProperties.GetValue("DeviceUniqueId");
             //Convert To String
-            string HexString = System.Convert.ToBase64String(UDID);
+            string DeviceIDAsString = System.Convert.ToBase64String(UDID);
 
             App.PSM = await ProfitSharingMemberCloudServices.LoadProfitSharingMembersFromCloud(TextBox_UDID.Text.Trim(),
                                                         TextBox_ProfitSharing.Text.Trim());
             if (App.PSM != null)
             {
-                App.PSM.UDID = HexString;
+                App.PSM.UDID = DeviceIDAsString;
                 var mResult = await ProfitSharingMemberCloudServices.UpdateProfitSharingMemberByID(App.PSM);
                 if (mResult)
                 {

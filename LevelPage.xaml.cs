@@ -136,9 +136,9 @@ namespace WP8_Battery
 
         private double GetDistance(double A_x, double A_y, double B_x, double B_y)
         {
-            double Distance = Math.Abs(B_x - A_x);
-            double LongSide = Math.Abs(B_y - A_y);
-            return Math.Sqrt(Distance * Distance + LongSide * LongSide);
+            double DistanceX = Math.Abs(B_x - A_x);
+            double DistanceY = Math.Abs(B_y - A_y);
+            return Math.Sqrt(DistanceX * DistanceX + DistanceY * DistanceY);
         }
 
     }

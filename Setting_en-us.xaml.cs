@@ -14,8 +14,8 @@ namespace WP8_Battery
         public Setting_enus()
         {
             InitializeComponent();
-            this.Loaded += Setting_zhcn_Loaded;
-            this.Unloaded += Setting_zhcn_Unloaded;
+            this.Loaded += Setting_enus_Loaded;
+            this.Unloaded += Setting_enus_Unloaded;
 
             if (App.BatterySettings.IsStartAnimationOpened)
                 ToggleSwitch_StartAnimation.IsChecked = true;
@@ -118,7 +118,7 @@ namespace WP8_Battery
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Setting_zhcn_Unloaded(object sender, RoutedEventArgs e)
+        private void Setting_enus_Unloaded(object sender, RoutedEventArgs e)
         {
             this.CheckBox_PageLock.Click -= CheckBox_PageLock_Click;
             this.ToggleSwitch_StartAnimation.Click -= ToggleSwitch_StartAnimation_Click;
@@ -148,7 +148,7 @@ namespace WP8_Battery
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void Setting_zhcn_Loaded(object sender, RoutedEventArgs e)
+        private void Setting_enus_Loaded(object sender, RoutedEventArgs e)
         {
             this.CheckBox_PageLock.Click += CheckBox_PageLock_Click;
             this.ToggleSwitch_StartAnimation.Click += ToggleSwitch_StartAnimation_Click;
